@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+
+namespace ZenreVo.Models
+{
+    /// <summary>
+    /// This wraps the active-order list that GetOrdersByClientId returns for one client.
+    /// </summary>
+    public class ClientActiveOrdersModel
+    {
+        public List<ActiveOrderListViewModel> OrderList { get; set; }
+    }
+
+    public class ClientOrderDetailsItemListModel
+    {
+        public string ProductName { get; set; }
+        public string BatchNo { get; set; }
+        public DateTime ExpirtyDate { get; set; }
+
+    }
+}

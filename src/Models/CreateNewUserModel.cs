@@ -1,0 +1,11 @@
+using LiteDB;
+
+namespace ZenreVo.Models
+{
+    public class CreateNewUserModel
+    {
+        public string UserName { get; set; }
+        public string UserId { get; set; }
+        public string EmailId { get; set; }
+    }
+}

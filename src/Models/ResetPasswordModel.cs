@@ -1,0 +1,12 @@
+namespace ZenreVo.Models
+{
+   /// <summary>
+   /// Login name plus the new password.
+   /// </summary>
+   public class ResetPasswordModel
+    {
+        public string UserName { get; set; }
+        public string Password { get; set; }
+
+    }
+}

@@ -1,0 +1,14 @@
+namespace ZenreVo.Models
+{
+    /// <summary>
+    /// Request to send an OTP. IsValidUser carries the result back.
+    /// </summary>
+    public class SendOTPModel
+    {
+        public string UserName { get; set; }
+
+        public long? OTPType { get; set; }
+
+        public bool IsValidUser { get; set; }
+    }
+}

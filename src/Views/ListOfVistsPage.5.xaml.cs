@@ -1,0 +1,19 @@
+using Refit;
+using Rg.Plugins.Popup.Services;
+using ZenreVo.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Essentials;
+using ZenreVo.Models;
+using ZenreVo.Service;
+using ZenreVo.ViewModels.History;
+using ZenreVo.Pages;
+using ZenreVo.DPop;
+using Xamarin.Forms.Xaml;
+
+namespace ZenreVo.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ListOfVistsPage : ContentPage
+    {
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using ZenreVo.ViewModels;
+
+namespace ZenreVo.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MyVisitsView : ContentPage
+    {
+        MyVisitsViewModel _myVisitsViewModel   ;
+
+        public MyVisitsView()
+        {
+            InitializeComponent();
+            NavigationPage.SetHasNavigationBar(this, true);
+
+            BindingContext = _myVisitsViewModel; 
+
+        }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // A new view model on every appearance, so month, list and refresh state reset each
+            // time the page is shown.
+            BindingContext = new MyVisitsViewModel();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+        }
+
+        void DatePickerHandle_Tapped(object sender, EventArgs e)
+        {
+            // Focusing the picker opens its dialog, letting a tap anywhere on the icon row choose
+            // the month.
+            MonthAndYearDatePicker.Focus();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            var myMasterDetail = Application.Current.MainPage as MasterDetailPage; // get main page.
+            var title = myMasterDetail.Detail;
+            myMasterDetail.IsPresented = false; // close the menu of master detail
+            // Back swaps the detail for a fresh dashboard stack instead of popping this page.
+            myMasterDetail.Detail = new NavigationPage(new Dashboard()); //go to dashboard. 
+
+            // False leaves the press unhandled, so default back handling still runs.
+            return false;
+        }
+
+    }
+}
