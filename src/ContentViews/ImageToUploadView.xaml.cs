@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZenreVo.Helper;
-using ZenreVo.ViewModel;
 
 namespace ZenreVo.ContentViews
 {

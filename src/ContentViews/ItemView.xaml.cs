@@ -1,5 +1,3 @@
-using ZenreVo.CustomDependency;
-using ZenreVo.Infrastructure;
 using ZenreVo.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,6 @@
 using System;
 using ZenreVo.Services;
+using ZenreVo.ViewModels;
 
 namespace ZenreVo.Models
 {
@@ -7,7 +8,7 @@ namespace ZenreVo.Models
     /// The order header and the item-level fields live in one bindable type. Only the properties
     /// set through SetProperty raise change notifications.
     /// </summary>
-    public class AddOrderViewModel : BaseViewModel
+    public partial class AddOrderViewModel : BaseViewModel
     {
         long orderId;
         public long OrderId { get => orderId; set => SetProperty(ref orderId, value); }
@@ -87,12 +88,10 @@ namespace ZenreVo.Models
     /// <summary>
     /// This is the paged, keyword-filtered body sent to GetOrderListByUserIdAndStatusId.
     /// </summary>
-    public class OrderRequestModel
+    public partial class OrderRequestModel
     {
-        public long UserId { get; set; }
         public int PageSize { get; set; }
         public int PageNumber { get; set; }
-        public long StatusId { get; set; }
         public string Keyword { get; set; }
     }
 }

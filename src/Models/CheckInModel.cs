@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZenreVo.Models
 {
-    public class CheckInModel
+    public partial class CheckInModel
     {
         [BsonId]
         public long Id { get; set; }
@@ -32,7 +32,7 @@ namespace ZenreVo.Models
     /// <summary>
     /// Single cached document (id 1) holding every pending check-in plus the start-route flag.
     /// </summary>
-    public class ListCheckInModel
+    public partial class ListCheckInModel
     {
         [BsonId]
         public long bsonId { get; set; } = 1;

@@ -6,12 +6,19 @@ namespace ZenreVo.Models
     /// <summary>
     /// This wraps the active-order list that GetOrdersByClientId returns for one client.
     /// </summary>
-    public class ClientActiveOrdersModel
+    public partial class ClientActiveOrdersModel
     {
         public List<ActiveOrderListViewModel> OrderList { get; set; }
     }
 
-    public class ClientOrderDetailsItemListModel
+    /// <summary>
+    /// One active order of a client; nothing reads its members.
+    /// </summary>
+    public class ActiveOrderListViewModel
+    {
+    }
+
+    public partial class ClientOrderDetailsItemListModel
     {
         public string ProductName { get; set; }
         public string BatchNo { get; set; }

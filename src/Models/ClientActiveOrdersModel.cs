@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace ZenreVo.Models
 {
-    public class ClientActiveOrdersModel
+    public partial class ClientActiveOrdersModel
     {
         /// <summary>
         /// Fixed id 1: only the most recent page of a client's orders is cached, and each fetch
@@ -53,7 +53,7 @@ namespace ZenreVo.Models
         public List<AreaDivisionViewModel> AreaDivisionList { get; set; } = new List<AreaDivisionViewModel>();
     }
 
-    public class ClientOrderDetailsItemListModel
+    public partial class ClientOrderDetailsItemListModel
     {
         public long? ProductId { get; set; }
         public string Item { get; set; }

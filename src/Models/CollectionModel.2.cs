@@ -6,7 +6,7 @@ namespace ZenreVo.Models
     /// This is one collection row for a client. PendingAmount is a string, so it is shown as the
     /// server formats it and is not used in arithmetic here.
     /// </summary>
-    public class CollectionModel
+    public partial class CollectionModel
     {
         /// <summary>
         /// Index, InitChar and Label are list-display fields set alongside the data from the
@@ -28,7 +28,6 @@ namespace ZenreVo.Models
         public string CollectionNo { get; set; }
         public string PendingAmount { get; set; }
         public string Currency { get; set; }
-        public string InvoiceNo { get; set; }
         public string ClientName { get; set; }
         public string GSTNo { get; set; }
         public long DispositionId { get; set; }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZenreVo.Models
 {
-    public class CollectionModel
+    public partial class CollectionModel
     {
         [BsonId]
         public int Id { get; set; }

@@ -2,7 +2,7 @@ using LiteDB;
 
 namespace ZenreVo.Models
 {
-    public class CreateNewUserModel
+    public partial class CreateNewUserModel
     {
         public string UserName { get; set; }
         public string UserId { get; set; }

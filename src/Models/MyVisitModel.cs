@@ -1,24 +1,25 @@
 using System;
+using ZenreVo.ViewModels;
 
 #pragma warning disable IDE1006 // Naming Styles
 
 namespace ZenreVo.Models
 {
-    public class SendOTPModel : BaseViewModel
+    public partial class SendOTPModel : BaseViewModel
     {
         public string Mobileno { get; set; }
         public string Emailid { get; set; }
         public string Otp { get; set; }
     }
 
-    public class ResetPasswordModel : BaseViewModel
+    public partial class ResetPasswordModel : BaseViewModel
     {
         public string Mobileno { get; set; }
         public string NewPin { get; set; }
         public string ConfirmPin { get; set; }
     }
 
-    public class ValidateOTPModel : BaseViewModel
+    public partial class ValidateOTPModel : BaseViewModel
     {
         public string Mobileno { get; set; }
         public string Otp { get; set; }
@@ -26,7 +27,7 @@ namespace ZenreVo.Models
 
     }
 
-    public class CreateNewUserModel : BaseViewModel
+    public partial class CreateNewUserModel : BaseViewModel
     {
         public string EmployeeId { get; set; }
         public string Otp { get; set; }
@@ -40,7 +41,7 @@ namespace ZenreVo.Models
     /// This is the check-in result from VisitCheckIn. VisitId is nullable, so a trip-level check-in
     /// can come back without a visit.
     /// </summary>
-    public class CheckInModel : BaseViewModel
+    public partial class CheckInModel : BaseViewModel
     {
         public long? VisitId { get; set; }
         public long Checkinat { get; set; }
@@ -51,7 +52,7 @@ namespace ZenreVo.Models
     /// This is the check-in body. IsStartTrip and TripTypeId tell the server what kind of check-in
     /// it is, and the coordinates record where it happened.
     /// </summary>
-    public class ListCheckInModel : BaseViewModel
+    public partial class ListCheckInModel : BaseViewModel
     {
         public long RouteCheckInId { get; set; }
         public bool IsStartTrip { get; set; }
@@ -71,26 +72,20 @@ namespace ZenreVo.Models
     public enum MyVisitStatusEnum
     {
         Approved = 1,
-        Pending = 2
+        Pending = 2,
+        Completed = 6,
+        Checkout = 7
     }
 
-    public class MyVisitsListModel : BaseViewModel
+    public partial class MyVisitsListModel
     {
         public long VisitId { get; set; }
-
-        public long RouteId { get; set; }
 
         public DateTime? RouteDate { get; set; }
 
         public DateTime? FormattedDate { get; set; }
 
         public string Status { get; set; }
-
-        public string StatusName { get; set; }
-
-        public long StatusId { get; set; }
-
-        public string RouteName { get; set; }
 
         public long Count { get; set; }
 
@@ -111,14 +106,28 @@ namespace ZenreVo.Models
         public int SimilarDatesCount { get; set; }
     }
 
-    public class VisitScheduleListModel : BaseViewModel
+    public partial class VisitScheduleListModel : BaseViewModel
     {
         public string RouteName { get; set; }
-        public DateTime RouteDate { get; set; }
 
         public int VisitCount { get; set; }
         public VisitListModel VisitList { get; set; }
 
+    }
+
+    /// <summary>
+    /// A route's visit list; nothing reads its members.
+    /// </summary>
+    public class VisitListModel
+    {
+    }
+
+    /// <summary>
+    /// Visit types that change how a visit is shown; 6 is a cancelled visit.
+    /// </summary>
+    public enum VisitsType
+    {
+        Cancel = 6
     }
 
     /// <summary>

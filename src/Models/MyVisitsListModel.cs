@@ -2,7 +2,6 @@ using LiteDB;
 using System;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
-using ZenreVo.Constants;
 using ZenreVo.Helper;
 using ZenreVo.Manager;
 using ZenreVo.ViewModels;
@@ -15,7 +14,7 @@ namespace ZenreVo.Models
     /// Row model for one planned route in the visits list; it binds to the list cell and opens the
     /// route's visit tabs when tapped.
     /// </summary>
-    public class MyVisitsListModel : BindableViewModel
+    public partial class MyVisitsListModel : BindableViewModel
     {
         #region Private Variables
         private long? cancelledStatus;

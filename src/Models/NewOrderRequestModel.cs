@@ -46,7 +46,7 @@ namespace ZenreVo.Models
     /// Single-document holder. The key is fixed at 1, so saving it again replaces the one stored
     /// order list.
     /// </summary>
-    public class AddOrderViewModel
+    public partial class AddOrderViewModel
     {
         [BsonId]
         public long bsonId { get; set; } = 1;

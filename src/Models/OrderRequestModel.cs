@@ -6,7 +6,7 @@ namespace ZenreVo.Models
     /// <summary>
     /// Filter and paging request for the order list.
     /// </summary>
-    public class OrderRequestModel
+    public partial class OrderRequestModel
     {
         public PagingParameterViewModel pagingParameterViewModel { get; set; }
         public DateTime? OrderDt { get; set; }

@@ -3,7 +3,7 @@ namespace ZenreVo.Models
    /// <summary>
    /// Login name plus the new password.
    /// </summary>
-   public class ResetPasswordModel
+   public partial class ResetPasswordModel
     {
         public string UserName { get; set; }
         public string Password { get; set; }

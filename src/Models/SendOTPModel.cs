@@ -3,7 +3,7 @@ namespace ZenreVo.Models
     /// <summary>
     /// Request to send an OTP. IsValidUser carries the result back.
     /// </summary>
-    public class SendOTPModel
+    public partial class SendOTPModel
     {
         public string UserName { get; set; }
 

@@ -3,10 +3,8 @@ namespace ZenreVo.Models
   /// <summary>
   /// OTP check. IsValidOTP carries the result back.
   /// </summary>
-  public  class ValidateOTPModel
+  public partial class ValidateOTPModel
     {
-        public int OTP { get; set; }
-
         public string UserId { get; set; }
 
         public bool IsValidOTP { get; set; }

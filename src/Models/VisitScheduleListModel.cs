@@ -3,7 +3,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Rg.Plugins.Popup.Extensions;
-using ZenreVo.Constants;
 using ZenreVo.Helper;
 using ZenreVo.Interface;
 using ZenreVo.PopUpViews;
@@ -17,7 +16,7 @@ namespace ZenreVo.Models
     /// One visit, or the container for a route's visit lists. The status setters drive the badge
     /// flags and the sync colour.
     /// </summary>
-    public class VisitScheduleListModel : BaseViewModel
+    public partial class VisitScheduleListModel : BaseViewModel
     {
         #region Private Variables
         public Color _syncingColor;

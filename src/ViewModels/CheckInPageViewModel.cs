@@ -244,7 +244,7 @@ namespace ZenreVo.ViewModels
                         Address = await APIManager.Instance.GetAddressByLatLong(location.Latitude, location.Longitude);
                         // The radius is 0.3 miles, which is about 483 m around the current
                         // position.
-                        var map = new Map(MapSpan.FromCenterAndRadius(
+                        var map = new Xamarin.Forms.Maps.Map(MapSpan.FromCenterAndRadius(
                             new Position(location.Latitude, location.Longitude), Distance.FromMiles(0.3)))
                         {
                             IsShowingUser = true,
@@ -613,7 +613,7 @@ namespace ZenreVo.ViewModels
                     checkInData.Lng = (decimal?)result[0].geometry.location.lng;
                    
                     MyPosition = new Position(result[0].geometry.location.lat, result[0].geometry.location.lng);
-                    var map = new Map(MapSpan.FromCenterAndRadius(
+                    var map = new Xamarin.Forms.Maps.Map(MapSpan.FromCenterAndRadius(
                         new Position((double)checkInData.Lat, (double)checkInData.Lng), Distance.FromMiles(0.3)))
                     {
                         IsShowingUser = true,

@@ -951,8 +951,8 @@ namespace ZenreVo.ViewModels
         /// The default collection is one instance created here, shared by every object that has not
         /// set its own list.
         /// </summary>
-        public static readonly BindableProperty SuggestedDistributorSearchListProperty = BindableProperty.Create("SuggestedDistributorSearchList", typeof(ObservableCollection<string>), typeof(MainPage), new ObservableCollection<string>(), BindingMode.TwoWay, null, null, null, null, null);
-        public static readonly BindableProperty SuggestedDistributorNameTextProperty = BindableProperty.Create("SuggestedDistributorName", typeof(string), typeof(MainPage), null, BindingMode.TwoWay, null, new BindableProperty.BindingPropertyChangedDelegate(SuggestedDistributorNamePropertyChanged), null, null, null);
+        public static readonly BindableProperty SuggestedDistributorSearchListProperty = BindableProperty.Create("SuggestedDistributorSearchList", typeof(ObservableCollection<string>), typeof(NewLeadViewModel), new ObservableCollection<string>(), BindingMode.TwoWay, null, null, null, null, null);
+        public static readonly BindableProperty SuggestedDistributorNameTextProperty = BindableProperty.Create("SuggestedDistributorName", typeof(string), typeof(NewLeadViewModel), null, BindingMode.TwoWay, null, new BindableProperty.BindingPropertyChangedDelegate(SuggestedDistributorNamePropertyChanged), null, null, null);
 
 
 
@@ -1036,8 +1036,8 @@ namespace ZenreVo.ViewModels
         public static string[] doctorspecializationdetails = { };
         public static readonly BindableProperty DoctorSpecializationListSelectedProperty = BindableProperty.Create("DoctorSpecializationListSelected", typeof(object), typeof(NewLeadViewModel), null, BindingMode.TwoWay, null, null, null, null, null);
 
-        public static readonly BindableProperty DoctorSpecializationSearchListProperty = BindableProperty.Create("DoctorSpecializationSearchList", typeof(ObservableCollection<string>), typeof(MainPage), new ObservableCollection<string>(), BindingMode.TwoWay, null, null, null, null, null);
-        public static readonly BindableProperty DoctorSpecializationNameTextProperty = BindableProperty.Create("DoctorSpecializationName", typeof(string), typeof(MainPage), null, BindingMode.TwoWay, null, new BindableProperty.BindingPropertyChangedDelegate(DoctorSpecializationNamePropertyChanged), null, null, null);
+        public static readonly BindableProperty DoctorSpecializationSearchListProperty = BindableProperty.Create("DoctorSpecializationSearchList", typeof(ObservableCollection<string>), typeof(NewLeadViewModel), new ObservableCollection<string>(), BindingMode.TwoWay, null, null, null, null, null);
+        public static readonly BindableProperty DoctorSpecializationNameTextProperty = BindableProperty.Create("DoctorSpecializationName", typeof(string), typeof(NewLeadViewModel), null, BindingMode.TwoWay, null, new BindableProperty.BindingPropertyChangedDelegate(DoctorSpecializationNamePropertyChanged), null, null, null);
 
         public override void ValidateProperty([CallerMemberName] string propertyName = null)
         {

@@ -67,7 +67,7 @@ namespace ZenreVo.ViewModels
                // missing token or lost connection still dismisses the loading popup.
                if(Settings.Instance.IsPopupStackContains())
                 {
-                    await Application.Current.MainPage.Navigation.PopPopupAsync(shouldAnimate: true);
+                    await Application.Current.MainPage.Navigation.PopPopupAsync(animate: true);
                 }               
             }
             catch(Exception w)

@@ -1,7 +1,5 @@
 using Refractored.XamForms.PullToRefresh;
-using ZenreVo.Data;
 using ZenreVo.Helper;
-using ZenreVo.ModalPopups;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,5 @@
 using Refractored.XamForms.PullToRefresh;
 using ZenreVo.Helper;
-using ZenreVo.ViewModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -40,43 +39,43 @@ namespace ZenreVo.Views
         {
             if (distancelbl == sender)
             {
-                ((MainExpensesViewModel)BindingContext).ModeOfTransportDistance = e.NewTextValue;
+                ((ExpenseViewModel)BindingContext).ModeOfTransportDistance = e.NewTextValue;
             }
             else
                 if (farelbl == sender)
             {
-                ((MainExpensesViewModel)BindingContext).ModeOfTransportFare = e.NewTextValue;
+                ((ExpenseViewModel)BindingContext).ModeOfTransportFare = e.NewTextValue;
             }
             // The if/else chains are independent, so one sender is tested against all three
             // groups; since each sender equals at most one field, at most one property is written
             // per event.
             if (exheadquarter == sender)
             {
-                ((MainExpensesViewModel)BindingContext).ExHQFare = e.NewTextValue;
+                ((ExpenseViewModel)BindingContext).ExHQFare = e.NewTextValue;
             }
             else
                 if (headquarterlbl == sender)
             {
-                ((MainExpensesViewModel)BindingContext).HQFare = e.NewTextValue;
+                ((ExpenseViewModel)BindingContext).HQFare = e.NewTextValue;
             }
             
             if (osfare == sender)
             {
-                ((MainExpensesViewModel)BindingContext).OSFare = e.NewTextValue;
+                ((ExpenseViewModel)BindingContext).OSFare = e.NewTextValue;
             }
             if (miscfarelbl == sender)
             {
-                ((MainExpensesViewModel)BindingContext).MISCFare = e.NewTextValue;
+                ((ExpenseViewModel)BindingContext).MISCFare = e.NewTextValue;
             }
             else
                 if (phonefarelbl == sender)
             {
-                ((MainExpensesViewModel)BindingContext).PhoneFare = e.NewTextValue;
+                ((ExpenseViewModel)BindingContext).PhoneFare = e.NewTextValue;
             }
             else
                 if (otherfarelbl == sender)
             {
-                ((MainExpensesViewModel)BindingContext).OtherFare = e.NewTextValue;
+                ((ExpenseViewModel)BindingContext).OtherFare = e.NewTextValue;
             }
             // This raises change notification on the page itself, with the view-model type name as
             // the property name, not on the view model.

@@ -1,12 +1,7 @@
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
-using ZenreVo.Services.DataStore;
 using ZenreVo.ViewModels;
-using ZenreVo.Views.Items;
 using Xamarin.Forms;
-using ZenreVo.Helpers;
-using ZenreVo.Services.Api;
-using ZenreVo.Services.Settings;
 using Refit;
 using ZenreVo.Models;
 

@@ -4,10 +4,6 @@ using ZenreVo.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using ZenreVo.Models;
-using ZenreVo.Service;
-using ZenreVo.ViewModels.History;
-using ZenreVo.Pages;
-using ZenreVo.DPop;
 using Xamarin.Forms.Xaml;
 
 namespace ZenreVo.Views

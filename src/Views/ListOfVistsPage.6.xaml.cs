@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using ZenreVo.Helper;
-using ZenreVo.ParsedModels;
 using ZenreVo.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

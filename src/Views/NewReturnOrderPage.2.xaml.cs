@@ -299,23 +299,5 @@ namespace ZenreVo.Views
                 HorizontalOptions = LayoutOptions.Start
             };
         }
-
-        /// <summary>
-        /// Runs on every keystroke, after the binding has already pushed the new text to the view
-        /// model.
-        /// </summary>
-        private void Handle_TextChanged(object sender, TextChangedEventArgs e)
-        {
-
-            // Any text that double.TryParse rejects is wiped, so the bound QuantityForAddItem only
-            // ever receives parseable text or an empty string. Setting Text here raises
-            // TextChanged again, but the empty string also fails to parse and is set again
-            // unchanged, so the loop stops.
-            if (double.TryParse(additemsquantity.Text, out double Quantity) == false)
-            {
-                additemsquantity.Text = string.Empty;
-            }
-
-        }
     }
 }

@@ -5,7 +5,6 @@ namespace ZenreVo.Views
     using LiteDB;
     using Refractored.XamForms.PullToRefresh;
     using ZenreVo.Helper;
-    using ZenreVo.Model;
     using ZenreVo.Services;
     using Xamarin.Forms;
     public partial class NewReturnOrderPage : ContentPage

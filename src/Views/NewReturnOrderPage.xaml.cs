@@ -1,15 +1,11 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZenreVo.Services.DependencyServices.Interface;
-using ZenreVo.Services.ServiceClient;
 using ZenreVo.ViewModels;
 using ZenreVo.Models;
-using ZenreVo.Views.Popups;
 using Font = Xamarin.Forms.Font;
 using AutoMapper;
 using Rg.Plugins.Popup.Services;
-using ZenreVo.Models.DTO_s;
 
 namespace ZenreVo.Views
 {

@@ -1,22 +1,11 @@
-using ZenreVo.Common;
 using ZenreVo.Helper;
 using ZenreVo.Models;
 using ZenreVo.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XCalendar.Core.Static;
-using XCalendar.Core.Helpers;
-using XCalendar.Core.Models;
-using ZenreVo.Models.AddItem;
-using ZenreVo.Renderers;
-using ZenreVo.Models.Pop_up;
 using Rg.Plugins.Popup.Services;
-using Xfx;
-using ZenreVo.Components;
-using ZenreVo.Models.TakeOrder;
 using Newtonsoft.Json;
-using ZenreVo.Common.FilterCollections;
 
 namespace ZenreVo.Views
 {

@@ -3,9 +3,6 @@ using Rg.Plugins.Popup.Extensions;
 using ImageCircle.Forms;
 using ZenreVo.Helper;
 using ZenreVo.Models;
-using ZenreVo.Popup;
-using ZenreVo.Repository;
-using ZenreVo.Resources;
 using ZenreVo.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -14,14 +11,14 @@ namespace ZenreVo.Views
 {
     public partial class NewsOrderPage : ContentPage
     {
-        NewsOrderViewModel viewModel;
+        NewOrderViewModel viewModel;
 
         public NewsOrderPage()
         {
             // The page is built before BindingContext is set. Every binding in it then resolves
             // once the view model is assigned on the next lines.
             InitializeComponent();
-            viewModel = new NewsOrderViewModel(Navigation);
+            viewModel = new NewOrderViewModel();
             BindingContext = viewModel;
         }
 

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZenreVo.Models;
-using ZenreVo.Api;
 using ZenreVo.ViewModels;
 
 namespace ZenreVo.Views

@@ -1,0 +1,14 @@
+// SKELETON: placeholder so that src compiles; replaced by the real file.
+using System.Collections.Generic;
+using Xamarin.Forms;
+using ZenreVo.Models;
+using ZenreVo.ViewModels;
+
+namespace ZenreVo.ViewModels
+{
+    public partial class AllOrdersViewModel : BaseViewModel
+    {
+        public AllOrdersViewModel(bool isPending) { }
+        public AllOrdersViewModel(int statusId) { }
+    }
+}
