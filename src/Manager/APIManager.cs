@@ -98,7 +98,7 @@ namespace ZenreVo.Manager
                 {
                     // The input is escaped, so spaces, '&' and '#' cannot split the query string.
                     // components=country:IN limits the suggestions to one country.
-                    string url = $"https://maps.googleapis.com/maps/api/place/autocomplete/json?input={Uri.EscapeDataString(address)}&key=YOUR_GOOGLE_MAPS_API_KEY&components=country:IN";
+                    string url = $"{Settings.MapsHost}/maps/api/place/autocomplete/json?input={Uri.EscapeDataString(address)}&key=YOUR_GOOGLE_MAPS_API_KEY&components=country:IN";
                     HttpClient _client = new HttpClient();
                     var get = await _client.GetAsync(url);
                     var jsonResult = await get.Content.ReadAsStringAsync();
@@ -145,7 +145,7 @@ namespace ZenreVo.Manager
                 string strAdd = string.Empty;
                 // The coordinates are joined with their default ToString() form. For example, 12.5
                 // and 77.6 become "latlng=12.5,77.6".
-                WebRequest request = WebRequest.Create("https://maps.googleapis.com/maps/api/geocode/xml?latlng=" +
+                WebRequest request = WebRequest.Create(Settings.MapsHost + "/maps/api/geocode/xml?latlng=" +
                lat + "," + lng + "&sensor=false&key=YOUR_GOOGLE_MAPS_API_KEY");
                 // This is a blocking, synchronous request. Nothing is awaited before the catch
                 // block, so the method holds the calling thread until the response arrives.
@@ -192,7 +192,7 @@ namespace ZenreVo.Manager
             {
                 if (!string.IsNullOrEmpty(placeid))
                 {
-                    string url = $"https://maps.googleapis.com/maps/api/geocode/json?place_id={placeid}&key=YOUR_GOOGLE_MAPS_API_KEY";
+                    string url = $"{Settings.MapsHost}/maps/api/geocode/json?place_id={placeid}&key=YOUR_GOOGLE_MAPS_API_KEY";
                     HttpClient _client = new HttpClient();
                     var get = await _client.GetAsync(url);
                     var jsonResult = await get.Content.ReadAsStringAsync();

@@ -1,0 +1,61 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xunit;
+using ZenreVo.Helper;
+using ZenreVo.LocalModel;
+using ZenreVo.Manager;
+using ZenreVo.Models;
+using ZenreVo.ViewModels;
+using ZenreVo.Views;
+
+namespace ZenreVo.Tests
+{
+    public class LoginTests
+    {
+        [Fact]
+        public async Task Login_call_gives_the_user_a_token_and_menu_and_refuses_a_wrong_password()
+        {
+            using (new AppRun())
+            {
+                var ok = await APIManager.Instance.Login(new UserModel { UserName = "demo", Password = "demo123" });
+                Assert.Equal(200, ok.StatusCode);
+                Assert.False(string.IsNullOrEmpty(ok.Data.Token));
+                Assert.Contains(ok.Data.MenuList, m => m.Id == 15 && m.lstSubMenues.Select(s => s.Id).SequenceEqual(new long[] { 41, 42 }));
+
+                var refused = await APIManager.Instance.Login(new UserModel { UserName = "demo", Password = "wrong" });
+                Assert.NotEqual(200, refused.StatusCode);
+                Assert.Null(refused.Data);
+                Assert.Equal("Invalid Username/Password", refused.Message);
+            }
+        }
+
+        [Fact]
+        public async Task Login_from_the_login_page_stores_the_user_and_offline_lists_and_opens_the_dashboard()
+        {
+            using (var run = new AppRun())
+            {
+                run.Start();
+                var login = (LoginViewModel)run.CurrentPage.BindingContext;
+                login.Username = "demo";
+                login.Password = "demo123";
+                login.LoginBtnClick.Execute(null);
+                await AppRun.WaitFor(() => run.App.MainPage is MasterDetailPage);
+
+                var user = LocalManager<UserModel>.Instance.ReadListOfData("userprofile").Single();
+                Assert.Equal(1, user.UserId);
+                Assert.False(string.IsNullOrEmpty(user.Token));
+                var visits = LocalManager<LocalMyVisitOfflineDataModel>.Instance.ReadListOfData(Constants.MY_VISITLIST).Single();
+                Assert.NotEmpty(visits.MyVisitsList);
+                Assert.NotEmpty(LocalManager<DropDownListModel>.Instance.ReadListOfData("CancellationReasonsList"));
+                Assert.NotEmpty(LocalManager<ClientListModel>.Instance.ReadListOfData("ClientList"));
+                Assert.NotEmpty(LocalManager<DropDownListModel>.Instance.ReadListOfData("ModeOfTransportList"));
+                Assert.NotEmpty(LocalManager<ClientListModel>.Instance.ReadListOfData("LeadTypeList"));
+
+                var master = (MasterDetailPage)run.App.MainPage;
+                Assert.IsType<MasterPage>(master.Master);
+                Assert.IsType<Dashboard>(run.CurrentPage);
+            }
+        }
+    }
+}
