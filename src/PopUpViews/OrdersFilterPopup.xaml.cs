@@ -1,13 +1,17 @@
-// SKELETON: placeholder so that src compiles; replaced by the real file.
-using System.Collections.Generic;
-using Xamarin.Forms;
-using ZenreVo.Models;
+using Rg.Plugins.Popup.Pages;
 using ZenreVo.ViewModels;
+using Xamarin.Forms.Xaml;
 
 namespace ZenreVo.PopUpViews
 {
-    public partial class OrdersFilterPopup : Rg.Plugins.Popup.Pages.PopupPage
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class OrdersFilterPopup : PopupPage
     {
-        public OrdersFilterPopup() { }
+        public OrdersFilterPopup()
+        {
+            InitializeComponent();
+            // Submitting fetches the filtered orders and opens them on a new orders page.
+            BindingContext = new OrdersFilterPopupViewModel();
+        }
     }
 }

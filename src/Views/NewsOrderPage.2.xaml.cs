@@ -71,6 +71,21 @@ namespace ZenreVo.Views
         }
 
         /// <summary>
+        /// Loads the rows of the added items list: each call builds one row from the page's
+        /// selected-item template. parentValues holds the views the page built around the list.
+        /// </summary>
+        class AddedItemCellTemplate
+        {
+            public NewsOrderPage root;
+            public object[] parentValues;
+
+            public object LoadDataTemplate()
+            {
+                return root.CreateSelectedItemTemplate().CreateContent();
+            }
+        }
+
+        /// <summary>
         /// Tail truncation keeps long text on one line within the 44-unit row.
         /// </summary>
         private static Label CreateSelectedItemLabel(string path, Thickness margin, int column)

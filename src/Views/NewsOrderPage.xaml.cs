@@ -12,6 +12,12 @@ namespace ZenreVo.Views
     public partial class NewsOrderPage : ContentPage
     {
         NewOrderViewModel viewModel;
+        /// <summary>
+        /// The quantity box shown when no depot is picked, and the list of items added so far;
+        /// both are built in InitializeComponent.
+        /// </summary>
+        Entry additemsquantity;
+        ListView AddItemsSelectedList;
 
         public NewsOrderPage()
         {
