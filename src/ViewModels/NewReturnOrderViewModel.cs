@@ -699,11 +699,11 @@ namespace ZenreVo.ViewModels
                 if (UserData != null && UserData.Count > 0)
                 {
 
-                    if (Settings.Instance.IsInternetAvailable())
+                    if (!Settings.Instance.IsInternetAvailable())
                     {
-                        // Products are read from the local "VisitDetailListModel" collection, and
-                        // only while a connection is available. If that collection is empty, the
-                        // null result throws and the catch closes the popups.
+                        // Offline, products are read from the local "VisitDetailListModel"
+                        // collection; online they come with the chosen invoice. If that collection
+                        // is empty, the null result throws and the catch closes the popups.
                         var response = LocalManager<ProductsModel>.Instance.ReadListOfData("VisitDetailListModel").FirstOrDefault();
 
                         ListOfItemName = (response.ProductList != null) ? new ObservableCollection<ProductListModel>(response.ProductList) : new ObservableCollection<ProductListModel>();

@@ -3,6 +3,8 @@ using ZenreVo.Helper;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using ZenreVo.Models;
+using ZenreVo.ViewModels;
 
 namespace ZenreVo.Views
 {
@@ -27,6 +29,15 @@ namespace ZenreVo.Views
         {
             InitializeComponent();
             Title = Constants.AddExpenses;
+        }
+
+        /// <summary>
+        /// Opens the form for a visit's route, for an expense picked from the list, or, with
+        /// neither, for a new standalone expense; the list view model is refreshed after a submit.
+        /// </summary>
+        public ExpensesPage(MyVisitsListModel myVisitsListModel, ListOfExpensesPageViewModel listOfExpensesPageViewModel, ExpensesPageModel expensesPageModel) : this()
+        {
+            BindingContext = new ExpenseViewModel(myVisitsListModel, listOfExpensesPageViewModel, expensesPageModel);
         }
                         
         /// <summary>
@@ -79,7 +90,7 @@ namespace ZenreVo.Views
             }
             // This raises change notification on the page itself, with the view-model type name as
             // the property name, not on the view model.
-            OnPropertyChanged(nameof(MainExpensesViewModel));
+            OnPropertyChanged(nameof(ExpenseViewModel));
         }
 
         /// <summary>
@@ -288,7 +299,7 @@ namespace ZenreVo.Views
                     HeightRequest = 50,
                     Content = headerGrid
                 },
-                ItemTemplate = new DataTemplate(CreateModeOfTransportItem)
+                ItemTemplate = CreateModeOfTransportTemplate()
             };
             ModeOfTransportDetailsList.SetBinding(VisualElement.IsVisibleProperty, "IsAddedModeOfTransportListVisible");
             ModeOfTransportDetailsList.SetBinding(ListView.ItemsSourceProperty, "AddedModeofTransportList");

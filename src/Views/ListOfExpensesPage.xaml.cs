@@ -1,13 +1,17 @@
-// SKELETON: placeholder so that src compiles; replaced by the real file.
-using System.Collections.Generic;
-using Xamarin.Forms;
-using ZenreVo.Models;
 using ZenreVo.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace ZenreVo.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListOfExpensesPage : ContentPage
     {
-        public ListOfExpensesPage() { }
+        public ListOfExpensesPage()
+        {
+            InitializeComponent();
+            // The view model is kept for the page's life, so a submitted expense can refresh it.
+            BindingContext = new ListOfExpensesPageViewModel();
+        }
     }
 }

@@ -10,6 +10,21 @@ namespace ZenreVo.Views
     public partial class NewReturnOrderPage : ContentPage
     {
         /// <summary>
+        /// Loads the cells of the added-items list: InitializeComponent hands it the views the
+        /// list sits in and the page, and LoadDataTemplate builds one selected-line cell per row.
+        /// </summary>
+        private class AddedItemTemplate
+        {
+            public object[] parentValues;
+            public NewReturnOrderPage root;
+
+            public object LoadDataTemplate()
+            {
+                return root.CreateAddItemsSelectedCell();
+            }
+        }
+
+        /// <summary>
         /// Builds the template for one selected return line: product and quantity on the first row,
         /// reason on the second, and a cancel icon that removes the line.
         /// </summary>

@@ -1,13 +1,15 @@
-// SKELETON: placeholder so that src compiles; replaced by the real file.
-using System.Collections.Generic;
 using Xamarin.Forms;
-using ZenreVo.Models;
-using ZenreVo.ViewModels;
+using Xamarin.Forms.Xaml;
 
 namespace ZenreVo.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StocksTabbedPage : TabbedPage
     {
-        public StocksTabbedPage() { }
+        public StocksTabbedPage()
+        {
+            // The XAML adds the primary stock and depot stock tabs; each binds its own view model.
+            InitializeComponent();
+        }
     }
 }
