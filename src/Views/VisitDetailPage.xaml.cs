@@ -2,12 +2,19 @@ using Xamarin.Forms;
 using System.Collections.Generic;
 using ZenreVo.ViewModels;
 using ZenreVo.Helper;
+using ZenreVo.Models;
 
 namespace ZenreVo.Views
 {
 	public partial class VisitDetailPage : ContentPage
 	{
 		VisitDetailViewModel viewModel;
+		/// <summary>
+		/// Opens the visit for check-out, or read-only when callingFrom is MyVisitStatus.Completed.
+		/// </summary>
+		public VisitDetailPage(VisitScheduleListModel visit, long callingFrom) : this(new VisitDetailViewModel(visit, callingFrom))
+		{
+		}
 		public VisitDetailPage(VisitDetailViewModel viewModel)
 		{
 			InitializeComponent();
