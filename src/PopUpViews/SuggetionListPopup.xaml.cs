@@ -125,6 +125,14 @@ namespace ZenreVo.PopUpViews
                 Load(viewModel.ProductList, "Text", s => viewModel.ProductSelected = s);
         }
 
+        public SuggetionListPopup(DepotStockViewModel viewModel, bool isDepot, bool isProduct) : this()
+        {
+            if (isDepot)
+                Load(viewModel.DepotList, "Text", s => viewModel.DepotSelected = s);
+            else if (isProduct)
+                Load(viewModel.ProductList, "Text", s => viewModel.ProductSelected = s);
+        }
+
         public SuggetionListPopup(NewCollectionViewModel viewModel) : this()
         {
             Load(viewModel.ClientsList, "Text", s => viewModel.ClientDemoSelected = s);
