@@ -82,9 +82,9 @@ namespace ZenreVo
                 {
                     if (string.IsNullOrEmpty(userdata.Token))
                     {
-                        // An empty token means the user must sign in again. This login page is not
-                        // wrapped in a NavigationPage.
-                        MainPage = new LoginView();
+                        // An empty token means the user must sign in again. The login page is
+                        // wrapped in a NavigationPage so its new-user and forgot-password pushes work.
+                        MainPage = new NavigationPage(new LoginView());
                     }
                     else
                     {

@@ -1,13 +1,29 @@
-// SKELETON: placeholder so that src compiles; replaced by the real file.
-using System.Collections.Generic;
-using Xamarin.Forms;
-using ZenreVo.Models;
-using ZenreVo.ViewModels;
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms.Xaml;
 
 namespace ZenreVo.PopUpViews
 {
-    public partial class LoadingPopup : Rg.Plugins.Popup.Pages.PopupPage
+    /// <summary>
+    /// Busy indicator shown over the page while a call runs. The caller that pushed it pops it.
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class LoadingPopup : PopupPage
     {
-        public LoadingPopup() { }
+        public LoadingPopup()
+        {
+            InitializeComponent();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            // Back is swallowed, so the popup stays until the call it covers is done.
+            return true;
+        }
+
+        protected override bool OnBackgroundClicked()
+        {
+            // A tap around the indicator is handled here, so it does not close the popup.
+            return true;
+        }
     }
 }

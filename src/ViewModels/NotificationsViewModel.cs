@@ -67,7 +67,9 @@ namespace ZenreVo.ViewModels
             NotificationInfo _visitAlongWithIdAndMsgModel = new NotificationInfo();
             _visitAlongWithIdAndMsgModel = _visitAlongWithIdAndMsg;
 
-            await Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync(Application.Current.MainPage.Navigation, new AlongWithConfirmationPopup(_visitAlongWithIdAndMsgModel));
+            // Pushed through the popup stack itself: on a notification tap the page is built
+            // before App sets MainPage, so MainPage.Navigation would throw here.
+            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlongWithConfirmationPopup(_visitAlongWithIdAndMsgModel));
         }
 
 

@@ -1,13 +1,17 @@
-// SKELETON: placeholder so that src compiles; replaced by the real file.
-using System.Collections.Generic;
-using Xamarin.Forms;
-using ZenreVo.Models;
 using ZenreVo.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace ZenreVo.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ClientsPage : ContentPage
     {
-        public ClientsPage() { }
+        public ClientsPage()
+        {
+            InitializeComponent();
+            // The filter popup gets this view model and reloads the list through it.
+            BindingContext = new ClientsViewModel();
+        }
     }
 }

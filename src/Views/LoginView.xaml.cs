@@ -1,13 +1,18 @@
-// SKELETON: placeholder so that src compiles; replaced by the real file.
-using System.Collections.Generic;
-using Xamarin.Forms;
-using ZenreVo.Models;
 using ZenreVo.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace ZenreVo.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LoginView : ContentPage
     {
-        public LoginView() { }
+        public LoginView()
+        {
+            InitializeComponent();
+            // The new-user and forgot-password commands push onto the NavigationPage this page
+            // is shown in.
+            BindingContext = new LoginViewModel();
+        }
     }
 }

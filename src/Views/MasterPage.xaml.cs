@@ -1,13 +1,20 @@
-// SKELETON: placeholder so that src compiles; replaced by the real file.
-using System.Collections.Generic;
-using Xamarin.Forms;
-using ZenreVo.Models;
 using ZenreVo.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace ZenreVo.Views
 {
+    /// <summary>
+    /// The side menu of the MasterDetailPage: the user's header, which opens the profile, and the
+    /// menu the view model builds from the stored user's menu list.
+    /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MasterPage : ContentPage
     {
-        public MasterPage() { }
+        public MasterPage()
+        {
+            InitializeComponent();
+            BindingContext = new MasterViewModel();
+        }
     }
 }

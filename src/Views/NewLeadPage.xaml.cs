@@ -1,13 +1,31 @@
-// SKELETON: placeholder so that src compiles; replaced by the real file.
-using System.Collections.Generic;
-using Xamarin.Forms;
-using ZenreVo.Models;
 using ZenreVo.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace ZenreVo.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NewLeadPage : ContentPage
     {
-        public NewLeadPage(LeadViewModel leadViewModel) { }
+        /// <summary>
+        /// Takes the list view model so the form can reload the leads after adding one.
+        /// </summary>
+        public NewLeadPage(LeadViewModel leadViewModel)
+        {
+            InitializeComponent();
+            BindingContext = new NewLeadViewModel(leadViewModel);
+        }
+
+        /// <summary>
+        /// Restores the menu swipe gesture on leaving the page.
+        /// </summary>
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            if (Application.Current.MainPage is MasterDetailPage masterDetailPage)
+            {
+                masterDetailPage.IsGestureEnabled = true;
+            }
+        }
     }
 }
