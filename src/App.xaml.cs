@@ -41,6 +41,7 @@ namespace ZenreVo
                 Mapper.Initialize(cfg =>
                 {
                     cfg.CreateMap<MyVisitsListModel, LocalMyVisitsListModel>();
+                    cfg.CreateMap<LocalMyVisitsListModel, MyVisitsListModel>();
                     cfg.CreateMap<MyVisitsListModel, EditMyVisitSyncModel>();
                     cfg.CreateMap<VisitScheduleListModel, LocalVisitScheduleListModel>();
                     cfg.CreateMap<MyVisitsListModel, LocalRouteList>();

@@ -15,5 +15,6 @@ namespace ZenreVo.PopUpViews
         public SuggetionListPopup(PrimaryStockViewModel viewModel, bool a1, bool a2) { }
         public SuggetionListPopup(NewCollectionViewModel viewModel) { }
         public SuggetionListPopup(NewLeadViewModel viewModel, bool type = false, bool specialization = false) { }
+        public SuggetionListPopup(VisitScheduleViewModel viewModel) { }
     }
 }

@@ -1,16 +1,9 @@
 using ZenreVo.Helper;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using Xamarin.Forms.Xaml;
 
 namespace ZenreVo.Views {
-	[XamlCompilation (XamlCompilationOptions.Compile)]
 	public partial class ListOfVistsPage : ContentPage {
-		public ListOfVistsPage ()
-		{
-			InitializeComponent ();
-		}
-
 		/// <summary>
 		/// Builds one visit row in code. Rows bind against the visit item, so it must expose
 		/// ClientName, ClientAddress, SyncingColor, IsCancelable, the three label visibility flags
@@ -24,7 +17,7 @@ namespace ZenreVo.Views {
 			// Each cell gets its own name scope, so "mainFram" can be registered in every row
 			// without clashing with other rows or with the page's scope.
 			NameScope.SetNameScope (cell, nameScope);
-			nameScope.RegisterName ("mainFram", mainFram);
+			((INameScope)nameScope).RegisterName ("mainFram", mainFram);
 			if (mainFram.StyleId == null)
 				mainFram.StyleId = "mainFram";
 			mainFram.SetValue (MaterialFrame.ElevationProperty, 5f);
@@ -107,10 +100,10 @@ namespace ZenreVo.Views {
 			cancelStack.SetBinding (VisualElement.IsVisibleProperty, "IsCancelable");
 			var cancelTap = new TapGestureRecognizer ();
 			// The cancel command is on the list view's binding context rather than on the row
-			// item, so it is reached through "assignedListView". The row item itself is passed as
+			// item, so it is reached through assignedListView. The row item itself is passed as
 			// the parameter.
 			cancelTap.SetBinding (TapGestureRecognizer.CommandProperty,
-				new Binding ("BindingContext.CancelClientVisit", source: FindByName ("assignedListView")));
+				new Binding ("BindingContext.CancelClientVisit", source: assignedListView));
 			cancelTap.SetBinding (TapGestureRecognizer.CommandParameterProperty, ".");
 			cancelStack.GestureRecognizers.Add (cancelTap);
 

@@ -6,8 +6,8 @@ namespace ZenreVo.Views
     public partial class ListOfVistsPage : ContentPage
     {
         /// <summary>
-        /// Builds the per-row cell for the assigned visits list; the factory runs once per created
-        /// cell, so each row gets its own controls and gesture recognizers.
+        /// Builds the per-row cell for the visit lists; the factory runs once per created cell, so
+        /// each row gets its own controls and gesture recognizers.
         /// </summary>
         DataTemplate LoadDataTemplate()
         {
@@ -210,6 +210,36 @@ namespace ZenreVo.Views
                     View = mainFram
                 };
             });
+        }
+
+        /// <summary>
+        /// Row factory for the page's visit lists: each row is one cell of LoadDataTemplate, so
+        /// all four lists show the same card.
+        /// </summary>
+        class VisitTemplate
+        {
+            public ListOfVistsPage root;
+
+            public object LoadDataTemplate()
+            {
+                return root.LoadDataTemplate().CreateContent();
+            }
+        }
+
+        class AssignedVisitTemplate : VisitTemplate
+        {
+        }
+
+        class UnassignedVisitTemplate : VisitTemplate
+        {
+        }
+
+        class FollowupVisitTemplate : VisitTemplate
+        {
+        }
+
+        class CancelledVisitTemplate : VisitTemplate
+        {
         }
     }
 }

@@ -354,9 +354,9 @@ namespace ZenreVo.Views
                 StartTime = DateTime.Now;
             }
 
-            // Assumes the binding context is a ListOfVistsPageViewModel; any other context makes
+            // Assumes the binding context is a VisitScheduleViewModel; any other context makes
             // ViewModel null and the next line throws.
-            var ViewModel = this.BindingContext as ListOfVistsPageViewModel;
+            var ViewModel = this.BindingContext as VisitScheduleViewModel;
 
             if (ViewModel.IsPopupOpen == true)
             {
