@@ -133,6 +133,11 @@ namespace ZenreVo.PopUpViews
                 Load(viewModel.ProductList, "Text", s => viewModel.ProductSelected = s);
         }
 
+        public SuggetionListPopup(VisitScheduleViewModel viewModel) : this()
+        {
+            Load(viewModel.ClientsList, "Text", s => viewModel.ClientSelectedModel = s);
+        }
+
         public SuggetionListPopup(NewCollectionViewModel viewModel) : this()
         {
             Load(viewModel.ClientsList, "Text", s => viewModel.ClientDemoSelected = s);
