@@ -27,7 +27,7 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                LocalManager<UserModel>.Instance.SaveData(new UserModel { UserId = 1, Token = "t", MenuList = new System.Collections.Generic.List<Menu>() }, "userprofile");
+                LocalManager<UserModel>.Instance.SaveData(new UserModel { UserId = 1, Token = "t", MenuList = new System.Collections.Generic.List<ZenreVo.Models.Menu>() }, "userprofile");
                 run.Start();
                 var master = Assert.IsType<MasterDetailPage>(run.App.MainPage);
                 Assert.IsType<MasterPage>(master.Master);
