@@ -53,8 +53,13 @@ namespace ZenreVo.Tests
                 Assert.NotEmpty(LocalManager<ClientListModel>.Instance.ReadListOfData("LeadTypeList"));
 
                 var master = (MasterDetailPage)run.App.MainPage;
-                Assert.IsType<MasterPage>(master.Master);
-                Assert.IsType<Dashboard>(run.CurrentPage);
+                var menu = (MasterViewModel)master.Master.BindingContext;
+                Assert.Equal(user.MenuList.Count, ((StackLayout)menu.MasterMenuList.Content).Children.Count);
+                var dashboard = (DashboardViewModel)run.CurrentPage.BindingContext;
+                await AppRun.WaitFor(() => dashboard.PendingVisitCount != null);
+                Assert.Equal(5, dashboard.PendingVisitCount);
+                Assert.Equal(2, dashboard.PendingExpenseRequestCount);
+                Assert.Equal(2, dashboard.TaggedOrderCount);
             }
         }
     }
