@@ -39,6 +39,21 @@ namespace ZenreVo.Tests
             return App;
         }
 
+        /// <summary>
+        /// Starts the app and signs the seed user in through the login page, as a user types and
+        /// taps; returns when the menu and the dashboard show.
+        /// </summary>
+        public async Task<App> SignIn(string userName = "demo", string password = "demo123")
+        {
+            Start();
+            var login = (ViewModels.LoginViewModel)CurrentPage.BindingContext;
+            login.Username = userName;
+            login.Password = password;
+            login.LoginBtnClick.Execute(null);
+            await WaitFor(() => App.MainPage is MasterDetailPage);
+            return App;
+        }
+
         /// <summary>The page on top of the shown navigation stack.</summary>
         public Page CurrentPage
         {
