@@ -43,7 +43,7 @@ public static class Program
 /// <summary>The body of every answer, as the app's ApiResponseModel reads it (camelCase on the wire).</summary>
 public sealed record Reply(int StatusCode, string Message, object Data, string WarningMessage);
 
-public static class BackendServer
+public static partial class BackendServer
 {
     static readonly ConditionalWeakTable<WebApplication, Store> stores = new();
 
@@ -165,6 +165,19 @@ public static class BackendServer
         })));
 
         app.MapGet("/DashBoard/GetDashBoardDetailsByUserId", (HttpRequest req) => ForUser(store, req, user => Ok(Dashboard(store, user))));
+        // The calls of each part of the app, one file each beside this one.
+        MapMenu(app, store);
+        MapVisits(app, store);
+        MapCheckIn(app, store);
+        MapOrders(app, store);
+        MapReturns(app, store);
+        MapStock(app, store);
+        MapExpenses(app, store);
+        MapLeads(app, store);
+        MapCollections(app, store);
+        MapClients(app, store);
+        MapAccount(app, store);
+        MapSync(app, store);
     }
 
     // ---------------------------------------------------------------- shapes of data (the app's models, camelCase)
