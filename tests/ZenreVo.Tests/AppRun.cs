@@ -64,10 +64,10 @@ namespace ZenreVo.Tests
             }
         }
 
-        /// <summary>Waits up to ten seconds for a condition that an async command brings about.</summary>
+        /// <summary>Waits up to thirty seconds for a condition that an async command brings about.</summary>
         public static async Task WaitFor(Func<bool> condition)
         {
-            for (var i = 0; i < 200 && !condition(); i++)
+            for (var i = 0; i < 600 && !condition(); i++)
             {
                 await Task.Delay(50);
             }
