@@ -91,6 +91,7 @@ namespace ZenreVo.ViewModels
                         if (GetSpecializationList != null)
                         {
                             DoctorSpecializationList = GetSpecializationList;
+                            ListOfDoctorSpecialization = GetSpecializationList;
                         }
                     }
                 }
@@ -264,8 +265,6 @@ namespace ZenreVo.ViewModels
                             leadsModel.EmailId = EmailAddress;
                             leadsModel.UserId = userdata[0].UserId;
                             leadsModel.CreatedBy = userdata[0].UserId;
-                            leadsModel.Latitude = 122.98;
-                            leadsModel.Longitude = 122.98;
                             // Day, full month name and four-digit year. The month name follows the
                             // current culture.
                             leadsModel.PostedDate = DateTime.Now.Date.ToString("dd MMMM yyyy");
@@ -524,6 +523,7 @@ namespace ZenreVo.ViewModels
                 if (value != null)
                 {
                     leadsModel.LeadSubTypeId = value.Value;
+                    leadsModel.LeadSubType = value.Text;
                     SubTypeNameForNewLead = value.Text;
                 }
 

@@ -178,6 +178,7 @@ public static partial class BackendServer
         MapClients(app, store);
         MapAccount(app, store);
         MapSync(app, store);
+        MapMaps(app, store);
     }
 
     // ---------------------------------------------------------------- shapes of data (the app's models, camelCase)
