@@ -488,6 +488,10 @@ namespace ZenreVo.ViewModels
                                     }
                                     else
                                     {
+                                        if (Settings.Instance.IsPopupStackContains())
+                                        {
+                                            await Application.Current.MainPage.Navigation.PopPopupAsync();
+                                        }
                                         await Application.Current.MainPage.DisplayAlert("Error", "Error while adding new collection", "OK");
                                     }
                                 }
@@ -509,7 +513,10 @@ namespace ZenreVo.ViewModels
                                         await Application.Current.MainPage.Navigation.PopPopupAsync();
                                     }
 
-                                    collectionsListViewModel.GetCollectionList();
+                                    if (collectionsListViewModel != null)
+                                    {
+                                        collectionsListViewModel.GetCollectionList();
+                                    }
                                 }
                             }
 
