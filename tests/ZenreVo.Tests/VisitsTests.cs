@@ -1,0 +1,472 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Refractored.XamForms.PullToRefresh;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using ZenreVo.Manager;
+using ZenreVo.LocalModel;
+using ZenreVo.Models;
+using ZenreVo.PopUpViews;
+using ZenreVo.ViewModels;
+using ZenreVo.Views;
+using Store = Backend.Store;
+
+namespace ZenreVo.Tests
+{
+    public class VisitsTests
+    {
+        static readonly DateTime June2025 = new DateTime(2025, 6, 10);
+
+        [Fact]
+        public async Task Month_routes_show_dates_status_and_counts_and_reload_on_month_change_and_pull_to_refresh()
+        {
+            using (var run = new AppRun())
+            {
+                var today = AddTodayPlan(run, false, 101);
+                await run.SignIn();
+                var vm = await OpenMyVisits(run);
+                Assert.Equal(new[] { today }, vm.MyVisitsList.Select(r => r.Id));
+
+                vm.MonthAndYear = June2025;
+                await AppRun.WaitFor(() => vm.MyVisitsList.Count == 4);
+                Assert.Equal(new long[] { 11, 12, 13, 14 }, vm.MyVisitsList.Select(r => r.Id));
+                var west = vm.MyVisitsList[1];
+                Assert.Equal("Pune West", west.RouteName);
+                Assert.Equal("03 Jun 2025 - 04 Jun 2025", west.VisitDate);
+                Assert.Equal("Approved", west.StatusName);
+                Assert.Equal("Total Visits : 3", west.TotalVisitsString);
+                Assert.Equal("Pending", vm.MyVisitsList[2].StatusName);
+                Assert.Equal("Cancellation pending", vm.MyVisitsList[3].StatusName);
+
+                var store = global::Backend.BackendServer.Store;
+                lock (store.Sync) store.Find("routePlans", 13)["statusId"] = 1;
+                var list = vm.MyVisitsList;
+                ((PullToRefreshLayout)((ContentPage)run.CurrentPage).Content).Refresh();
+                await AppRun.WaitFor(() => vm.MyVisitsList != list && !vm.IsRefreshing);
+                Assert.Equal("Approved", vm.MyVisitsList.Single(r => r.Id == 13).StatusName);
+            }
+        }
+
+        [Fact]
+        public async Task Editing_a_route_saves_the_picked_route_and_offline_queues_the_change()
+        {
+            using (var run = new AppRun())
+            {
+                await run.SignIn();
+                var vm = await OpenMyVisits(run, June2025);
+                Platform.Phone.ActionSheetAnswers.Enqueue("Pune West");
+                vm.RouteEditCommand.Execute(vm.MyVisitsList.Single(r => r.Id == 13));
+                await AppRun.WaitFor(() => Platform.Phone.Alerts.Any(a => a.Message == "Route updated successfully"));
+                Assert.Equal(new[] { "Pune East", "Pune West" }, Platform.Phone.ActionSheets.Last().Buttons);
+                await AppRun.WaitFor(() => vm.MyVisitsList.Single(r => r.Id == 13).RouteName == "Pune West");
+                var store = global::Backend.BackendServer.Store;
+                lock (store.Sync)
+                {
+                    Assert.Equal(2, Store.Long(store.Find("routePlans", 13)["routeId"]));
+                    Assert.Equal(new long[] { 103, 105 }, store.Where("visits", "routePlanId", 13).Select(v => Store.Long(v["clientId"]).Value));
+                }
+
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                Platform.Phone.ActionSheetAnswers.Enqueue("Pune East");
+                vm.RouteEditCommand.Execute(vm.MyVisitsList.Single(r => r.Id == 12));
+                await AppRun.WaitFor(() => Platform.Phone.Alerts.Count(a => a.Message == "Route updated successfully") == 2);
+                var queued = LocalManager<LocalMyVisitsListModel>.Instance.ReadListOfData("EditMyVisitSync").Single();
+                Assert.Equal(12, queued.Id);
+                Assert.Equal(1, queued.RouteId);
+                await AppRun.WaitFor(() => vm.MyVisitsList.Single(r => r.Id == 12).RouteName == "Pune East");
+                lock (store.Sync) Assert.Equal(2, Store.Long(store.Find("routePlans", 12)["routeId"]));
+            }
+        }
+
+        [Fact]
+        public async Task Cancelling_a_route_needs_a_reason_shows_cancellation_pending_and_offline_queues_it()
+        {
+            using (var run = new AppRun())
+            {
+                await run.SignIn();
+                var vm = await OpenMyVisits(run, June2025);
+                vm.RouteCancelCommand.Execute(vm.MyVisitsList.Single(r => r.Id == 12));
+                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is VisitCancelationPopup);
+                Assert.Equal(4, vm.CancellationReasonsList.Count);
+
+                vm.SubmitCancellationReason.Execute(null);
+                await AppRun.WaitFor(() => !string.IsNullOrEmpty(vm.WarningMessage));
+                Assert.Equal("Please select a cancellation reason before cancelling the visit.", vm.WarningMessage);
+                Assert.IsType<VisitCancelationPopup>(PopupNavigation.Instance.PopupStack.Single());
+
+                vm.SelectedCancellationReason = vm.CancellationReasonsList[2];
+                vm.SubmitCancellationReason.Execute(null);
+                await AppRun.WaitFor(() => vm.MyVisitsList.Single(r => r.Id == 12).StatusName == "Cancellation pending");
+                Assert.Empty(PopupNavigation.Instance.PopupStack);
+                Assert.False(vm.MyVisitsList.Single(r => r.Id == 12).IsCancelable);
+                var store = global::Backend.BackendServer.Store;
+                lock (store.Sync)
+                {
+                    Assert.Equal(2, Store.Long(store.Find("routePlans", 12)["cancelledStatus"]));
+                    Assert.Equal(3, Store.Long(store.Find("routePlans", 12)["cancelReasonId"]));
+                }
+
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                vm.RouteCancelCommand.Execute(vm.MyVisitsList.Single(r => r.Id == 13));
+                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is VisitCancelationPopup);
+                Assert.Equal(4, vm.CancellationReasonsList.Count);
+                vm.SelectedCancellationReason = vm.CancellationReasonsList[0];
+                vm.SubmitCancellationReason.Execute(null);
+                await AppRun.WaitFor(() => vm.MyVisitsList.Single(r => r.Id == 13).StatusName == "Cancellation pending");
+                var queued = LocalManager<LocalMyVisitsListModel>.Instance.ReadListOfData("CancelMyVisitSync").Single();
+                Assert.Equal(13, queued.Id);
+                Assert.Equal(1, queued.CancelReasonId);
+            }
+        }
+
+        [Fact]
+        public async Task Tapping_a_route_shows_its_visits_by_list_its_expenses_tab_and_the_colour_legend()
+        {
+            using (var run = new AppRun())
+            {
+                await run.SignIn();
+                var (tabs, vm) = await OpenRoute(run, 12, June2025);
+                Assert.Equal("Pune West", tabs.Title);
+                Assert.IsType<ExpensesPage>(tabs.Children[1]);
+                Assert.Equal(new[] { "City Pet Hospital", "Deccan Agro Distributors" }, vm.AssignedVisits.Select(v => v.ClientName));
+                Assert.Empty(vm.UnAssignedVisits);
+                Assert.Equal(new long[] { 1007 }, vm.FollowUpVisits.Select(v => v.VisitId));
+                Assert.Equal(new long[] { 1008 }, vm.CancelledVisits.Select(v => v.VisitId));
+                Assert.True(vm.CancelledVisits[0].IsCancelledVisible);
+
+                vm.OnVisitScheduleInformation_Tapped.Execute(null);
+                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is VisitScheduleInformationPopup);
+            }
+        }
+
+        [Fact]
+        public async Task Starting_the_trip_records_the_route_check_in_and_enables_the_visits_and_offline_queues_it()
+        {
+            using (var run = new AppRun())
+            {
+                var online = AddTodayPlan(run, false, 101, 102);
+                var offline = AddTodayPlan(run, false, 104);
+                await run.SignIn();
+                var (tabs, vm) = await OpenRoute(run, online);
+                Assert.True(vm.IsStartTripEnable);
+                Assert.False(vm.IsListEnable);
+                vm.StartTripCommand.Execute(null);
+                await AppRun.WaitFor(() => vm.IsListEnable);
+                Assert.Equal("TRIP STARTED", vm.StartTripText);
+                Assert.True(vm.IsAddVisitEnable);
+                Assert.False(vm.IsStartTripEnable);
+                var store = global::Backend.BackendServer.Store;
+                lock (store.Sync)
+                {
+                    Assert.True(Store.Bool(store.Find("routePlans", online)["isRouteStarted"]));
+                    Assert.Equal(online, Store.Long(store.All("routeCheckIns").Single()["routePlanId"]));
+                }
+
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                (tabs, vm) = await OpenRoute(run, offline);
+                vm.StartTripCommand.Execute(null);
+                await AppRun.WaitFor(() => vm.IsListEnable);
+                var queued = LocalManager<ListCheckInModel>.Instance.ReadListOfData("StartTripSync").Single();
+                Assert.True(queued.IsStartRoute);
+                Assert.Equal(offline, queued.ListOfCheckInModel.Single().Id);
+                lock (store.Sync) Assert.Single(store.All("routeCheckIns"));
+            }
+        }
+
+        [Fact]
+        public async Task Adding_a_visit_for_a_route_client_or_a_technical_visit_shows_it_unassigned_and_offline_queues_it()
+        {
+            using (var run = new AppRun())
+            {
+                var plan = AddTodayPlan(run, true, 101);
+                await run.SignIn();
+                var (tabs, vm) = await OpenRoute(run, plan);
+                vm.OpenAddVisitPopupCommand.Execute(null);
+                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is AddVisitPopup);
+                Assert.Equal(new[] { "Sunrise Veterinary Clinic", "Green Pastures Dairy", "Shree Medical Stores" }, vm.ClientsList.Select(c => c.Text));
+                vm.ADDVisitCommand.Execute(null);
+                await AppRun.WaitFor(() => Platform.Phone.Alerts.Any(a => a.Message == "Please select client"));
+
+                vm.OpenClientListPopUpCommand.Execute(null);
+                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is SuggetionListPopup);
+                PopupNavigation.Instance.PopupStack.Last().FindByName<ListView>("SuggestionList").NotifyRowTapped(1);
+                await AppRun.WaitFor(() => vm.ClientSelectedModel != null);
+                Assert.Equal("Green Pastures Dairy", vm.ClientNameText);
+                vm.ADDVisitCommand.Execute(null);
+                await AppRun.WaitFor(() => vm.UnAssignedVisits.Count == 1 && PopupNavigation.Instance.PopupStack.Count == 0);
+                Assert.Equal(102, vm.UnAssignedVisits[0].ClientId);
+                Assert.True(vm.UnAssignedVisits[0].IsAddedVisit);
+
+                vm.OpenAddVisitPopupCommand.Execute(null);
+                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is AddVisitPopup);
+                vm.TechnicalClientSelectCommand.Execute(null);
+                vm.TechnicalClientName = "Patil goat farm";
+                vm.ADDVisitCommand.Execute(null);
+                await AppRun.WaitFor(() => vm.UnAssignedVisits.Count == 2 && PopupNavigation.Instance.PopupStack.Count == 0);
+                Assert.Equal("Patil goat farm", vm.UnAssignedVisits[1].ClientName);
+                Assert.True(vm.UnAssignedVisits[1].IsTechnicalVisit);
+                var store = global::Backend.BackendServer.Store;
+                lock (store.Sync) Assert.Equal(3, store.Where("visits", "routePlanId", plan).Count());
+
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                vm.OpenAddVisitPopupCommand.Execute(null);
+                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is AddVisitPopup);
+                vm.OpenClientListPopUpCommand.Execute(null);
+                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is SuggetionListPopup);
+                var clients = PopupNavigation.Instance.PopupStack.Last().FindByName<ListView>("SuggestionList");
+                clients.NotifyRowTapped(((IEnumerable<object>)clients.ItemsSource).Cast<ClientListModel>().ToList().FindIndex(c => c.Value == 104));
+                vm.ADDVisitCommand.Execute(null);
+                await AppRun.WaitFor(() => vm.UnAssignedVisits.Count == 1 && PopupNavigation.Instance.PopupStack.Count == 0);
+                var queued = LocalManager<AddVisitModel>.Instance.ReadListOfData("AddVisitSync").Single();
+                Assert.Equal(104, queued.ClientId);
+                Assert.Equal(plan, queued.RouteId);
+                Assert.Equal(queued.VisitId, vm.UnAssignedVisits[0].VisitId);
+                lock (store.Sync) Assert.Equal(3, store.Where("visits", "routePlanId", plan).Count());
+            }
+        }
+
+        [Fact]
+        public async Task Cancelling_a_visit_needs_a_reason_moves_it_to_the_cancelled_list_and_offline_queues_it()
+        {
+            using (var run = new AppRun())
+            {
+                var plan = AddTodayPlan(run, true, 101, 102);
+                await run.SignIn();
+                var (tabs, vm) = await OpenRoute(run, plan);
+                var visit = vm.AssignedVisits[0];
+                TapVisit(tabs, 0, 0, cancel: true);
+                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is VisitCancelationPopup);
+                vm.SubmitCancellationReason.Execute(null);
+                await AppRun.WaitFor(() => !string.IsNullOrEmpty(vm.WarningMessage));
+                Assert.IsType<VisitCancelationPopup>(PopupNavigation.Instance.PopupStack.Single());
+                vm.SelectedCancellationReason = vm.CancellationReasonsList[3];
+                vm.SubmitCancellationReason.Execute(null);
+                await AppRun.WaitFor(() => vm.CancelledVisits.Count == 1 && PopupNavigation.Instance.PopupStack.Count == 0);
+                Assert.Equal(visit.VisitId, vm.CancelledVisits[0].VisitId);
+                Assert.Single(vm.AssignedVisits);
+                var store = global::Backend.BackendServer.Store;
+                lock (store.Sync)
+                {
+                    var stored = store.Find("visits", visit.VisitId);
+                    Assert.Equal(6, Store.Long(stored["visitTypeId"]));
+                    Assert.Equal(4, Store.Long(stored["cancelReasonId"]));
+                }
+
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                visit = vm.AssignedVisits[0];
+                vm.CancelClientVisit.Execute(visit);
+                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is VisitCancelationPopup);
+                vm.SelectedCancellationReason = vm.CancellationReasonsList[0];
+                vm.SubmitCancellationReason.Execute(null);
+                await AppRun.WaitFor(() => vm.CancelledVisits.Any(v => v.VisitId == visit.VisitId) && PopupNavigation.Instance.PopupStack.Count == 0);
+                var queued = LocalManager<AddVisitModel>.Instance.ReadListOfData("CancelSingleVisitSync").Single();
+                Assert.Equal(visit.VisitId, queued.VisitId);
+                Assert.Equal(1, queued.CancelReasonId);
+                Assert.Equal(6, queued.VisiteTypeId);
+            }
+        }
+
+        [Fact]
+        public async Task Checking_out_for_the_day_is_recorded_and_goes_back_and_offline_is_queued()
+        {
+            using (var run = new AppRun())
+            {
+                var online = AddTodayPlan(run, true, 101);
+                var offline = AddTodayPlan(run, true, 102);
+                await run.SignIn();
+                var (tabs, vm) = await OpenRoute(run, online);
+                Assert.Equal("CHECK OUT FOR THE DAY", vm.ButtonText);
+                vm.CheckOutForTheDayOrTrip.Execute(null);
+                await AppRun.WaitFor(() => run.CurrentPage is MyVisitsView);
+                Assert.Contains(Platform.Phone.Alerts, a => a.Message == "Checked out successfully");
+                var store = global::Backend.BackendServer.Store;
+                lock (store.Sync) Assert.Equal(online, Store.Long(store.All("dayCheckOuts").Single()["routePlanId"]));
+
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                (tabs, vm) = await OpenRoute(run, offline);
+                vm.CheckOutForTheDayOrTrip.Execute(null);
+                await AppRun.WaitFor(() => run.CurrentPage is MyVisitsView);
+                Assert.Equal(offline, LocalManager<CheckOutDayModel>.Instance.ReadListOfData("CheckOutForTheDaySync").Single().MTPDetailId);
+                lock (store.Sync) Assert.Single(store.All("dayCheckOuts"));
+            }
+        }
+
+        [Fact]
+        public async Task Tapping_a_visit_not_checked_in_opens_the_check_in_popup_and_its_check_ins_open_the_check_in_page()
+        {
+            using (var run = new AppRun())
+            {
+                var plan = AddTodayPlan(run, true, 103);
+                await run.SignIn();
+                var (tabs, vm) = await OpenRoute(run, plan);
+                foreach (var late in new[] { false, true })
+                {
+                    TapVisit(tabs, 0, 0);
+                    await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is VisitCheckInPopup);
+                    var popup = (VisitScheduleViewModel)PopupNavigation.Instance.PopupStack.Last().BindingContext;
+                    Assert.Equal("City Pet Hospital", popup.ClientName);
+                    Assert.Equal("7 Baner Road, Baner, Pune", popup.ClientAddress);
+                    Assert.Equal(DateTime.Now.ToString("dd MMM yyyy"), popup.CheckInDate);
+                    (late ? popup.LateCheckInCommand : popup.OnTimeCheckInCommand).Execute(null);
+                    await AppRun.WaitFor(() => run.CurrentPage is CheckInPage);
+                    Assert.Empty(PopupNavigation.Instance.PopupStack);
+                    var checkIn = (CheckInPageViewModel)run.CurrentPage.BindingContext;
+                    Assert.Equal(late, checkIn.LateCheckIn);
+                    await run.CurrentPage.Navigation.PopAsync();
+                }
+            }
+        }
+
+        [Fact]
+        public async Task The_backend_refuses_what_the_rules_forbid_and_stores_a_visit_check_in()
+        {
+            using (var run = new AppRun())
+            {
+                var plan = AddTodayPlan(run, true, 101, 102);
+                await run.SignIn();
+                var token = LocalManager<UserModel>.Instance.ReadListOfData("userprofile").Single().Token;
+                var api = APIManager.Instance;
+
+                // A started route can't be changed or cancelled; a cancellation needs a reason.
+                Assert.Equal(409, (await api.UpdateMyVisitRoute(token, new MyVisitsListModel { Id = 11, RouteId = 2 })).StatusCode);
+                Assert.Equal(409, (await api.CancelMyVisit(token, new MyVisitsListModel { Id = 11, CancelReasonId = 1 })).StatusCode);
+                Assert.Equal(400, (await api.CancelMyVisit(token, new MyVisitsListModel { Id = 12 })).StatusCode);
+                // Another user's route is not found.
+                Assert.Equal(404, (await api.GetVisitsByRouteId(token, 21)).StatusCode);
+                // A trip starts once, on an approved route; the check-out needs a started trip.
+                Assert.Equal(409, (await api.VisitCheckIn(token, StartTrip(plan))).StatusCode);
+                Assert.Equal(409, (await api.VisitCheckIn(token, StartTrip(13))).StatusCode);
+                Assert.Equal(409, (await api.CheckOutForTheDay(token, new CheckOutDayModel { MTPDetailId = 12 })).StatusCode);
+                // An added visit needs a client or a technical visit's name.
+                Assert.Equal(400, (await api.AddOrUpdateMyVisit(token, new AddVisitModel { RouteId = plan, VisiteTypeId = 2 })).StatusCode);
+
+                var visitId = (await api.GetVisitsByRouteId(token, plan)).Data.AssignedVisits[0].VisitId;
+                var checkIn = new ListCheckInModel
+                {
+                    IsStartRoute = false,
+                    ListOfCheckInModel = new List<CheckInModel>
+                    {
+                        new CheckInModel
+                        {
+                            Id = visitId, Date = DateTime.Today.AddHours(10), Time = TimeSpan.FromHours(10), Lat = 18.5m, Lng = 73.8m,
+                            IsCheckInOnTime = false, IsSynchOnTime = true, ModifiedBy = 1,
+                            AlongWithUserList = new List<AlongWithUserList> { new AlongWithUserList { Value = 7, Text = "Ravi" } },
+                        },
+                    },
+                };
+                var answer = await api.VisitCheckIn(token, checkIn);
+                Assert.Equal(200, answer.StatusCode);
+                Assert.Equal(visitId, answer.Data.VisitId);
+                Assert.Equal(409, (await api.VisitCheckIn(token, checkIn)).StatusCode);
+                // A checked-in visit can't be cancelled.
+                Assert.Equal(409, (await api.AddOrUpdateMyVisit(token, new AddVisitModel { RouteId = plan, VisitId = visitId, VisiteTypeId = 6, CancelReasonId = 1 })).StatusCode);
+                var store = global::Backend.BackendServer.Store;
+                lock (store.Sync)
+                {
+                    var stored = store.All("visitCheckIns").Single();
+                    Assert.Equal(visitId, Store.Long(stored["visitId"]));
+                    Assert.Equal(18.5m, Store.Dec(stored["lat"]));
+                    Assert.Equal("Ravi", Store.Str(stored["alongWithUserList"][0]["text"]));
+                    var visit = store.Find("visits", visitId);
+                    Assert.Equal(7, Store.Long(visit["statusId"]));
+                    Assert.True(Store.Bool(visit["isLateEntry"]));
+                }
+            }
+        }
+
+        static ListCheckInModel StartTrip(long planId) => new ListCheckInModel
+        {
+            IsStartRoute = true,
+            IsStartTrip = true,
+            ListOfCheckInModel = new List<CheckInModel> { new CheckInModel { Id = planId, Date = DateTime.Now, Time = DateTime.Now.TimeOfDay } },
+        };
+
+        /// <summary>
+        /// Taps a row of one of the visit lists of the code-built ListOfVistsPage (0 assigned ... 3
+        /// cancelled): on the card, or on its Cancel.
+        /// </summary>
+        static void TapVisit(VisitScheduleTabbedPage tabs, int list, int row, bool cancel = false)
+        {
+            var lists = Descendants(tabs.Children[0]).OfType<ListView>().ToList();
+            var cell = (ViewCell)lists[list].TemplatedItems[row];
+            var tap = Descendants(cell.View).OfType<View>().SelectMany(v => v.GestureRecognizers.OfType<TapGestureRecognizer>())
+                .ElementAt(cancel ? 1 : 0);
+            tap.Command.Execute(tap.CommandParameter);
+        }
+
+        static IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
+
+        /// <summary>
+        /// Plans route 1 for the seed user from today to tomorrow, approved, with assigned visits to
+        /// the clients (the seed's plans lie in the past, and only a route in its dates can start).
+        /// </summary>
+        static long AddTodayPlan(AppRun run, bool started, params long[] clientIds)
+        {
+            var store = global::Backend.BackendServer.GetStore(run.Backend);
+            lock (store.Sync)
+            {
+                var plan = store.Add("routePlans", new JsonObject
+                {
+                    ["userId"] = 1,
+                    ["routeId"] = 1,
+                    ["fromDate"] = DateTime.Today.ToString("s"),
+                    ["toDate"] = DateTime.Today.AddDays(1).ToString("s"),
+                    ["statusId"] = 1,
+                    ["cancelledStatus"] = null,
+                    ["cancelReasonId"] = null,
+                    ["isRouteStarted"] = started,
+                    ["routeCheckInDateTime"] = started ? DateTime.Today.ToString("s") : null,
+                });
+                var id = Store.Long(plan["id"]).Value;
+                foreach (var clientId in clientIds)
+                    store.Add("visits", new JsonObject
+                    {
+                        ["routePlanId"] = id, ["clientId"] = clientId, ["visitTypeId"] = 1, ["statusId"] = 2,
+                        ["isTechnicalVisit"] = false, ["isAddedVisit"] = false,
+                    });
+                return id;
+            }
+        }
+
+        /// <summary>Opens My visits from the menu, as a user taps it, and returns its view model once loaded.</summary>
+        static async Task<MyVisitsViewModel> OpenMyVisits(AppRun run, DateTime? month = null)
+        {
+            var master = (MasterDetailPage)run.App.MainPage;
+            var menu = (MasterViewModel)master.Master.BindingContext;
+            var item = ((StackLayout)menu.MasterMenuList.Content).Children
+                .Select(v => v.BindingContext).OfType<MasterMenuItem>().Single(m => m.ID == 14);
+            item.NavigationCommand.Execute(null);
+            await AppRun.WaitFor(() => run.CurrentPage is MyVisitsView);
+            // The phone tells a page it shows; here nothing does.
+            ((IPageController)run.CurrentPage).SendAppearing();
+            var vm = (MyVisitsViewModel)run.CurrentPage.BindingContext;
+            await AppRun.WaitFor(() => vm.MyVisitsList != null && PopupNavigation.Instance.PopupStack.Count == 0);
+            if (month != null)
+            {
+                var list = vm.MyVisitsList;
+                vm.MonthAndYear = month.Value;
+                await AppRun.WaitFor(() => vm.MyVisitsList != list && PopupNavigation.Instance.PopupStack.Count == 0);
+            }
+            return vm;
+        }
+
+        /// <summary>Taps the route in My visits and returns its visit tabs and the visit list's view model once loaded.</summary>
+        static async Task<(VisitScheduleTabbedPage, VisitScheduleViewModel)> OpenRoute(AppRun run, long planId, DateTime? month = null)
+        {
+            var myVisits = await OpenMyVisits(run, month);
+            myVisits.MyVisitsList.Single(r => r.Id == planId).ItemSelectedCommand.Execute(null);
+            await AppRun.WaitFor(() => run.CurrentPage is VisitScheduleTabbedPage);
+            var tabs = (VisitScheduleTabbedPage)run.CurrentPage;
+            ((IPageController)tabs).SendAppearing();
+            var vm = (VisitScheduleViewModel)tabs.Children[0].BindingContext;
+            await AppRun.WaitFor(() => vm.AssignedVisits != null && PopupNavigation.Instance.PopupStack.Count == 0);
+            return (tabs, vm);
+        }
+    }
+}
