@@ -162,9 +162,9 @@ namespace ZenreVo.ViewModels
                                     count += 1;
                                 }
 
-                                // All rows go into a single group keyed 0.
-                                StockGroupingList = new List<Grouping<int, StockModel>>();
-                                StockGroupingList.Add(new Grouping<int, StockModel>(0, StockList));
+                                // All rows go into a single group keyed 0, filled before it is
+                                // set so the list sees the rows.
+                                StockGroupingList = new List<Grouping<int, StockModel>> { new Grouping<int, StockModel>(0, StockList) };
                             }
                         }
                     }

@@ -113,8 +113,7 @@ namespace ZenreVo.ViewModels
                 if (cachedModelData != null && cachedModelData.Count > 0)
                 {
                     if (Settings.Instance.IsInternetAvailable()) { 
-                        // The selected period is read after the first await, by which point the
-                        // setter has stored the new value.
+                        // The setter stores the selected period before starting this load.
                         var targetData = await APIManager.Instance.GetTargetList(cachedModelData[0].Token, cachedModelData[0].UserId,TargetTitleSelected.Value);
                         if (targetData.Data != null)
                         {
@@ -188,13 +187,14 @@ namespace ZenreVo.ViewModels
             get => this.targetTitleSelected;
             set
             {
-                // A new selection starts the target load before the field is stored. Re-assigning
-                // the same instance does not reload.
-                if (TargetTitleSelected!= value)
+                // A new selection is stored, then starts the target load. Re-assigning the same
+                // instance does not reload.
+                bool changed = TargetTitleSelected != value;
+                this.targetTitleSelected = value;
+                if (changed)
                 {
                     GetTragetList();
                 }
-                this.targetTitleSelected = value;
                 OnPropertyChanged("TargetTitleSelected");
 
             }
