@@ -19,8 +19,6 @@ public static partial class BackendServer
 
     static void MapCollections(WebApplication app, Store store)
     {
-        MapDirectClientsTemporary(app, store);
-
         app.MapPost("/Collection/GetCollectionsByUserId", async (HttpRequest req) =>
         {
             var body = await CollectionBody(req);
@@ -100,16 +98,6 @@ public static partial class BackendServer
                 return Ok(Clone(items[0]), "Collection added");
             });
         });
-    }
-
-    /// <summary>
-    /// The direct clients of the user's areas. Kept apart because the stock part of the app calls
-    /// the same route; the lead keeps one of the two.
-    /// </summary>
-    static void MapDirectClientsTemporary(WebApplication app, Store store)
-    {
-        app.MapGet("/Client/GetDirectClientByUserId", (HttpRequest req) => ForUser(store, req, user =>
-            Ok(List(ClientsOf(store, user).Where(c => Bool(c["isDirectClient"])), ClientView))));
     }
 
     /// <summary>CollectionModel: one row of the collections list.</summary>
