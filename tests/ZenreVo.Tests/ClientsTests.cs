@@ -82,10 +82,10 @@ namespace ZenreVo.Tests
                 var clients = await OpenClients(run);
                 var orders = await OpenClient(run, clients, 102);
                 Assert.IsType<ClientPendingPaymentsPage>(((TabbedPage)run.CurrentPage).Children[1]);
-                await AppRun.WaitFor(() => orders.ActiveOrdersList.Count == 1 && orders.PendingPaymentsList.Count == 2);
+                await AppRun.WaitFor(() => orders.ActiveOrdersList.Count == 1 && orders.PendingPaymentsList.Count == 4);
                 Assert.Equal(("ORD-2025-0501-1", "02 Jun 2025", "Pending"), (orders.ActiveOrdersList[0].SubOrderNumber, orders.ActiveOrdersList[0].OrderDate, orders.ActiveOrdersList[0].StatusName));
-                Assert.Equal(("Pune", "Animal Health, Nutrition", 6400m), (orders.HQ, orders.Division, orders.CurrentOutStanding));
-                Assert.Equal(new[] { "INV-2025-0201 4000", "INV-2025-0202 2400" }, orders.PendingPaymentsList.Select(p => $"{p.InvoiceNo} {p.OutstandingAmount:0}"));
+                Assert.Equal(("Pune", "Animal Health, Nutrition", 16900m), (orders.HQ, orders.Division, orders.CurrentOutStanding));
+                Assert.Equal(new[] { "INV-2025-0101 7000", "INV-2025-0201 4000", "INV-2025-0102 3500", "INV-2025-0202 2400" }, orders.PendingPaymentsList.Select(p => $"{p.InvoiceNo} {p.OutstandingAmount:0}"));
 
                 orders.OpenAddNewOrderPageCommand.Execute(null);
                 await AppRun.WaitFor(() => run.CurrentPage is NewsOrderPage);

@@ -61,7 +61,7 @@ namespace ZenreVo.Tests
 
                 await Fill(form, clientId: 102, invoiceId: 102, modeId: 2, transaction: "CHQ778899", amount: "1500");
                 Assert.True(form.IsCheque);
-                Assert.Equal(new[] { 101, 102 }, form.InvoiceNumberList.Select(i => i.Value));
+                Assert.Equal(new[] { 101, 102, 201, 202 }, form.InvoiceNumberList.Select(i => i.Value));
                 form.UpdateCommand.Execute(null);
 
                 await AppRun.WaitFor(() => run.CurrentPage is CollectionsListPage && list.CollectionsList.Count == 3);
