@@ -171,9 +171,9 @@ namespace ZenreVo.Models
                                             {
                                                 var logOut = await APIManager.Instance.LogoutApi(plist[0].Token, plist[0].UserId);
                                                 // The local profile is deleted only after the server
-                                                // answers with 200. Any other status keeps the user
-                                                // logged in.
-                                                if (logOut.StatusCode == 200)
+                                                // answers with 200. Any other status, or no answer,
+                                                // keeps the user logged in.
+                                                if (logOut != null && logOut.StatusCode == 200)
                                                 {
                                                     LocalManager<UserModel>.Instance.DeleteCollection("userprofile");
                                                     mdp.IsPresented = false;
@@ -397,7 +397,7 @@ namespace ZenreVo.Models
                 }
                 if (commonlistdata.Data.SpecializationList != null)
                 {
-                    LocalManager<ClientListModel>.Instance.ReadListOfData("SpecializationList");
+                    LocalManager<ClientListModel>.Instance.DeleteCollection("SpecializationList");
                     foreach (var leadtypelist in commonlistdata.Data.SpecializationList)
                     {
                         LocalManager<ClientListModel>.Instance.SaveData(leadtypelist, "SpecializationList");

@@ -179,10 +179,7 @@ namespace ZenreVo.ViewModels
 
                                         if (CommonListOffLineData.Data.SpecializationList != null)
                                         {
-                                            // Unlike the other lists, this collection is not
-                                            // deleted first, so its items are added on top of any
-                                            // already stored.
-                                            var localData = LocalManager<ClientListModel>.Instance.ReadListOfData("SpecializationList");                                            
+                                            LocalManager<ClientListModel>.Instance.DeleteCollection("SpecializationList");
                                             foreach (var item in CommonListOffLineData.Data.SpecializationList)
                                             {                                                
                                                 LocalManager<ClientListModel>.Instance.SaveData(item, "SpecializationList");

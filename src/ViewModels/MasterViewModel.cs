@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
 using ZenreVo.Helper;
@@ -38,9 +39,7 @@ namespace ZenreVo.ViewModels
                 // below, which leaves MasterMenuList null.
                 foreach (var data in user[0].MenuList)
                 {
-                    // An item with sub-menus always gets exactly two children, taken from indexes
-                    // 0 and 1. A single sub-menu throws out of range and stops the rest of the
-                    // menu from being built.
+                    // An item with sub-menus gets one child entry per sub-menu.
                     if (data.lstSubMenues != null && data.lstSubMenues.Count != 0)
                     {
                         SideMenuList.Add(new MasterMenuItem
@@ -48,22 +47,12 @@ namespace ZenreVo.ViewModels
                             Title =data.Name,
                             ID = data.Id,
                             IsExpandable = data.lstSubMenues != null && data.lstSubMenues.Count != 0 ? true : false,
-                            SubMenuItemList = new List<MasterMenuItem>()
+                            SubMenuItemList = data.lstSubMenues.Select(sub => new MasterMenuItem()
                             {
-                                new MasterMenuItem()
-                                {
-                                    // Any sub-menus after the second are not shown.
-                                    Title = data.lstSubMenues[0].SubMenuName,
-                                    ID = data.lstSubMenues[0].Id,
-                                    IsExpandable = false
-                                },
-                                new MasterMenuItem()
-                                {
-                                    Title= data.lstSubMenues[1].SubMenuName,
-                                    ID = data.lstSubMenues[1].Id,
-                                    IsExpandable = false
-                                }
-                            },
+                                Title = sub.SubMenuName,
+                                ID = sub.Id,
+                                IsExpandable = false
+                            }).ToList(),
                         });
                     }
                     else

@@ -85,7 +85,9 @@ public static partial class BackendServer
 
     public static IResult Ok(JsonNode data, string message = "Success") => Results.Json(new Reply(200, message, data, null));
 
-    public static IResult Fail(int statusCode, string message) => Results.Json(new Reply(statusCode, message, null, null));
+    /// <summary>A refusal leaves data out, so the app reads its default (a null data can't be read as a long).</summary>
+    public static IResult Fail(int statusCode, string message) => Results.Json(new Reply(statusCode, message, null, null),
+        new JsonSerializerOptions(JsonSerializerDefaults.Web) { DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull });
 
     /// <summary>Runs the handler for the token's user; refuses a missing or unknown token.</summary>
     static IResult Authed(Store store, HttpRequest req, Func<JsonObject, IResult> handler)
