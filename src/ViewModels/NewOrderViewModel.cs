@@ -296,6 +296,7 @@ namespace ZenreVo.ViewModels
                         // These lines reset the entry fields for the next item. The client and
                         // seller stay selected.
                         AddItemsItemSelected = new ProductListModel();
+                        ItemForNewOrderSelected = null;
                         // Setting null goes through the depot setter, which skips the stock fetch
                         // for null.
                         SelectedItemForDepo = null;
@@ -699,6 +700,7 @@ namespace ZenreVo.ViewModels
         {
             // This passes through the SellerNameSelected setter again with a new, empty model.
             this.SellerNameSelected = new SellerListModel();
+            this.SellerForNewOrderSelected = null;
             this.SellerNameForNewOrder = "Select seller";
             await Application.Current.MainPage.DisplayAlert("Alert", "Client and Seller cannot be the same", "ok");
         }
