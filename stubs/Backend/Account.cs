@@ -89,16 +89,4 @@ public static partial class BackendServer
     static JsonObject UserByName(Store store, string userName) => userName == null ? null : store.All("users")
         .FirstOrDefault(u => string.Equals(Str(u["userName"]), userName.Trim(), StringComparison.OrdinalIgnoreCase));
 
-    /// <summary>The request's JSON body, its names matched case-insensitively; null when it is not an object.</summary>
-    static async Task<JsonObject> ReadBody(HttpRequest req)
-    {
-        try
-        {
-            return JsonNode.Parse(await new StreamReader(req.Body).ReadToEndAsync(), new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject;
-        }
-        catch (System.Text.Json.JsonException)
-        {
-            return null;
-        }
-    }
 }

@@ -22,7 +22,7 @@ public static partial class BackendServer
         // and a part of the name.
         app.MapPost("/Client/GetAllClientsByUserId", async (HttpRequest req) =>
         {
-            var body = await ClientsBody(req);
+            var body = await ReadBody(req);
             return Authed(store, req, user =>
             {
                 if (body == null) return Fail(400, "A request body is required");
@@ -126,7 +126,6 @@ public static partial class BackendServer
             }));
         }));
 
-        MapClientOrderDetailsTemporary(app, store);
 
         // The user's orders of a client: dispatched and delivered ones, or the active ones (neither
         // delivered, cancelled nor rejected).
@@ -141,42 +140,5 @@ public static partial class BackendServer
 
         static string OrderStatusName(long? id) => id == Status.DispatchedAndDelivered ? "Dispatched and delivered" : Status.Name(id);
 
-        static long? QueryLong(HttpRequest req, string key) =>
-            long.TryParse(req.Query[key], NumberStyles.Integer, CultureInfo.InvariantCulture, out var v) ? v : null;
-
-        static async Task<JsonObject> ClientsBody(HttpRequest req)
-        {
-            try
-            {
-                var text = await new StreamReader(req.Body).ReadToEndAsync();
-                return JsonNode.Parse(text, new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject;
-            }
-            catch (JsonException) { return null; }
-        }
-    }
-
-    /// <summary>
-    /// TEMPORARY, for the clients tests only: the orders part owns GetOrderDetailsByOrderId (in
-    /// Orders.cs); keep one of the two when merging.
-    /// ClientOrderDetailsItemListModel: the lines of one of the user's orders.
-    /// </summary>
-    static void MapClientOrderDetailsTemporary(WebApplication app, Store store)
-    {
-        app.MapGet("/Order/GetOrderDetailsByOrderId", (HttpRequest req) => Authed(store, req, user =>
-        {
-            var order = long.TryParse(req.Query["orderId"], NumberStyles.Integer, CultureInfo.InvariantCulture, out var id)
-                ? store.Find("orders", id) : null;
-            if (order == null || Long(order["userId"]) != Long(user["userId"])) return Fail(404, "Order not found");
-            var seller = Str(store.Find("sellers", Long(order["sellerId"]) ?? 0)?["name"]);
-            return Ok(List((order["items"] as JsonArray)?.OfType<JsonObject>() ?? [], l => new JsonObject
-            {
-                ["productId"] = Clone(l["productId"]),
-                ["item"] = Clone(store.Find("products", Long(l["productId"]) ?? 0)?["name"]),
-                ["productName"] = Clone(store.Find("products", Long(l["productId"]) ?? 0)?["name"]),
-                ["sellerName"] = seller,
-                ["quantity"] = Dec(l["quantity"]),
-                ["approvedQuantity"] = Dec(l["approvedQuantity"]),
-            }));
-        }));
     }
 }

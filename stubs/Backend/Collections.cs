@@ -21,7 +21,7 @@ public static partial class BackendServer
     {
         app.MapPost("/Collection/GetCollectionsByUserId", async (HttpRequest req) =>
         {
-            var body = await CollectionBody(req);
+            var body = await ReadBody(req);
             return Authed(store, req, user =>
             {
                 var userId = Long(user["userId"]).Value;
@@ -53,7 +53,7 @@ public static partial class BackendServer
 
         app.MapPost("/Collection/AddCollection", async (HttpRequest req) =>
         {
-            var body = await CollectionBody(req);
+            var body = await ReadBody(req);
             return ForUser(store, req, user =>
             {
                 var items = (body?["collectionList"] as JsonArray)?.OfType<JsonObject>().ToList();
@@ -122,17 +122,4 @@ public static partial class BackendServer
         };
     }
 
-    /// <summary>The request's JSON body, its names matched case-insensitively; null when it is not JSON.</summary>
-    static async Task<JsonObject> CollectionBody(HttpRequest req)
-    {
-        try
-        {
-            var text = await new StreamReader(req.Body).ReadToEndAsync();
-            return JsonNode.Parse(text, new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject;
-        }
-        catch (JsonException)
-        {
-            return null;
-        }
-    }
 }

@@ -60,13 +60,7 @@ public static partial class BackendServer
 
         app.MapPost("/VisitExpenses/AddVisitExpenses", async (HttpRequest req) =>
         {
-            JsonObject body = null;
-            try
-            {
-                var text = await new StreamReader(req.Body).ReadToEndAsync();
-                body = JsonNode.Parse(text, new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject;
-            }
-            catch (JsonException) { }
+            var body = await ReadBody(req);
 
             return Authed(store, req, user =>
             {

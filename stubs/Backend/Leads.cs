@@ -26,7 +26,7 @@ public static partial class BackendServer
         // LeadRequestModel: userId (the token's own), optional statusId, leadTypeId and leadName, and the page.
         app.MapPost("/Lead/GetLeadListByUserId", async (HttpRequest req) =>
         {
-            var body = await LeadBody(req);
+            var body = await ReadBody(req);
             return Authed(store, req, user =>
             {
                 if (body == null) return Fail(400, "Request body is required");
@@ -47,7 +47,7 @@ public static partial class BackendServer
         // LeadListModel: lstLeadViewApiModel, the leads to add (the app sends one, or one per queued offline entry).
         app.MapPost("/Lead/AddLead", async (HttpRequest req) =>
         {
-            var body = await LeadBody(req);
+            var body = await ReadBody(req);
             return Authed(store, req, user =>
             {
                 var leads = (body?["lstLeadViewApiModel"] as JsonArray)?.OfType<JsonObject>().ToList();
@@ -87,17 +87,6 @@ public static partial class BackendServer
                 return Ok(List(added, l => LeadView(store, l)), "Lead added successfully");
             });
         });
-    }
-
-    /// <summary>The request body read as JSON with case-insensitive names; null when absent or malformed.</summary>
-    static async Task<JsonObject> LeadBody(HttpRequest req)
-    {
-        try
-        {
-            var text = await new StreamReader(req.Body).ReadToEndAsync();
-            return JsonNode.Parse(text, new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject;
-        }
-        catch (JsonException) { return null; }
     }
 
     static bool TenDigits(string s) => s != null && s.Length == 10 && s.All(char.IsAsciiDigit);

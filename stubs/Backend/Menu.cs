@@ -55,13 +55,7 @@ public static partial class BackendServer
         // VisitAlongWithConfirmationModel { id, isConfirm, lat, lng, modifiedBy }: the user's answer to an invite, given once.
         app.MapPost("/Visit/VisitAlongWithConfirmation", async (HttpRequest req) =>
         {
-            JsonObject body = null;
-            try
-            {
-                var text = await new StreamReader(req.Body).ReadToEndAsync();
-                body = JsonNode.Parse(text, new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject;
-            }
-            catch (JsonException) { }
+            var body = await ReadBody(req);
 
             return Authed(store, req, user =>
             {

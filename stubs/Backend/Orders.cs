@@ -86,19 +86,6 @@ public static partial class BackendServer
         }));
     }
 
-    static long? QueryLong(HttpRequest req, string key) =>
-        long.TryParse(req.Query[key], NumberStyles.Integer, CultureInfo.InvariantCulture, out var v) ? v : null;
-
-    static async Task<JsonObject> ReadBody(HttpRequest req)
-    {
-        try
-        {
-            var text = await new StreamReader(req.Body).ReadToEndAsync();
-            return JsonNode.Parse(text, new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject;
-        }
-        catch (JsonException) { return null; }
-    }
-
     static string OrderStatusName(long? statusId) =>
         statusId == Status.DispatchedAndDelivered ? "Dispatched and delivered" : Status.Name(statusId);
 

@@ -89,6 +89,23 @@ public static partial class BackendServer
     public static IResult Fail(int statusCode, string message) => Results.Json(new Reply(statusCode, message, null, null),
         new JsonSerializerOptions(JsonSerializerDefaults.Web) { DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull });
 
+    /// <summary>The request's JSON body, its names matched case-insensitively; null when it is not a JSON object.</summary>
+    static async Task<JsonObject> ReadBody(HttpRequest req)
+    {
+        try
+        {
+            return JsonNode.Parse(await new StreamReader(req.Body).ReadToEndAsync(), new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject;
+        }
+        catch (JsonException)
+        {
+            return null;
+        }
+    }
+
+    /// <summary>A whole number from the query string, or null when it is missing or not a number.</summary>
+    static long? QueryLong(HttpRequest req, string key) =>
+        long.TryParse(req.Query[key], NumberStyles.Integer, CultureInfo.InvariantCulture, out var v) ? v : null;
+
     /// <summary>Runs the handler for the token's user; refuses a missing or unknown token.</summary>
     static IResult Authed(Store store, HttpRequest req, Func<JsonObject, IResult> handler)
     {
@@ -119,13 +136,7 @@ public static partial class BackendServer
     {
         app.MapPost("/Userapi/login", async (HttpRequest req) =>
         {
-            JsonObject body = null;
-            try
-            {
-                var text = await new StreamReader(req.Body).ReadToEndAsync();
-                body = JsonNode.Parse(text, new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject;
-            }
-            catch (JsonException) { }
+            var body = await ReadBody(req);
 
             lock (store.Sync)
             {

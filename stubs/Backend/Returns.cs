@@ -19,7 +19,7 @@ public static partial class BackendServer
     {
         app.MapGet("/ReturnOrder/GetReturnOrdersByStatusIdAndUserId", (HttpRequest req) => ForUser(store, req, user =>
         {
-            var statusId = ReturnQueryId(req, "statusId");
+            var statusId = QueryLong(req, "statusId");
             return Ok(List(store.Where("returns", "userId", Long(user["userId"]).Value)
                     .Where(r => statusId == null || Long(r["statusId"]) == statusId)
                     .OrderByDescending(r => Date(r["returnOrderDate"])).ThenByDescending(r => Long(r["id"])),
@@ -28,7 +28,7 @@ public static partial class BackendServer
 
         app.MapGet("/ReturnOrder/GetReturnOrderDetailsByReturnOrderId", (HttpRequest req) => Authed(store, req, user =>
         {
-            var ret = store.Find("returns", ReturnQueryId(req, "returnOrderId") ?? 0);
+            var ret = store.Find("returns", QueryLong(req, "returnOrderId") ?? 0);
             if (ret == null) return Fail(404, "Return order not found");
             return Ok(List(ReturnItems(ret), i => new JsonObject
             {
@@ -44,7 +44,7 @@ public static partial class BackendServer
 
         app.MapGet("/Invoice/GetInvoiceListByClientIdAndSellerId", (HttpRequest req) => Authed(store, req, user =>
         {
-            long? clientId = ReturnQueryId(req, "clientId"), sellerId = ReturnQueryId(req, "sellerId");
+            long? clientId = QueryLong(req, "clientId"), sellerId = QueryLong(req, "sellerId");
             if (clientId == null || sellerId == null) return Fail(400, "clientId and sellerId are required");
             return Ok(List(store.All("invoices").Where(i => Long(i["clientId"]) == clientId && Long(i["sellerId"]) == sellerId)
                     .OrderByDescending(i => Date(i["invoiceDate"])),
@@ -53,7 +53,7 @@ public static partial class BackendServer
 
         app.MapGet("/Product/GetProductListByInvoiceId", (HttpRequest req) => Authed(store, req, user =>
         {
-            var invoice = store.Find("invoices", ReturnQueryId(req, "invoiceId") ?? 0);
+            var invoice = store.Find("invoices", QueryLong(req, "invoiceId") ?? 0);
             if (invoice == null) return Fail(404, "Invoice not found");
             return Ok(List(ReturnInvoiceLines(invoice).Select(i => Long(i["productId"]) ?? 0).Distinct()
                     .Select(id => store.Find("products", id)).Where(p => p != null),
@@ -62,9 +62,9 @@ public static partial class BackendServer
 
         app.MapGet("/Product/GetProductBatchesByProductIdAndInvoiceId", (HttpRequest req) => Authed(store, req, user =>
         {
-            var invoice = store.Find("invoices", ReturnQueryId(req, "invoiceId") ?? 0);
+            var invoice = store.Find("invoices", QueryLong(req, "invoiceId") ?? 0);
             if (invoice == null) return Fail(404, "Invoice not found");
-            var productId = ReturnQueryId(req, "productId");
+            var productId = QueryLong(req, "productId");
             return Ok(List(ReturnInvoiceLines(invoice).Where(i => Long(i["productId"]) == productId), i =>
             {
                 decimal dispatched = Dec(i["dispatchedQuantity"]) ?? 0, returned = ReturnedOfLine(store, invoice, i);
@@ -83,27 +83,10 @@ public static partial class BackendServer
 
         app.MapPost("/ReturnOrder/AddReturnOrder", async (HttpRequest req) =>
         {
-            JsonObject body = null;
-            try
-            {
-                var text = await new StreamReader(req.Body).ReadToEndAsync();
-                body = JsonNode.Parse(text, new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject;
-            }
-            catch (JsonException) { }
+            var body = await ReadBody(req);
             return Authed(store, req, user => AddReturn(store, user, body));
         });
-
-        // The client and seller lists the new return starts from are the orders part's calls
-        // (Orders.cs); these answer them only while that file maps none of its own (order 1 yields
-        // to a route mapped with the default order 0).
-        app.MapGet("/Client/GetClientByUserId", (HttpRequest req) => ForUser(store, req, user => Ok(List(ClientsOf(store, user), ClientView))))
-            .WithOrder(1);
-        app.MapGet("/Client/GetSellerList", (HttpRequest req) => ForUser(store, req, user => Ok(List(SellersOf(store, user), SellerView))))
-            .WithOrder(1);
     }
-
-    static long? ReturnQueryId(HttpRequest req, string key) =>
-        long.TryParse(req.Query[key], NumberStyles.Integer, CultureInfo.InvariantCulture, out var id) ? id : null;
 
     static IEnumerable<JsonObject> ReturnInvoiceLines(JsonObject invoice) => (invoice["items"] as JsonArray)?.OfType<JsonObject>() ?? [];
 

@@ -37,7 +37,7 @@ public static partial class BackendServer
 
         app.MapPost("/Visit/UpdateMyVisitRoute", async (HttpRequest req) =>
         {
-            var body = await VisitBody(req);
+            var body = await ReadBody(req);
             return Authed(store, req, user =>
             {
                 var plan = OwnPlan(store, user, Long(body?["id"]));
@@ -62,7 +62,7 @@ public static partial class BackendServer
 
         app.MapPost("/Visit/CancelMyVisit", async (HttpRequest req) =>
         {
-            var body = await VisitBody(req);
+            var body = await ReadBody(req);
             return Authed(store, req, user =>
             {
                 var plan = OwnPlan(store, user, Long(body?["id"]));
@@ -94,7 +94,7 @@ public static partial class BackendServer
 
         app.MapPost("/Visit/AddOrUpdateVisit", async (HttpRequest req) =>
         {
-            var body = await VisitBody(req);
+            var body = await ReadBody(req);
             return Authed(store, req, user =>
             {
                 var plan = OwnPlan(store, user, Long(body?["routeId"]));
@@ -149,7 +149,7 @@ public static partial class BackendServer
 
         app.MapPost("/Visit/VisitCheckIn", async (HttpRequest req) =>
         {
-            var body = await VisitBody(req);
+            var body = await ReadBody(req);
             return Authed(store, req, user =>
             {
                 var checkIns = (body?["listOfCheckInModel"] as JsonArray)?.OfType<JsonObject>().ToList();
@@ -232,7 +232,7 @@ public static partial class BackendServer
 
         app.MapPost("/Visit/CheckOutForTheDay", async (HttpRequest req) =>
         {
-            var body = await VisitBody(req);
+            var body = await ReadBody(req);
             return Authed(store, req, user =>
             {
                 var plan = OwnPlan(store, user, Long(body?["mtpDetailId"]));
@@ -256,23 +256,6 @@ public static partial class BackendServer
 
     /// <summary>A refusal whose data is the long the app reads from this call (null would not read as one).</summary>
     static IResult CheckOutRefused(int statusCode, string message) => Results.Json(new Reply(statusCode, message, 0, null));
-
-    /// <summary>The JSON body of a call, or null when it is not a JSON object.</summary>
-    static async Task<JsonObject> VisitBody(HttpRequest req)
-    {
-        try
-        {
-            var text = await new StreamReader(req.Body).ReadToEndAsync();
-            return JsonNode.Parse(text, new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject;
-        }
-        catch (JsonException)
-        {
-            return null;
-        }
-    }
-
-    static long? QueryLong(HttpRequest req, string key) =>
-        long.TryParse(req.Query[key], NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : null;
 
     /// <summary>The user's own planned route of that id, or null.</summary>
     static JsonObject OwnPlan(Store store, JsonObject user, long? planId) =>
