@@ -63,20 +63,81 @@ namespace Platform
         }
 
         // Call once after creating the App: from then on every page and view it shows counts as drawn
-        // (IsPlatformEnabled), which navigation, alerts and layout wait for on a real phone.
+        // (IsPlatformEnabled), which navigation, alerts and layout wait for on a real phone, and
+        // pages are told when they appear and disappear, as the phone tells them.
         public static void Attach(Application app)
         {
-            app.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) Enable(app.MainPage); };
+            var shown = app.MainPage;
+            app.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName != nameof(Application.MainPage)) return;
+                Enable(app.MainPage);
+                Hide(shown);
+                Show(shown = app.MainPage);
+            };
             app.ModalPushing += (s, e) => Enable(e.Modal);
+            app.ModalPushed += (s, e) => Show(e.Modal);
+            app.ModalPopped += (s, e) => Hide(e.Modal);
             app.DescendantAdded += (s, e) => Enable(e.Element);
             Enable(app.MainPage);
+            Show(app.MainPage);
         }
+
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Page, object> watched = new System.Runtime.CompilerServices.ConditionalWeakTable<Page, object>();
 
         static void Enable(Element element)
         {
             if (element == null) return;
             if (element is VisualElement ve) ve.IsPlatformEnabled = true;
+            if (element is Page page && !watched.TryGetValue(page, out _))
+            {
+                watched.Add(page, null);
+                Watch(page);
+            }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList()) Enable(child);
+        }
+
+        // The page that shows inside a container page: a menu page's detail, a navigation stack's top, a tab.
+        static void Show(Page page)
+        {
+            page?.SendAppearing();
+            if (page is MasterDetailPage master) Show(master.Detail);
+        }
+
+        static void Hide(Page page)
+        {
+            page?.SendDisappearing();
+            if (page is MasterDetailPage master) Hide(master.Detail);
+        }
+
+        static void Watch(Page page)
+        {
+            switch (page)
+            {
+                case NavigationPage navigation:
+                    navigation.Pushed += (s, e) =>
+                    {
+                        var stack = navigation.Navigation.NavigationStack;
+                        if (stack.Count > 1) Hide(stack[stack.Count - 2]);
+                        Show(e.Page);
+                    };
+                    navigation.Popped += (s, e) => { Hide(e.Page); Show(navigation.CurrentPage); };
+                    navigation.PoppedToRoot += (s, e) => Show(navigation.CurrentPage);
+                    break;
+                case TabbedPage tabs:
+                    Page current = tabs.CurrentPage;
+                    tabs.CurrentPageChanged += (s, e) => { Hide(current); Show(current = tabs.CurrentPage); };
+                    break;
+                case MasterDetailPage master:
+                    Page detail = master.Detail;
+                    master.PropertyChanged += (s, e) =>
+                    {
+                        if (e.PropertyName != nameof(MasterDetailPage.Detail) || master.Detail == detail) return;
+                        Hide(detail);
+                        Show(detail = master.Detail);
+                    };
+                    break;
+            }
         }
 
         class Resources : ISystemResourcesProvider

@@ -49,18 +49,10 @@ namespace ZenreVo.Tests
             return order;
         }
 
-        /// <summary>
-        /// What the phone does when a page comes on screen, which the stand-in leaves out: the
-        /// shown page (and a tabbed page's current tab) appears.
-        /// </summary>
-        static void Appear(AppRun run) => run.CurrentPage.SendAppearing();
-
         /// <summary>Taps a tab: the tab shown before disappears and the tapped one appears.</summary>
         static Page ShowTab(TabbedPage tabs, int index)
         {
-            tabs.CurrentPage.SendDisappearing();
             tabs.CurrentPage = tabs.Children[index];
-            tabs.CurrentPage.SendAppearing();
             return tabs.CurrentPage;
         }
 
@@ -97,7 +89,6 @@ namespace ZenreVo.Tests
 
                 order.NewOrderSubmitCommand.Execute(null);
                 await AppRun.WaitFor(() => run.CurrentPage is AllOrdersPage);
-                Appear(run);
                 var list = await ShownOrders(run);
                 Assert.Contains(("Alert", "Order added successfully"), Platform.Phone.Alerts);
 
@@ -199,7 +190,6 @@ namespace ZenreVo.Tests
                 var before = run.Backend.GetStore().All("orders").Count();
                 order.NewOrderSubmitCommand.Execute(null);
                 await AppRun.WaitFor(() => run.CurrentPage is AllOrdersPage);
-                Appear(run);
                 var list = await ShownOrders(run);
                 var shown = Assert.Single(list.OrdersList);
                 Assert.Equal(("Shree Medical Stores", "Metro Pharma Distributors", "Pending"), (shown.ClientName, shown.SellerName, shown.StatusName));
@@ -226,7 +216,6 @@ namespace ZenreVo.Tests
                 ((DashboardViewModel)run.CurrentPage.BindingContext).PendingOrdersCommand.Execute(null);
                 var tabs = Assert.IsType<OrderPage>(run.CurrentPage);
                 Assert.Same(tabs.Children[1], tabs.CurrentPage);
-                Appear(run);
 
                 string Numbers(AllOrdersViewModel l) => string.Join(",", l.OrdersList.Select(o => o.OrderNumber));
                 Assert.Equal("ORD-2025-0502,ORD-2025-0501", Numbers(await ShownOrders(run, tabs.Children[1])));
@@ -254,7 +243,6 @@ namespace ZenreVo.Tests
             {
                 await run.SignIn();
                 OpenMenu(run, 42);
-                Appear(run);
                 var all = await ShownOrders(run, ((OrderPage)run.CurrentPage).Children[0]);
 
                 all.OrderSelected = all.OrdersList.Single(o => o.OrderNumber == "ORD-2025-0501");
@@ -273,7 +261,6 @@ namespace ZenreVo.Tests
                 await run.SignIn();
                 OpenMenu(run, 42);
                 var tabs = Assert.IsType<OrderPage>(run.CurrentPage);
-                Appear(run);
                 await ShownOrders(run, tabs.Children[0]);
 
                 async Task<IEnumerable<string>> Filter(Action<OrdersFilterPopupViewModel> set)
@@ -285,6 +272,7 @@ namespace ZenreVo.Tests
                     await AppRun.WaitFor(() => run.CurrentPage is AllOrdersPage);
                     var numbers = (await ShownOrders(run)).OrdersList.Select(o => o.OrderNumber).ToList();
                     await run.CurrentPage.Navigation.PopAsync();
+                    await ShownOrders(run, tabs.Children[0]);
                     return numbers;
                 }
 

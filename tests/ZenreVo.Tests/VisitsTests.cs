@@ -443,8 +443,6 @@ namespace ZenreVo.Tests
                 .Select(v => v.BindingContext).OfType<MasterMenuItem>().Single(m => m.ID == 14);
             item.NavigationCommand.Execute(null);
             await AppRun.WaitFor(() => run.CurrentPage is MyVisitsView);
-            // The phone tells a page it shows; here nothing does.
-            ((IPageController)run.CurrentPage).SendAppearing();
             var vm = (MyVisitsViewModel)run.CurrentPage.BindingContext;
             await AppRun.WaitFor(() => vm.MyVisitsList != null && PopupNavigation.Instance.PopupStack.Count == 0);
             if (month != null)
@@ -463,7 +461,6 @@ namespace ZenreVo.Tests
             myVisits.MyVisitsList.Single(r => r.Id == planId).ItemSelectedCommand.Execute(null);
             await AppRun.WaitFor(() => run.CurrentPage is VisitScheduleTabbedPage);
             var tabs = (VisitScheduleTabbedPage)run.CurrentPage;
-            ((IPageController)tabs).SendAppearing();
             var vm = (VisitScheduleViewModel)tabs.Children[0].BindingContext;
             await AppRun.WaitFor(() => vm.AssignedVisits != null && PopupNavigation.Instance.PopupStack.Count == 0);
             return (tabs, vm);
