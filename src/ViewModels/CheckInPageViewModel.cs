@@ -79,8 +79,10 @@ namespace ZenreVo.ViewModels
         /// </summary>
         public CheckInPageViewModel(bool isontimecheckin, VisitScheduleListModel visitScheduleListModel)
         {
-            Device.BeginInvokeOnMainThread(async () => { GetLocation(); });
+            // The check-in is made before the location lookup starts, as that lookup stores the
+            // position into it.
             checkInData = new CheckInModel();
+            Device.BeginInvokeOnMainThread(async () => { GetLocation(); });
             _visitScheduleListModel = visitScheduleListModel;
 
             if (isontimecheckin)
@@ -205,7 +207,7 @@ namespace ZenreVo.ViewModels
                 }
                 else
                 {
-                    Date = DateTime.Now;
+                    Date = DateTime.Now.Date;
                     Time = DateTime.Now.TimeOfDay;
                     AlongWithUserList =
                         LocalManager<AlongWithUserList>.Instance.ReadListOfData("AlongWithUserList");

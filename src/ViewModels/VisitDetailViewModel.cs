@@ -881,9 +881,9 @@ namespace ZenreVo.ViewModels
         public ICommand AddStockDetailsAddCommand => new Command(
             async (s) =>
             {
-                // A product must be picked. The stock text goes through Convert.ToDecimal, which
-                // turns null into 0 but throws on empty or non-numeric text.
-                if (string.IsNullOrEmpty(StockNameForAddStockDetails) || SelectedProduct == null)
+                // A product and its stock must be given. The stock text goes through
+                // Convert.ToDecimal, which throws on non-numeric text.
+                if (string.IsNullOrEmpty(AddStock) || SelectedProduct == null)
                 {
                     await Application.Current.MainPage.DisplayAlert("Alert", "All fields are mandatory", "Ok");
                     return;
@@ -1251,7 +1251,8 @@ namespace ZenreVo.ViewModels
                          {
                              if (orderItemListForFilter.Details.Count() > 1)
                              {
-                                 orderItemListForFilter.Details = orderItemListForFilter.Details.Where(y => y.ProductId != item.ProductId).ToList();
+                                 // Removed in place, so no other holder of the list keeps the line.
+                                 orderItemListForFilter.Details.RemoveAll(y => y.ProductId == item.ProductId);
                              }
                              else
                              {
@@ -1305,23 +1306,20 @@ namespace ZenreVo.ViewModels
                                 DepotId = SelectedItemForDepo == null ? null : SelectedItemForDepo.DepotId,
                                 DivisionId = SelectedItemForDepo == null ? null : SelectedItemForDepo.DivisionId
                             });
-                            // Appends to the productOrderList that was most recently created or
-                            // cleared, then assigns that list as this seller's Details.
-                            productOrderList.Add(
-                            new ProductOrder
-                            {
-                                ProductId = SelectedItemForAddItem.Value,
-                                Quantity = long.Parse(QuantityForAddItem),
-                                DepotId = SelectedItemForDepo == null ? null : SelectedItemForDepo.DepotId,
-                                DivisionId = SelectedItemForDepo == null ? null : SelectedItemForDepo.DivisionId
-                            });
-
+                            // Appends to this seller's own Details.
                             var seller = OrderItemsList
                                         .Where(e => e.SellerId == checkiflistcontainsSeller.SellerId)
                                         .FirstOrDefault();
                             if (seller != null)
                             {
-                                seller.Details = productOrderList;
+                                seller.Details.Add(
+                                new ProductOrder
+                                {
+                                    ProductId = SelectedItemForAddItem.Value,
+                                    Quantity = long.Parse(QuantityForAddItem),
+                                    DepotId = SelectedItemForDepo == null ? null : SelectedItemForDepo.DepotId,
+                                    DivisionId = SelectedItemForDepo == null ? null : SelectedItemForDepo.DivisionId
+                                });
                             }
                         }
                         else
@@ -1343,9 +1341,8 @@ namespace ZenreVo.ViewModels
                             DepotId = SelectedItemForDepo == null ? null : SelectedItemForDepo.DepotId,
                             DivisionId = SelectedItemForDepo == null ? null : SelectedItemForDepo.DivisionId
                         });
-                        // Each new seller gets a fresh list, and that request's Details holds this
-                        // same reference. Later Add calls on productOrderList therefore also
-                        // change the request that last received it.
+                        // Each new seller gets a fresh list as its request's Details; its later
+                        // lines are added to that list.
                         productOrderList = new List<ProductOrder>();
                         productOrderList.Add(
                             new ProductOrder
@@ -2419,7 +2416,7 @@ namespace ZenreVo.ViewModels
                         }
                         else
                         {
-                            checkouttime = _visitScheduleListModel.CheckInData.Date.Add(EndTime);
+                            checkouttime = _visitScheduleListModel.CheckInData.Date.Date.Add(EndTime);
                         }
                         detailsViewModel.Date = checkouttime;
                     }
@@ -2447,10 +2444,11 @@ namespace ZenreVo.ViewModels
                     }
 
                     // Orders are sent as OrderItemsList, which holds one request per seller with
-                    // its product details. AddedItemsList holds only the display rows and is not
-                    // sent.
+                    // its product details. The display rows of AddedItemsList go along as
+                    // OrderDetailsList, the list a completed visit's orders are read back from.
                     detailsViewModel.StockDetailsList = AddStockDetailsWithStockList.ToList();
                     detailsViewModel.OrderItemsList = OrderItemsList.ToList();
+                    detailsViewModel.OrderDetailsList = AddedItemsList.Select(i => new ClientOrderDetailsItemListModel { ProductId = i.ProductId, Item = i.ProductName, SellerName = i.SellerName, Quantity = i.Quantity }).ToList();
                     detailsViewModel.DiscussedItemList = DiscussedItemsList.ToList();
                     detailsViewModel.SampleProductList = SampleProductSelectedList.ToList();
                     detailsViewModel.GiftsList = GiftSelectedList.ToList();
@@ -2792,7 +2790,7 @@ namespace ZenreVo.ViewModels
                                 {
                                     s.IsAddVisible = IsAddVisible;
                                     return s;
-                                });
+                                }).ToList();
                                 AddStockDetailsListHeight = AddStockDetailsWithStockList.Count * 50 + 74;
                                 IsAddStockDetailsSelectedListVisible = true;
                                 IsNoDataFoundAddStock = false;
@@ -2821,7 +2819,7 @@ namespace ZenreVo.ViewModels
                                 {
                                     s.IsAddVisible = IsAddVisible;
                                     return s;
-                                });
+                                }).ToList();
                                 AddItemListHeight = AddedItemsList.Count * 50 + 74;
                                 IsAddItemSelectedListVisible = true;
                                 IsNoDataFoundAddItem = false;
@@ -2838,7 +2836,7 @@ namespace ZenreVo.ViewModels
                                 {
                                     s.IsAddVisible = IsAddVisible;
                                     return s;
-                                });
+                                }).ToList();
                                 DiscussedItemListHeight = DiscussedItemsList.Count * 50 + 74;
                                 IsDiscussedItemSelectedListVisible = true;
                                 IsNoDataFoundDiscussedItem = false;
@@ -2856,7 +2854,7 @@ namespace ZenreVo.ViewModels
                                 {
                                     s.IsAddVisible = IsAddVisible;
                                     return s;
-                                });
+                                }).ToList();
                                 SampleProdutSelectedListHeight = SampleProductSelectedList.Count * 50 + 74;
                                 IsSampleProductSelectedListVisible = true;
                                 IsNoDataFoundSampleProduct = false;
@@ -2874,7 +2872,7 @@ namespace ZenreVo.ViewModels
                                 {
                                     s.IsAddVisible = IsAddVisible;
                                     return s;
-                                });
+                                }).ToList();
                                 GiftSelectedListHeight = GiftSelectedList.Count * 50 + 74;
                                 IsGiftsSelectedListVisible = true;
                                 IsNoDataFoundGift = false;
@@ -2892,7 +2890,7 @@ namespace ZenreVo.ViewModels
                                 {
                                     s.IsAddVisible = IsAddVisible;
                                     return s;
-                                });
+                                }).ToList();
                                 IsNoDataFoundCategoryList = false;
                             }
                             else
@@ -2937,7 +2935,7 @@ namespace ZenreVo.ViewModels
                             {
                                 s.IsAddVisible = IsAddVisible;
                                 return s;
-                            });
+                            }).ToList();
                             AddStockDetailsListHeight = AddStockDetailsWithStockList.Count * 50 + 74;
                             IsAddStockDetailsSelectedListVisible = true;
                         }
@@ -2976,7 +2974,7 @@ namespace ZenreVo.ViewModels
                             {
                                 s.IsAddVisible = IsAddVisible;
                                 return s;
-                            });
+                            }).ToList();
                             DiscussedItemListHeight = DiscussedItemsList.Count * 50 + 74;
                             IsDiscussedItemSelectedListVisible = true;
                         }
@@ -2993,7 +2991,7 @@ namespace ZenreVo.ViewModels
                             {
                                 s.IsAddVisible = IsAddVisible;
                                 return s;
-                            });
+                            }).ToList();
                             SampleProdutSelectedListHeight = SampleProductSelectedList.Count * 50 + 74;
                             IsSampleProductSelectedListVisible = true;
                         }
@@ -3010,7 +3008,7 @@ namespace ZenreVo.ViewModels
                             {
                                 s.IsAddVisible = IsAddVisible;
                                 return s;
-                            });
+                            }).ToList();
                             GiftSelectedListHeight = GiftSelectedList.Count * 50 + 74;
                             IsGiftsSelectedListVisible = true;
                         }
@@ -3027,7 +3025,7 @@ namespace ZenreVo.ViewModels
                             {
                                 s.IsAddVisible = IsAddVisible;
                                 return s;
-                            });
+                            }).ToList();
                         }
                         else
                         {
