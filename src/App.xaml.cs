@@ -135,9 +135,10 @@ namespace ZenreVo
         /// This method is async void because the connectivity handler starts it; its own try/catch
         /// handles every error. Records are uploaded one at a time in a fixed order: edits,
         /// cancellations, single cancellations, start trips, check-ins, check-outs, day check-outs,
-        /// orders, expenses, leads, collections, then offline-added visits. A local record is
-        /// deleted only after a 200 response. Any other response, or a null one, leaves the record
-        /// queued for the next reconnect.
+        /// orders, expenses, leads, collections, return orders, then offline-added visits. A local
+        /// record is deleted only after a 200 response. Any other response, or a null one, leaves
+        /// the record queued for the next reconnect. Return orders ("ReturnOrderSyncList", queued
+        /// by the new return page) had no upload: it was added here in the same pattern.
         /// </summary>
         private async void SyncOfflineData()
         {
@@ -160,6 +161,7 @@ namespace ZenreVo
                 var ListOfExpensesViewModellist = LocalManager<VisitExpensesViewModel>.Instance.ReadListOfData("ListOfVisitExpenseSync");
                 var ListOfLeadListModel = LocalManager<LeadListModel>.Instance.ReadListOfData(Constants.NEW_LEADS_Sync);
                 var ListOfCollectionList = LocalManager<AddCollectionModel>.Instance.ReadListOfData("ListOfCollectionList");
+                var ListOfReturnOrderSyncList = LocalManager<AddReturnOrderViewModel>.Instance.ReadListOfData("ReturnOrderSyncList");
 
                 // These three queues are merged below into one upload per added visit.
                 var ListOfAddVisitSyncList = LocalManager<AddVisitModel>.Instance.ReadListOfData("AddVisitSync");
@@ -277,7 +279,7 @@ namespace ZenreVo
                         {
                             if (check.StatusCode == 200)
                             {
-                                LocalManager<MyVisitsListModel>.Instance.DeleteData(checkOutForTheDayData.basonId, "CheckOutForTheDaySync");
+                                LocalManager<CheckOutDayModel>.Instance.DeleteData(checkOutForTheDayData.basonId, "CheckOutForTheDaySync");
                             }
                         }
                     }
@@ -291,7 +293,7 @@ namespace ZenreVo
                         {
                             if (token.StatusCode == 200)
                             {
-                                LocalManager<NewOrderRequestModel>.Instance.DeleteData(data.bsonId, "NewOrdersSync");
+                                LocalManager<AddOrderViewModel>.Instance.DeleteData(data.bsonId, "NewOrdersSync");
                             }
                         }
                     }
@@ -345,6 +347,22 @@ namespace ZenreVo
                         }
                     }
                 }
+                // Return orders queued offline by the new return page ("ReturnOrderSyncList") had
+                // no upload; they are sent here in the same pattern, each removed on a 200.
+                if (ListOfReturnOrderSyncList != null && ListOfReturnOrderSyncList.Count != 0 && userdata != null && userdata.Count != 0)
+                {
+                    foreach (var returnOrder in ListOfReturnOrderSyncList)
+                    {
+                        var token = await APIManager.Instance.AddReturnOrder(userdata[0].Token, returnOrder);
+                        if (token != null)
+                        {
+                            if (token.StatusCode == 200)
+                            {
+                                LocalManager<AddReturnOrderViewModel>.Instance.DeleteData(returnOrder.ReturnOrderId, "ReturnOrderSyncList");
+                            }
+                        }
+                    }
+                }
                 if (ListOfAddVisitSyncList != null && ListOfAddVisitSyncList.Count != 0 && userdata != null && userdata.Count != 0)
                 {
                     foreach (var addVisitItem in ListOfAddVisitSyncList)
@@ -367,11 +385,14 @@ namespace ZenreVo
 
                         if (ListOfCheckInAddVisitSyncList != null && ListOfCheckInAddVisitSyncList.Count != 0)
                         {
-                            // Only the first stored check-in record is searched. A check-in
-                            // matches when its Id equals the visit's VisitId.
-                            var _checkInModel = ListOfCheckInAddVisitSyncList[0].ListOfCheckInModel.Where(s => s.Id == addVisitItem.VisitId).FirstOrDefault();
+                            // Each stored check-in record holds one check-in; the record whose
+                            // check-in Id equals the visit's VisitId is the match, and its bsonId
+                            // is the one deleted after the upload.
+                            var checkInRecord = ListOfCheckInAddVisitSyncList.FirstOrDefault(l => l.ListOfCheckInModel.Any(s => s.Id == addVisitItem.VisitId));
+                            var _checkInModel = checkInRecord?.ListOfCheckInModel.First(s => s.Id == addVisitItem.VisitId);
                             if (_checkInModel != null)
                             {
+                                startTripData.bsonId = checkInRecord.bsonId;
                                 startTripData.ListOfCheckInModel = new List<CheckInModel>();
                                 startTripData.ListOfCheckInModel.Add(_checkInModel);
                                 addVisitData.Date = _checkInModel.Date;
@@ -383,14 +404,15 @@ namespace ZenreVo
                                 if (ListOfCheckoutAddVisitSyncList != null && ListOfCheckoutAddVisitSyncList.Count != 0)
                                 {
                                     // A check-out matches when its VisitId equals the matched
-                                    // check-in's Id. Only the first stored check-out record is
-                                    // searched. The match is added to the list even when it is
-                                    // null.
-                                    var _checkOutVisitModel = ListOfCheckoutAddVisitSyncList[0].checkOutVisitDetail.Where(s => s.VisitId == _checkInModel.Id).FirstOrDefault();
+                                    // check-in's Id; every stored check-out record is searched.
+                                    // The match is added to the list even when it is null.
+                                    var checkOutRecord = ListOfCheckoutAddVisitSyncList.FirstOrDefault(l => l.checkOutVisitDetail.Any(s => s.VisitId == _checkInModel.Id));
+                                    var _checkOutVisitModel = checkOutRecord?.checkOutVisitDetail.First(s => s.VisitId == _checkInModel.Id);
                                     checkOutSingleVisistData.checkOutVisitDetail = new List<CheckOutVisitViewModel>();
                                     checkOutSingleVisistData.checkOutVisitDetail.Add(_checkOutVisitModel);
                                     if (_checkOutVisitModel != null)
                                     {
+                                        checkOutSingleVisistData.BsonId = checkOutRecord.BsonId;
                                         addVisitData.IsCheckOutOnTime = _checkOutVisitModel.IsCheckOutOnTime;
                                         addVisitData.IsCheckOutSynchOnTime = _checkOutVisitModel.IsCheckOutSynchOnTime;
                                         addVisitData.StockDetailsList = _checkOutVisitModel.StockDetailsList;
@@ -402,7 +424,7 @@ namespace ZenreVo
                                         addVisitData.MOM = _checkOutVisitModel.MOM;
                                         addVisitData.UploadPhotos = _checkOutVisitModel.UploadPhotos;
                                         addVisitData.FollowUpDate = _checkOutVisitModel.FollowUpDate;
-                                        addVisitData.CheckOutTime = _checkOutVisitModel.CheckOutTime;
+                                        addVisitData.CheckOutTime = _checkOutVisitModel.Date;
                                     }
                                 }
                             }
@@ -415,12 +437,12 @@ namespace ZenreVo
                         {
                             if (offLineVisit.StatusCode == 200)
                             {
-                                LocalManager<AddCollectionModel>.Instance.DeleteData(addVisitItem.bsonId, "AddVisitSync");
+                                LocalManager<AddVisitModel>.Instance.DeleteData(addVisitItem.bsonId, "AddVisitSync");
                                 // Id 0 is passed when no check-in was matched for this visit.
-                                LocalManager<AddCollectionModel>.Instance.DeleteData(startTripData.ListOfCheckInModel != null && startTripData.ListOfCheckInModel[0] != null ? startTripData.bsonId : 0, Constants.CHECK_IN_ADDVISIT_DATA_SYC);
+                                LocalManager<ListCheckInModel>.Instance.DeleteData(startTripData.ListOfCheckInModel != null && startTripData.ListOfCheckInModel[0] != null ? startTripData.bsonId : 0, Constants.CHECK_IN_ADDVISIT_DATA_SYC);
                                 // Id 0 is passed when the check-out list was never filled or its
                                 // first entry is null.
-                                LocalManager<AddCollectionModel>.Instance.DeleteData(checkOutSingleVisistData.checkOutVisitDetail != null && checkOutSingleVisistData.checkOutVisitDetail[0] != null ? checkOutSingleVisistData.BsonId : 0, "CheckOutAddedVisitViewModelSync");
+                                LocalManager<CheckOutVisitViewModelMain>.Instance.DeleteData(checkOutSingleVisistData.checkOutVisitDetail != null && checkOutSingleVisistData.checkOutVisitDetail[0] != null ? checkOutSingleVisistData.BsonId : 0, "CheckOutAddedVisitViewModelSync");
                             }
                         }
                     }
