@@ -39,7 +39,6 @@ public static partial class BackendServer
 
         app.MapGet("/VisitDetails/GetProducts", (HttpRequest req) => ForUser(store, req, user => Ok(ProductsData(store, user))));
 
-        MapStockForCheckOutTemporary(app, store);
 
         // BatchListModel: the batches of the product issued to the user, with what is given out of each.
         app.MapGet("/VisitDetails/GetBatchListByIssuedProductIdAndUserId", (HttpRequest req) => ForUser(store, req, user =>
@@ -57,7 +56,7 @@ public static partial class BackendServer
 
         app.MapPost("/Visit/CheckOutVisit", async (HttpRequest req) =>
         {
-            var body = await VisitBody(req);
+            var body = await ReadBody(req);
             return Authed(store, req, user =>
             {
                 var details = (body?["checkOutVisitDetail"] as JsonArray)?.OfType<JsonObject>().ToList();
@@ -112,35 +111,6 @@ public static partial class BackendServer
             answer.Remove("id");
             answer.Remove("userId");
             return Ok(answer);
-        }));
-    }
-
-    /// <summary>
-    /// Seller and depot stock, as the visit page reads them. The orders part of the app reads the
-    /// same two calls; whichever part is merged first keeps them and the other drops its copy.
-    /// </summary>
-    static void MapStockForCheckOutTemporary(WebApplication app, Store store)
-    {
-        // The seller's stock of a product: its stored batches.
-        app.MapGet("/Stock/GetSellerProductStock", (HttpRequest req) => Authed(store, req, user =>
-        {
-            if (QueryLong(req, "sellerId") is not long sellerId || QueryLong(req, "productId") is not long productId)
-                return Fail(400, "sellerId and productId are required");
-            if (store.Find("sellers", sellerId) == null) return Fail(404, "Seller not found");
-            return Ok(JsonValue.Create(store.All("batches")
-                .Where(b => Long(b["sellerId"]) == sellerId && Long(b["productId"]) == productId)
-                .Sum(b => Dec(b["quantity"]) ?? 0)));
-        }));
-
-        // The depot's own stock of a product: its stored batches that no seller holds.
-        app.MapGet("/Stock/GetDepoStock", (HttpRequest req) => Authed(store, req, user =>
-        {
-            if (QueryLong(req, "depotId") is not long depotId || QueryLong(req, "productId") is not long productId)
-                return Fail(400, "depotId and productId are required");
-            if (store.Find("depots", depotId) == null) return Fail(404, "Depot not found");
-            return Ok(JsonValue.Create(store.All("batches")
-                .Where(b => Long(b["depotId"]) == depotId && Long(b["sellerId"]) == null && Long(b["productId"]) == productId)
-                .Sum(b => Dec(b["quantity"]) ?? 0)));
         }));
     }
 

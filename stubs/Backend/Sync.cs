@@ -76,39 +76,6 @@ public static partial class BackendServer
                 return Ok(answer, "Visit details synced successfully");
             });
         });
-
-        MapCheckOutVisitTemporary(app, store);
-    }
-
-    /// <summary>
-    /// The check-out of a planned visit (CheckOutVisit), as the upload of a queued check-out needs
-    /// it. Kept apart in case the check-in part brings its own: one of the two is to be kept.
-    /// </summary>
-    static void MapCheckOutVisitTemporary(WebApplication app, Store store)
-    {
-        app.MapPost("/Visit/CheckOutVisit", async (HttpRequest req) =>
-        {
-            var body = await ReadBody(req);
-            return Authed(store, req, user =>
-            {
-                var details = (body?["checkOutVisitDetail"] as JsonArray)?.OfType<JsonObject>().ToList();
-                if (details == null || details.Count == 0) return Fail(400, "No check-out was sent");
-
-                // Every check-out is refused or accepted before any is stored.
-                var visits = new List<JsonObject>();
-                foreach (var detail in details)
-                {
-                    var visit = store.Find("visits", Long(detail["visitId"]) ?? 0);
-                    if (visit == null || OwnPlan(store, user, Long(visit["routePlanId"])) == null) return Fail(404, "Visit not found");
-                    if (Long(visit["statusId"]) != Status.PendingForCheckOut) return Fail(409, "The visit is not checked in");
-                    if (string.IsNullOrWhiteSpace(Str(detail["mom"]))) return Fail(400, "Minutes of meeting is mandatory");
-                    visits.Add(visit);
-                }
-                for (var i = 0; i < details.Count; i++)
-                    KeepCheckOut(store, user, visits[i], (JsonObject)details[i].DeepClone());
-                return Ok(Clone(body), "Checked out successfully");
-            });
-        });
     }
 
     /// <summary>Keeps a visit's check-out in "visitCheckOuts" and marks the visit completed.</summary>
