@@ -156,7 +156,7 @@ namespace ZenreVo.Tests
                 Assert.True(vm.IsStartTripEnable);
                 Assert.False(vm.IsListEnable);
                 vm.StartTripCommand.Execute(null);
-                await AppRun.WaitFor(() => vm.IsListEnable);
+                await AppRun.WaitFor(() => vm.IsListEnable && vm.IsAddVisitEnable && PopupNavigation.Instance.PopupStack.Count == 0);
                 Assert.Equal("TRIP STARTED", vm.StartTripText);
                 Assert.True(vm.IsAddVisitEnable);
                 Assert.False(vm.IsStartTripEnable);
