@@ -139,7 +139,7 @@ namespace ZenreVo.ViewModels
                     }
                     else
                     {
-                        var offlineData = LocalManager<LocalMyVisitOfflineDataModel>.Instance.ReadListOfData(Constants.MY_VISITLIST).FirstOrDefault();
+                        var offlineData = VisitsHelper.ReadStoredVisitList();
                         if (offlineData != null && offlineData.MyVisitsList != null)
                         {
                             MyVisitsList = new ObservableCollection<MyVisitsListModel>(offlineData.MyVisitsList.Where(r =>
@@ -213,9 +213,9 @@ namespace ZenreVo.ViewModels
                         }
                         else
                         {
-                            offlineData = LocalManager<LocalMyVisitOfflineDataModel>.Instance.ReadListOfData(Constants.MY_VISITLIST).FirstOrDefault();
+                            offlineData = VisitsHelper.ReadStoredVisitList();
                             routeList = offlineData == null ? null : offlineData.RouteList;
-                            var warnings = LocalManager<WarningMessagesOfflineModel>.Instance.ReadListOfData("WarningMessageModel").FirstOrDefault();
+                            var warnings = VisitsHelper.ReadStoredWarnings();
                             routeWarningMessage = warnings == null ? null : warnings.routeListWarningMessage;
                         }
                         if (Settings.Instance.IsPopupStackContains())
@@ -250,7 +250,7 @@ namespace ZenreVo.ViewModels
                             // Keyed by the planned route's id, so a second change of the same
                             // route replaces the queued one.
                             LocalManager<LocalMyVisitsListModel>.Instance.SaveData(Mapper.Map<MyVisitsListModel, LocalMyVisitsListModel>(route), "EditMyVisitSync");
-                            var storedRoute = offlineData == null || offlineData.MyVisitsList == null ? null : offlineData.MyVisitsList.FirstOrDefault(r => r.Id == route.Id);
+                            var storedRoute = VisitsHelper.FindStoredRoute(offlineData, route.Id);
                             if (storedRoute != null)
                             {
                                 storedRoute.RouteId = route.RouteId;
@@ -304,30 +304,11 @@ namespace ZenreVo.ViewModels
                         {
                             return;
                         }
-                        await Application.Current.MainPage.Navigation.PushPopupAsync(new LoadingPopup());
-                        var user = LocalManager<UserModel>.Instance.ReadListOfData("userprofile");
-                        if (user != null && user.Count != 0)
+                        await VisitsHelper.LoadCancellationReasons((reasons, warningMessage) =>
                         {
-                            if (Settings.Instance.IsInternetAvailable())
-                            {
-                                var result = await APIManager.Instance.GetCancellationReasons(user[0].Token);
-                                if (result != null && result.Data != null)
-                                {
-                                    CancellationReasonsList = new ObservableCollection<DropDownListModel>(result.Data);
-                                    _cancellationWarningMessage = result.WarningMessage;
-                                }
-                            }
-                            else
-                            {
-                                CancellationReasonsList = new ObservableCollection<DropDownListModel>(LocalManager<DropDownListModel>.Instance.ReadListOfData("CancellationReasonsList"));
-                                var warnings = LocalManager<WarningMessagesOfflineModel>.Instance.ReadListOfData("WarningMessageModel").FirstOrDefault();
-                                _cancellationWarningMessage = warnings == null ? null : warnings.cancellationReasonWarningMessage;
-                            }
-                        }
-                        if (Settings.Instance.IsPopupStackContains())
-                        {
-                            await Application.Current.MainPage.Navigation.PopPopupAsync();
-                        }
+                            CancellationReasonsList = reasons;
+                            _cancellationWarningMessage = warningMessage;
+                        });
                         SelectedCancellationReason = null;
                         WarningMessage = string.Empty;
                         await Application.Current.MainPage.Navigation.PushPopupAsync(new VisitCancelationPopup(this));
@@ -377,7 +358,7 @@ namespace ZenreVo.ViewModels
                         }
                         if (SelectedCancellationReason == null)
                         {
-                            WarningMessage = string.IsNullOrEmpty(_cancellationWarningMessage) ? "Please select cancellation reason" : _cancellationWarningMessage;
+                            WarningMessage = VisitsHelper.MissingReasonWarning(_cancellationWarningMessage);
                             return;
                         }
                         _routeToCancel.CancelReasonId = SelectedCancellationReason.Value;
@@ -393,8 +374,8 @@ namespace ZenreVo.ViewModels
                         else
                         {
                             LocalManager<LocalMyVisitsListModel>.Instance.SaveData(Mapper.Map<MyVisitsListModel, LocalMyVisitsListModel>(_routeToCancel), "CancelMyVisitSync");
-                            var offlineData = LocalManager<LocalMyVisitOfflineDataModel>.Instance.ReadListOfData(Constants.MY_VISITLIST).FirstOrDefault();
-                            var storedRoute = offlineData == null || offlineData.MyVisitsList == null ? null : offlineData.MyVisitsList.FirstOrDefault(r => r.Id == _routeToCancel.Id);
+                            var offlineData = VisitsHelper.ReadStoredVisitList();
+                            var storedRoute = VisitsHelper.FindStoredRoute(offlineData, _routeToCancel.Id);
                             if (storedRoute != null)
                             {
                                 storedRoute.CancelReasonId = _routeToCancel.CancelReasonId;

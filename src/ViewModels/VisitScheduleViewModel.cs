@@ -380,12 +380,51 @@ namespace ZenreVo.ViewModels
         /// </summary>
         MyVisitsListModel ReadStoredRoute(out LocalMyVisitOfflineDataModel offlineData)
         {
-            offlineData = LocalManager<LocalMyVisitOfflineDataModel>.Instance.ReadListOfData(Constants.MY_VISITLIST).FirstOrDefault();
-            if (offlineData == null || offlineData.MyVisitsList == null)
+            offlineData = VisitsHelper.ReadStoredVisitList();
+            return VisitsHelper.FindStoredRoute(offlineData, _route.Id);
+        }
+
+        /// <summary>
+        /// The bsonId of a new entry of an offline queue: the last stored entry's id (read by
+        /// idOf) plus one, or 1 when the queue is empty.
+        /// </summary>
+        static long NextQueueId<T>(string queueName, Func<T, long> idOf)
+        {
+            var queue = LocalManager<T>.Instance.ReadListOfData(queueName);
+            return queue.Count == 0 ? 1 : idOf(queue.LastOrDefault()) + 1;
+        }
+
+        /// <summary>
+        /// Ends adding or cancelling a visit: when it was done, closes the popups and reloads the
+        /// visits; else closes the loading popup and shows errorText.
+        /// </summary>
+        async Task EndVisitChange(bool isDone, string errorText)
+        {
+            if (isDone)
             {
-                return null;
+                await CloseAllPopups();
+                await GetVisitsList();
             }
-            return offlineData.MyVisitsList.FirstOrDefault(r => r.Id == _route.Id);
+            else
+            {
+                if (Settings.Instance.IsPopupStackContains())
+                {
+                    await Application.Current.MainPage.Navigation.PopPopupAsync();
+                }
+                await Application.Current.MainPage.DisplayAlert("Error", errorText, "OK");
+            }
+        }
+
+        /// <summary>
+        /// Closes the add-visit or cancel-visit popup with any popup above it.
+        /// </summary>
+        async Task CloseAllPopups()
+        {
+            IsPopupOpen = false;
+            if (Settings.Instance.IsPopupStackContains())
+            {
+                await Application.Current.MainPage.Navigation.PopAllPopupAsync();
+            }
         }
 
         /// <summary>
@@ -487,9 +526,7 @@ namespace ZenreVo.ViewModels
                         }
                         else
                         {
-                            // The queued entry gets the last stored entry's bsonId plus one.
-                            var startTripQueue = LocalManager<ListCheckInModel>.Instance.ReadListOfData("StartTripSync");
-                            startTripData.bsonId = startTripQueue.Count == 0 ? 1 : startTripQueue.LastOrDefault().bsonId + 1;
+                            startTripData.bsonId = NextQueueId<ListCheckInModel>("StartTripSync", c => c.bsonId);
                             LocalManager<ListCheckInModel>.Instance.SaveData(startTripData, "StartTripSync");
 
                             LocalMyVisitOfflineDataModel offlineData;
@@ -577,8 +614,7 @@ namespace ZenreVo.ViewModels
                         }
                         else
                         {
-                            var checkOutQueue = LocalManager<CheckOutDayModel>.Instance.ReadListOfData("CheckOutForTheDaySync");
-                            checkOutData.basonId = checkOutQueue.Count == 0 ? 1 : checkOutQueue.LastOrDefault().basonId + 1;
+                            checkOutData.basonId = (int)NextQueueId<CheckOutDayModel>("CheckOutForTheDaySync", c => c.basonId);
                             LocalManager<CheckOutDayModel>.Instance.SaveData(checkOutData, "CheckOutForTheDaySync");
                             isCheckedOut = true;
                         }
@@ -877,8 +913,7 @@ namespace ZenreVo.ViewModels
                         }
                         else
                         {
-                            var addVisitQueue = LocalManager<AddVisitModel>.Instance.ReadListOfData("AddVisitSync");
-                            addVisitData.bsonId = addVisitQueue.Count == 0 ? 1 : addVisitQueue.LastOrDefault().bsonId + 1;
+                            addVisitData.bsonId = NextQueueId<AddVisitModel>("AddVisitSync", a => a.bsonId);
                             // A stand-in visit id, negative so it matches no server visit; the
                             // offline check-in and check-out of the visit are keyed by it.
                             addVisitData.VisitId = -addVisitData.bsonId;
@@ -912,31 +947,11 @@ namespace ZenreVo.ViewModels
                             isAdded = true;
                         }
 
-                        if (isAdded)
-                        {
-                            IsPopupOpen = false;
-                            if (Settings.Instance.IsPopupStackContains())
-                            {
-                                await Application.Current.MainPage.Navigation.PopAllPopupAsync();
-                            }
-                            await GetVisitsList();
-                        }
-                        else
-                        {
-                            if (Settings.Instance.IsPopupStackContains())
-                            {
-                                await Application.Current.MainPage.Navigation.PopPopupAsync();
-                            }
-                            await Application.Current.MainPage.DisplayAlert("Error", "Unable to add visit", "OK");
-                        }
+                        await EndVisitChange(isAdded, "Unable to add visit");
                     }
                     catch (Exception ex)
                     {
-                        IsPopupOpen = false;
-                        if (Settings.Instance.IsPopupStackContains())
-                        {
-                            await Application.Current.MainPage.Navigation.PopAllPopupAsync();
-                        }
+                        await CloseAllPopups();
                         Console.WriteLine("Error at add visit " + ex);
                     }
                 });
@@ -1003,30 +1018,11 @@ namespace ZenreVo.ViewModels
                         {
                             return;
                         }
-                        await Application.Current.MainPage.Navigation.PushPopupAsync(new LoadingPopup());
-                        var user = LocalManager<UserModel>.Instance.ReadListOfData("userprofile");
-                        if (user != null && user.Count != 0)
+                        await VisitsHelper.LoadCancellationReasons((reasons, warningMessage) =>
                         {
-                            if (Settings.Instance.IsInternetAvailable())
-                            {
-                                var result = await APIManager.Instance.GetCancellationReasons(user[0].Token);
-                                if (result != null && result.Data != null)
-                                {
-                                    CancellationReasonsList = new ObservableCollection<DropDownListModel>(result.Data);
-                                    _cancellationWarningMessage = result.WarningMessage;
-                                }
-                            }
-                            else
-                            {
-                                CancellationReasonsList = new ObservableCollection<DropDownListModel>(LocalManager<DropDownListModel>.Instance.ReadListOfData("CancellationReasonsList"));
-                                var warnings = LocalManager<WarningMessagesOfflineModel>.Instance.ReadListOfData("WarningMessageModel").FirstOrDefault();
-                                _cancellationWarningMessage = warnings == null ? null : warnings.cancellationReasonWarningMessage;
-                            }
-                        }
-                        if (Settings.Instance.IsPopupStackContains())
-                        {
-                            await Application.Current.MainPage.Navigation.PopPopupAsync();
-                        }
+                            CancellationReasonsList = reasons;
+                            _cancellationWarningMessage = warningMessage;
+                        });
                         SelectedCancellationReason = null;
                         WarningMessage = string.Empty;
                         IsPopupOpen = true;
@@ -1044,18 +1040,14 @@ namespace ZenreVo.ViewModels
             }
         }
 
+        /// <summary>
+        /// Closes the cancellation popup, as CancelCommand closes the other popups.
+        /// </summary>
         public ICommand CancelClicked
         {
             get
             {
-                return new Command(async () =>
-                {
-                    IsPopupOpen = false;
-                    if (Settings.Instance.IsPopupStackContains())
-                    {
-                        await Application.Current.MainPage.Navigation.PopPopupAsync();
-                    }
-                });
+                return CancelCommand;
             }
         }
 
@@ -1079,7 +1071,7 @@ namespace ZenreVo.ViewModels
                         }
                         if (SelectedCancellationReason == null)
                         {
-                            WarningMessage = string.IsNullOrEmpty(_cancellationWarningMessage) ? "Please select cancellation reason" : _cancellationWarningMessage;
+                            WarningMessage = VisitsHelper.MissingReasonWarning(_cancellationWarningMessage);
                             return;
                         }
                         var cancelVisitData = new AddVisitModel
@@ -1115,8 +1107,7 @@ namespace ZenreVo.ViewModels
                             }
                             else
                             {
-                                var cancelQueue = LocalManager<AddVisitModel>.Instance.ReadListOfData("CancelSingleVisitSync");
-                                cancelVisitData.bsonId = cancelQueue.Count == 0 ? 1 : cancelQueue.LastOrDefault().bsonId + 1;
+                                cancelVisitData.bsonId = NextQueueId<AddVisitModel>("CancelSingleVisitSync", a => a.bsonId);
                                 LocalManager<AddVisitModel>.Instance.SaveData(cancelVisitData, "CancelSingleVisitSync");
                             }
 
@@ -1147,31 +1138,11 @@ namespace ZenreVo.ViewModels
                             isCancelled = true;
                         }
 
-                        if (isCancelled)
-                        {
-                            IsPopupOpen = false;
-                            if (Settings.Instance.IsPopupStackContains())
-                            {
-                                await Application.Current.MainPage.Navigation.PopAllPopupAsync();
-                            }
-                            await GetVisitsList();
-                        }
-                        else
-                        {
-                            if (Settings.Instance.IsPopupStackContains())
-                            {
-                                await Application.Current.MainPage.Navigation.PopPopupAsync();
-                            }
-                            await Application.Current.MainPage.DisplayAlert("Error", "Unable to cancel visit", "OK");
-                        }
+                        await EndVisitChange(isCancelled, "Unable to cancel visit");
                     }
                     catch (Exception ex)
                     {
-                        IsPopupOpen = false;
-                        if (Settings.Instance.IsPopupStackContains())
-                        {
-                            await Application.Current.MainPage.Navigation.PopAllPopupAsync();
-                        }
+                        await CloseAllPopups();
                         Console.WriteLine("Error at cancel visit " + ex);
                     }
                 });
