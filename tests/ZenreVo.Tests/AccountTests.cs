@@ -84,10 +84,7 @@ namespace ZenreVo.Tests
         /// <summary>Taps submit and waits for the alert it shows.</summary>
         static async Task Submit(CreateNewUserViewModel form, string message)
         {
-            var count = Platform.Phone.Alerts.Count;
-            form.SubmitBtnComand.Execute(null);
-            await AppRun.WaitFor(() => Platform.Phone.Alerts.Count > count);
-            Assert.Equal(message, Platform.Phone.Alerts.Last().Message);
+            Assert.Equal(message, (await AppRun.AlertAfter(form.SubmitBtnComand)).Message);
         }
     }
 }

@@ -28,17 +28,17 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var plan = AddTodayPlan(run, 101, 103);
+                var plan = run.AddTodayPlan(true, 101, 103);
                 Geolocation.Current = new Xamarin.Essentials.Location(18.5236, 73.8413);
                 await run.SignIn();
-                var (tabs, list) = await OpenRoute(run, plan);
+                var (tabs, list) = await run.OpenRoute(plan);
 
                 var checkIn = await OpenCheckIn(run, tabs, 0, onTime: true);
                 await AppRun.WaitFor(() => checkIn.ViewForMap != null && checkIn.AlongWithUserList != null);
                 Assert.Equal(DateTime.Today, checkIn.Date);
                 Assert.False(checkIn.IsDateEnable);
                 Assert.Equal("FC Road, Shivajinagar, Pune, Maharashtra 411004, India", checkIn.Address);
-                var pin = Descendants(checkIn.ViewForMap).OfType<Xamarin.Forms.Maps.Map>().Single().Pins.Single();
+                var pin = AppRun.Descendants(checkIn.ViewForMap).OfType<Xamarin.Forms.Maps.Map>().Single().Pins.Single();
                 Assert.Equal(18.5236, pin.Position.Latitude);
                 Assert.Equal(new[] { "Sneha Kulkarni (Area Manager)", "Amit Joshi (Product Specialist)" }, checkIn.AlongWithUserList.Select(u => u.Text));
 
@@ -102,16 +102,16 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var plan = AddTodayPlan(run, new long[] { 101 }, new long[] { 104 });
+                var plan = run.AddTodayPlan(true, new long[] { 101 }, new long[] { 104 });
                 Geolocation.Current = new Xamarin.Essentials.Location(18.5236, 73.8413);
                 await run.SignIn();
-                var (tabs, list) = await OpenRoute(run, plan);
+                var (tabs, list) = await run.OpenRoute(plan);
                 Connectivity.NetworkAccess = NetworkAccess.None;
 
                 var checkIn = await OpenCheckIn(run, tabs, 0, onTime: true);
                 await AppRun.WaitFor(() => checkIn.ViewForMap != null && checkIn.AlongWithUserList != null);
-                Assert.Empty(Descendants(checkIn.ViewForMap).OfType<Xamarin.Forms.Maps.Map>());
-                Assert.Equal("No internet connection", Descendants(checkIn.ViewForMap).OfType<Label>().Single().Text);
+                Assert.Empty(AppRun.Descendants(checkIn.ViewForMap).OfType<Xamarin.Forms.Maps.Map>());
+                Assert.Equal("No internet connection", AppRun.Descendants(checkIn.ViewForMap).OfType<Label>().Single().Text);
                 Assert.Equal(2, checkIn.AlongWithUserList.Count);
                 checkIn.OnNextClicked.Execute(null);
                 await AppRun.WaitFor(() => run.CurrentPage is VisitDetailPage);
@@ -147,13 +147,13 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var plan = AddTodayPlan(run, 101);
-                var store = global::Backend.BackendServer.GetStore(run.Backend);
+                var plan = run.AddTodayPlan(true, 101);
+                var store = run.Store;
                 lock (store.Sync)
                     store.Add("sellers", new JsonObject { ["id"] = 209, ["name"] = "Baner Agro Traders", ["isWellalor"] = false, ["areaIds"] = new JsonArray(1), ["divisionIds"] = new JsonArray(1, 2) });
                 Geolocation.Current = new Xamarin.Essentials.Location(18.5236, 73.8413);
                 await run.SignIn();
-                var (tabs, list) = await OpenRoute(run, plan);
+                var (tabs, list) = await run.OpenRoute(plan);
                 var checkIn = await OpenCheckIn(run, tabs, 0, onTime: true);
                 await AppRun.WaitFor(() => checkIn.ViewForMap != null && checkIn.AlongWithUserList != null);
                 checkIn.OnNextClicked.Execute(null);
@@ -215,7 +215,7 @@ namespace ZenreVo.Tests
                 vm.AddGiftCommand.Execute(null);
 
                 // Photos: up to five, from the gallery or the camera.
-                var files = Enumerable.Range(1, 6).Select(i => Photo($"visit{i}.jpg")).ToList();
+                var files = Enumerable.Range(1, 6).Select(i => AppRun.DataFile($"visit{i}.jpg", $"photo visit{i}.jpg")).ToList();
                 foreach (var file in files.Take(4))
                 {
                     CrossMedia.Current.NextFile = file;
@@ -272,10 +272,10 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var plan = AddTodayPlan(run, new long[] { 102 }, null, statusId: 7);
+                var plan = run.AddTodayPlan(true, new long[] { 102 }, null, statusId: 7);
                 await run.SignIn();
-                var (tabs, list) = await OpenRoute(run, plan);
-                TapVisit(tabs, 0, 0);
+                var (tabs, list) = await run.OpenRoute(plan);
+                AppRun.TapVisit(tabs, 0, 0);
                 await AppRun.WaitFor(() => run.CurrentPage is VisitDetailPage);
                 var vm = (VisitDetailViewModel)run.CurrentPage.BindingContext;
                 await AppRun.WaitFor(() => vm.SelectedSellerNameForAddItem != null && PopupNavigation.Instance.PopupStack.Count == 0);
@@ -310,7 +310,7 @@ namespace ZenreVo.Tests
                 // Completed: it opens read-only with what was sent.
                 ((PullToRefreshLayout)((ContentPage)tabs.Children[0]).Content).Refresh();
                 await AppRun.WaitFor(() => list.AssignedVisits[0].StatusId == 6 && !list.IsRefreshing);
-                TapVisit(tabs, 0, 0);
+                AppRun.TapVisit(tabs, 0, 0);
                 await AppRun.WaitFor(() => run.CurrentPage is VisitDetailPage);
                 var shown = (VisitDetailViewModel)run.CurrentPage.BindingContext;
                 await AppRun.WaitFor(() => shown.MinutesOfMeetingsText == "Monthly order placed");
@@ -327,12 +327,12 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var plan = AddTodayPlan(run, new long[] { 101 }, new long[] { 104 }, statusId: 7);
+                var plan = run.AddTodayPlan(true, new long[] { 101 }, new long[] { 104 }, statusId: 7);
                 await run.SignIn();
-                var (tabs, list) = await OpenRoute(run, plan);
+                var (tabs, list) = await run.OpenRoute(plan);
                 Connectivity.NetworkAccess = NetworkAccess.None;
 
-                TapVisit(tabs, 0, 0);
+                AppRun.TapVisit(tabs, 0, 0);
                 await AppRun.WaitFor(() => run.CurrentPage is VisitDetailPage);
                 var vm = (VisitDetailViewModel)run.CurrentPage.BindingContext;
                 await AppRun.WaitFor(() => vm.AddStockDetailsList != null && PopupNavigation.Instance.PopupStack.Count == 0);
@@ -347,7 +347,7 @@ namespace ZenreVo.Tests
                 Assert.Equal(list.AssignedVisits[0].VisitId, queued.VisitId);
                 Assert.Equal(302, queued.OrderItemsList.Single().Details.Single().ProductId);
 
-                TapVisit(tabs, 1, 0);
+                AppRun.TapVisit(tabs, 1, 0);
                 await AppRun.WaitFor(() => run.CurrentPage is VisitDetailPage);
                 vm = (VisitDetailViewModel)run.CurrentPage.BindingContext;
                 await AppRun.WaitFor(() => vm.AddStockDetailsList != null && PopupNavigation.Instance.PopupStack.Count == 0);
@@ -362,7 +362,7 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => list.AssignedVisits[0].StatusId == 6 && list.UnAssignedVisits[0].StatusId == 6 && !list.IsRefreshing);
 
                 // Read-only from the queued check-out.
-                TapVisit(tabs, 0, 0);
+                AppRun.TapVisit(tabs, 0, 0);
                 await AppRun.WaitFor(() => run.CurrentPage is VisitDetailPage);
                 var shown = (VisitDetailViewModel)run.CurrentPage.BindingContext;
                 await AppRun.WaitFor(() => shown.MinutesOfMeetingsText == "Stock checked");
@@ -377,7 +377,7 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var plan = AddTodayPlan(run, new long[] { 101, 103 }, null, statusId: 7);
+                var plan = run.AddTodayPlan(true, new long[] { 101, 103 }, null, statusId: 7);
                 await run.SignIn();
                 var token = LocalManager<UserModel>.Instance.ReadListOfData("userprofile").Single().Token;
                 var api = APIManager.Instance;
@@ -426,18 +426,10 @@ namespace ZenreVo.Tests
             var rows = PopupNavigation.Instance.PopupStack.Last().FindByName<ListView>("SuggestionList");
             var items = ((IEnumerable<object>)rows.ItemsSource).ToList();
             rows.NotifyRowTapped(items.FindIndex(i => (string)(i.GetType().GetProperty("Text") ?? i.GetType().GetProperty("DepoCode")).GetValue(i) == text));
-            await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0);
+            await AppRun.PopupsClosed();
         }
 
         static long[] Ids(JsonNode lines, string key) => ((JsonArray)lines).Select(l => Store.Long(l[key]).Value).ToArray();
-
-        /// <summary>An image file in the run's data folder, as the gallery or camera hands one back.</summary>
-        static string Photo(string name)
-        {
-            var path = Path.Combine(Platform.Phone.DataFolder, name);
-            File.WriteAllBytes(path, System.Text.Encoding.ASCII.GetBytes("photo " + name));
-            return path;
-        }
 
         /// <summary>The route's visits as the phone keeps them for offline use.</summary>
         static VisitScheduleListModel StoredRoute(long planId) =>
@@ -448,86 +440,18 @@ namespace ZenreVo.Tests
             checkIn.OpenAlongWithPopUpCommand.Execute(null);
             await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is SuggetionListPopup);
             PopupNavigation.Instance.PopupStack.Last().FindByName<ListView>("SuggestionList").NotifyRowTapped(row);
-            await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0);
+            await AppRun.PopupsClosed();
         }
 
         /// <summary>Taps a visit of the route's list (0 assigned, 1 unassigned ...) and its on-time or late check-in.</summary>
         static async Task<CheckInPageViewModel> OpenCheckIn(AppRun run, VisitScheduleTabbedPage tabs, int row, bool onTime, int list = 0)
         {
-            TapVisit(tabs, list, row);
+            AppRun.TapVisit(tabs, list, row);
             await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is VisitCheckInPopup);
             var popup = (VisitScheduleViewModel)PopupNavigation.Instance.PopupStack.Last().BindingContext;
             (onTime ? popup.OnTimeCheckInCommand : popup.LateCheckInCommand).Execute(null);
             await AppRun.WaitFor(() => run.CurrentPage is CheckInPage);
             return (CheckInPageViewModel)run.CurrentPage.BindingContext;
-        }
-
-        /// <summary>Taps a row of one of the visit lists of the route's visit tab (0 assigned ... 3 cancelled).</summary>
-        static void TapVisit(VisitScheduleTabbedPage tabs, int list, int row)
-        {
-            var lists = Descendants(tabs.Children[0]).OfType<ListView>().ToList();
-            var cell = (ViewCell)lists[list].TemplatedItems[row];
-            var tap = Descendants(cell.View).OfType<View>().SelectMany(v => v.GestureRecognizers.OfType<TapGestureRecognizer>()).First();
-            tap.Command.Execute(tap.CommandParameter);
-        }
-
-        static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
-
-        /// <summary>
-        /// Plans route 1 for the seed user from today to tomorrow, approved and started, with
-        /// visits to the clients (assigned, or added when addedClientIds are given).
-        /// </summary>
-        static long AddTodayPlan(AppRun run, long[] clientIds, long[] addedClientIds = null, long statusId = 2)
-        {
-            var store = global::Backend.BackendServer.GetStore(run.Backend);
-            lock (store.Sync)
-            {
-                var plan = store.Add("routePlans", new JsonObject
-                {
-                    ["userId"] = 1,
-                    ["routeId"] = 1,
-                    ["fromDate"] = DateTime.Today.ToString("s"),
-                    ["toDate"] = DateTime.Today.AddDays(1).ToString("s"),
-                    ["statusId"] = 1,
-                    ["cancelledStatus"] = null,
-                    ["cancelReasonId"] = null,
-                    ["isRouteStarted"] = true,
-                    ["routeCheckInDateTime"] = DateTime.Today.ToString("s"),
-                });
-                var id = Store.Long(plan["id"]).Value;
-                foreach (var (clientId, added) in clientIds.Select(c => (c, false)).Concat((addedClientIds ?? new long[0]).Select(c => (c, true))))
-                    store.Add("visits", new JsonObject
-                    {
-                        ["routePlanId"] = id, ["clientId"] = clientId, ["visitTypeId"] = added ? 2 : 1, ["statusId"] = statusId,
-                        ["isTechnicalVisit"] = false, ["isAddedVisit"] = added,
-                    });
-                return id;
-            }
-        }
-
-        static long AddTodayPlan(AppRun run, params long[] clientIds) => AddTodayPlan(run, clientIds, null);
-
-        /// <summary>Opens My visits from the menu and taps the route; returns its visit tabs and the visit list's view model once loaded.</summary>
-        static async Task<(VisitScheduleTabbedPage, VisitScheduleViewModel)> OpenRoute(AppRun run, long planId)
-        {
-            var master = (MasterDetailPage)run.App.MainPage;
-            var menu = (MasterViewModel)master.Master.BindingContext;
-            var item = ((StackLayout)menu.MasterMenuList.Content).Children
-                .Select(v => v.BindingContext).OfType<MasterMenuItem>().Single(m => m.ID == 14);
-            item.NavigationCommand.Execute(null);
-            await AppRun.WaitFor(() => run.CurrentPage is MyVisitsView);
-            // The phone tells a page it shows; here nothing does.
-            ((IPageController)run.CurrentPage).SendAppearing();
-            var myVisits = (MyVisitsViewModel)run.CurrentPage.BindingContext;
-            await AppRun.WaitFor(() => myVisits.MyVisitsList != null && PopupNavigation.Instance.PopupStack.Count == 0);
-            myVisits.MyVisitsList.Single(r => r.Id == planId).ItemSelectedCommand.Execute(null);
-            await AppRun.WaitFor(() => run.CurrentPage is VisitScheduleTabbedPage);
-            var tabs = (VisitScheduleTabbedPage)run.CurrentPage;
-            ((IPageController)tabs).SendAppearing();
-            var vm = (VisitScheduleViewModel)tabs.Children[0].BindingContext;
-            await AppRun.WaitFor(() => vm.AssignedVisits != null && PopupNavigation.Instance.PopupStack.Count == 0);
-            return (tabs, vm);
         }
     }
 }

@@ -94,7 +94,7 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => run.CurrentPage is NewCollectionPage);
                 await run.CurrentPage.Navigation.PopAsync();
                 await run.CurrentPage.Navigation.PopAsync();
-                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0);
+                await AppRun.PopupsClosed();
 
                 var other = await OpenClient(run, clients, 101);
                 Assert.IsType<ClientOrderHistoryPage>(((TabbedPage)run.CurrentPage).Children[1]);
@@ -120,7 +120,7 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => details.OrderedItemsList.Count == 2);
                 Assert.Equal(("Green Pastures Dairy", "Demo Pharma (Direct)", "Pending"), (details.ClientName, details.SellerName, details.CurrentStatus));
                 Assert.Equal(new[] { "Dewormex 500 Tablet 50", "MilkBoost Feed Premix 1 kg 20" }, details.OrderedItemsList.Select(i => $"{i.Item} {i.Quantity:0}"));
-                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0);
+                await AppRun.PopupsClosed();
                 await run.CurrentPage.Navigation.PopAsync();
 
                 Connectivity.NetworkAccess = NetworkAccess.None;
@@ -138,7 +138,7 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                OpenMenu(run, 20);
+                run.OpenMenu(20);
                 var targets = (TargetViewModel)Assert.IsType<TargetPage>(run.CurrentPage).BindingContext;
                 await AppRun.WaitFor(() => targets.ListOfTarget != null && PopupNavigation.Instance.PopupStack.Count == 0);
                 Assert.Equal(new[] { "June 2025", "Q1 2025-26" }, targets.ListOfTargetTitle.Select(t => t.Text));
@@ -157,31 +157,23 @@ namespace ZenreVo.Tests
                     foreach (var mine in global::Backend.BackendServer.Store.Where("targets", "userId", 1).ToList())
                         section.Remove(mine);
                 }
-                OpenMenu(run, 20);
+                run.OpenMenu(20);
                 var none = (TargetViewModel)run.CurrentPage.BindingContext;
                 await AppRun.WaitFor(() => none.IsNoTargetsFound && PopupNavigation.Instance.PopupStack.Count == 0);
                 Assert.False(none.IsTargateDetailVisible);
 
                 Connectivity.NetworkAccess = NetworkAccess.None;
-                OpenMenu(run, 20);
+                run.OpenMenu(20);
                 var offline = (TargetViewModel)run.CurrentPage.BindingContext;
                 Assert.True(offline.IsNoDataFound);
                 Assert.False(offline.IsTargateDetailVisible);
             }
         }
 
-        /// <summary>Taps the menu entry of the given id.</summary>
-        private static void OpenMenu(AppRun run, long id)
-        {
-            var menu = (MasterViewModel)((MasterDetailPage)run.App.MainPage).Master.BindingContext;
-            ((StackLayout)menu.MasterMenuList.Content).Children
-                .Select(v => (MasterMenuItem)v.BindingContext).Single(m => m.ID == id).NavigationCommand.Execute(null);
-        }
-
         /// <summary>Opens Clients and returns its view model once the list has loaded.</summary>
         private static async Task<ClientsViewModel> OpenClients(AppRun run)
         {
-            OpenMenu(run, 25);
+            run.OpenMenu(25);
             var clients = (ClientsViewModel)Assert.IsType<ClientsPage>(run.CurrentPage).BindingContext;
             await AppRun.WaitFor(() => clients.ClientsList.Count > 0 && PopupNavigation.Instance.PopupStack.Count == 0);
             return clients;

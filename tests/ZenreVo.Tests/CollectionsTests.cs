@@ -6,7 +6,6 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
-using ZenreVo.ContentViews;
 using ZenreVo.Manager;
 using ZenreVo.Models;
 using ZenreVo.PopUpViews;
@@ -33,7 +32,7 @@ namespace ZenreVo.Tests
                 Assert.Equal(new DateTime(2025, 5, 5), row.Date);
                 Assert.Equal(5000m, row.Amount);
 
-                var store = ServerStore(run);
+                var store = run.Store;
                 lock (store.Sync)
                 {
                     store.Add("collections", new System.Text.Json.Nodes.JsonObject
@@ -56,7 +55,7 @@ namespace ZenreVo.Tests
             {
                 await run.SignIn();
                 var list = await OpenList(run);
-                var form = await OpenForm(run, list.OpenNewCollectionPageCommand);
+                var form = await run.OpenCollectionForm(list.OpenNewCollectionPageCommand);
                 Assert.Equal(new long[] { 102, 105 }, form.ClientsList.Select(c => c.Value));
 
                 await Fill(form, clientId: 102, invoiceId: 102, modeId: 2, transaction: "CHQ778899", amount: "1500");
@@ -69,7 +68,7 @@ namespace ZenreVo.Tests
                 var shown = list.CollectionsList[0];
                 Assert.Equal(("CHQ778899", "Green Pastures Dairy", "INV-2025-0102", 1500m, DateTime.Today),
                     (shown.TransactionNo, shown.Name, shown.InvoiceNo, shown.Amount, shown.Date));
-                var store = ServerStore(run);
+                var store = run.Store;
                 lock (store.Sync)
                 {
                     var stored = store.All("collections").Last();
@@ -87,14 +86,11 @@ namespace ZenreVo.Tests
             {
                 await run.SignIn();
                 var list = await OpenList(run);
-                var form = await OpenForm(run, list.OpenNewCollectionPageCommand);
+                var form = await run.OpenCollectionForm(list.OpenNewCollectionPageCommand);
 
                 async Task Refused(string message)
                 {
-                    var count = Platform.Phone.Alerts.Count;
-                    form.UpdateCommand.Execute(null);
-                    await AppRun.WaitFor(() => Platform.Phone.Alerts.Count > count);
-                    Assert.Equal(message, Platform.Phone.Alerts.Last().Message);
+                    Assert.Equal(message, (await AppRun.AlertAfter(form.UpdateCommand)).Message);
                     Assert.Same(form, run.CurrentPage.BindingContext);
                     Assert.Empty(PopupNavigation.Instance.PopupStack);
                 }
@@ -118,7 +114,7 @@ namespace ZenreVo.Tests
                 form.Amount = "6000.01";
                 await Refused("Error while adding new collection");
 
-                var store = ServerStore(run);
+                var store = run.Store;
                 lock (store.Sync)
                 {
                     Assert.Equal(3, store.All("collections").Count());
@@ -137,7 +133,7 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => run.CurrentPage is ClientsOrdersTabbedPage && PopupNavigation.Instance.PopupStack.Count == 0);
                 var tabs = (ClientsOrdersTabbedPage)run.CurrentPage;
                 var payments = tabs.Children.OfType<ClientPendingPaymentsPage>().Single();
-                var form = await OpenForm(run, ((ClientsOrdersTabbedPageViewModel)payments.BindingContext).OpenAddNewPaymentPageCommand);
+                var form = await run.OpenCollectionForm(((ClientsOrdersTabbedPageViewModel)payments.BindingContext).OpenAddNewPaymentPageCommand);
 
                 await Fill(form, clientId: 105, invoiceId: 103, modeId: 3, transaction: "NEFT120612", amount: "2500");
                 Connectivity.NetworkAccess = NetworkAccess.None;
@@ -149,7 +145,7 @@ namespace ZenreVo.Tests
                 Assert.Equal(alerts, Platform.Phone.Alerts.Count);
                 var queued = LocalManager<AddCollectionModel>.Instance.ReadListOfData("ListOfCollectionList").Single();
                 Assert.Equal((105L, 103L, 3L, 2500m, "NEFT120612"), (queued.ClientId.Value, queued.InvoiceNo, queued.ModeofPaymentId.Value, queued.Amount.Value, queued.TransactionNo));
-                var store = ServerStore(run);
+                var store = run.Store;
                 lock (store.Sync)
                 {
                     Assert.Equal(3, store.All("collections").Count());
@@ -157,28 +153,13 @@ namespace ZenreVo.Tests
             }
         }
 
-        private static global::Backend.Store ServerStore(AppRun run) => global::Backend.BackendServer.GetStore(run.Backend);
-
         /// <summary>Opens the collections list from the menu and waits for its rows.</summary>
         private static async Task<CollectionsListViewModel> OpenList(AppRun run)
         {
-            var menu = (MasterViewModel)((MasterDetailPage)run.App.MainPage).Master.BindingContext;
-            var item = ((StackLayout)menu.MasterMenuList.Content).Children.Select(v => (MasterMenuItem)v.BindingContext).Single(m => m.ID == 18);
-            item.NavigationCommand.Execute(null);
+            run.OpenMenu(18);
             await AppRun.WaitFor(() => run.CurrentPage is CollectionsListPage page
                 && ((CollectionsListViewModel)page.BindingContext).CollectionsList != null && PopupNavigation.Instance.PopupStack.Count == 0);
             return (CollectionsListViewModel)run.CurrentPage.BindingContext;
-        }
-
-        /// <summary>Taps the command that opens the new-collection page and waits for its clients and payment modes.</summary>
-        private static async Task<NewCollectionViewModel> OpenForm(AppRun run, System.Windows.Input.ICommand open)
-        {
-            open.Execute(null);
-            await AppRun.WaitFor(() => run.CurrentPage is NewCollectionPage page
-                && ((NewCollectionViewModel)page.BindingContext).ClientsList != null && PopupNavigation.Instance.PopupStack.Count == 0);
-            var form = (NewCollectionViewModel)run.CurrentPage.BindingContext;
-            Assert.NotEmpty(form.ListOfModeOfPayment);
-            return form;
         }
 
         /// <summary>

@@ -8,7 +8,6 @@ using ZenreVo.Helper;
 using ZenreVo.LocalModel;
 using ZenreVo.Manager;
 using ZenreVo.Models;
-using ZenreVo.ViewModels;
 using ZenreVo.Views;
 using static Backend.Store;
 using BackendServer = Backend.BackendServer;
@@ -17,33 +16,6 @@ namespace ZenreVo.Tests
 {
     public class ExpensesTests
     {
-        /// <summary>Opens the expense list through the menu and waits for it to load.</summary>
-        static async Task<ListOfExpensesPageViewModel> OpenList(AppRun run)
-        {
-            new MasterMenuItem { ID = 19 }.NavigationCommand.Execute(null);
-            await AppRun.WaitFor(() => run.CurrentPage is ListOfExpensesPage);
-            var list = (ListOfExpensesPageViewModel)run.CurrentPage.BindingContext;
-            await AppRun.WaitFor(() => list.ListOfExpenses != null);
-            return list;
-        }
-
-        /// <summary>Waits for an expense page pushed on top and for its modes of transport.</summary>
-        static async Task<ExpenseViewModel> ExpenseForm(Func<ExpensesPage> page)
-        {
-            await AppRun.WaitFor(() => page() != null);
-            var form = (ExpenseViewModel)page().BindingContext;
-            await AppRun.WaitFor(() => form.ModeOfTransportList != null && !Settings.Instance.IsPopupStackContains());
-            return form;
-        }
-
-        static void AddLeg(ExpenseViewModel form, string mode, string distance, string fare)
-        {
-            form.ModeOfTransportSelectedModel = mode == null ? null : form.ModeOfTransportList.Single(m => m.Text == mode);
-            form.ModeOfTransportDistance = distance;
-            form.ModeOfTransportFare = fare;
-            form.AddModeOfTransportCommand.Execute(null);
-        }
-
         static async Task<string> NextAlert(int count)
         {
             await AppRun.WaitFor(() => Platform.Phone.Alerts.Count == count);
@@ -56,7 +28,7 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var list = await OpenList(run);
+                var list = await run.OpenExpenses();
 
                 Assert.Equal(new long[] { 603, 602, 601, 604 }, list.ListOfExpenses.Select(e => e.ExpensesID));
                 var first = list.ListOfExpenses[0];
@@ -73,15 +45,15 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var list = await OpenList(run);
+                var list = await run.OpenExpenses();
                 list.OpenExpensesPageCommand.Execute(null);
-                var form = await ExpenseForm(() => run.CurrentPage as ExpensesPage);
+                var form = await AppRun.ExpenseForm(() => run.CurrentPage as ExpensesPage);
 
                 form.Date = new DateTime(2025, 6, 9);
                 form.ReasonTitle = "Satara depot trip";
                 form.Remark = "bus back";
-                AddLeg(form, "Two Wheeler", "12", "120");
-                AddLeg(form, "Bus", "40", "80");
+                AppRun.AddLeg(form, "Two Wheeler", "12", "120");
+                AppRun.AddLeg(form, "Bus", "40", "80");
                 form.HQFare = "200";
                 form.PhoneFare = "50";
                 form.SubmitExpensesCommand.Execute(null);
@@ -109,13 +81,13 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var list = await OpenList(run);
+                var list = await run.OpenExpenses();
                 list.OpenExpensesPageCommand.Execute(null);
-                var form = await ExpenseForm(() => run.CurrentPage as ExpensesPage);
+                var form = await AppRun.ExpenseForm(() => run.CurrentPage as ExpensesPage);
 
-                AddLeg(form, "Bus", "40", "");
+                AppRun.AddLeg(form, "Bus", "40", "");
                 Assert.Equal("All fields are mandatory", await NextAlert(1));
-                AddLeg(form, null, "40", "80");
+                AppRun.AddLeg(form, null, "40", "80");
                 Assert.Equal("All fields are mandatory", await NextAlert(2));
                 Assert.Null(form.AddedModeofTransportList);
 
@@ -123,8 +95,8 @@ namespace ZenreVo.Tests
                 form.SubmitExpensesCommand.Execute(null);
                 Assert.Equal("Minimum one expense is required", await NextAlert(3));
 
-                AddLeg(form, "Bus", "40", "80");
-                AddLeg(form, "Bus", "10", "20");
+                AppRun.AddLeg(form, "Bus", "40", "80");
+                AppRun.AddLeg(form, "Bus", "10", "20");
                 Assert.Equal("Already added", await NextAlert(4));
                 Assert.Single(form.AddedModeofTransportList);
 
@@ -148,14 +120,14 @@ namespace ZenreVo.Tests
             {
                 await run.SignIn();
                 Connectivity.NetworkAccess = NetworkAccess.None;
-                var list = await OpenList(run);
+                var list = await run.OpenExpenses();
                 Assert.Empty(list.ListOfExpenses);
                 list.OpenExpensesPageCommand.Execute(null);
-                var form = await ExpenseForm(() => run.CurrentPage as ExpensesPage);
+                var form = await AppRun.ExpenseForm(() => run.CurrentPage as ExpensesPage);
 
                 form.Date = new DateTime(2025, 6, 9);
                 form.ReasonTitle = "Satara depot trip";
-                AddLeg(form, "Train", "90", "65");
+                AppRun.AddLeg(form, "Train", "90", "65");
                 form.OtherFare = "15";
                 form.SubmitExpensesCommand.Execute(null);
 
@@ -171,7 +143,7 @@ namespace ZenreVo.Tests
                 Assert.Equal(5, BackendServer.Store.All("expenses").Count());
 
                 // the reopened list, still offline, reads the stored one
-                list = await OpenList(run);
+                list = await run.OpenExpenses();
                 await AppRun.WaitFor(() => list.ListOfExpenses.Count == 1);
             }
         }
@@ -187,7 +159,7 @@ namespace ZenreVo.Tests
 
                 // an approved route expense: loaded and locked
                 routes.Single(r => r.Id == 11).ItemSelectedCommand.Execute(null);
-                var form = await ExpenseForm(Tab);
+                var form = await AppRun.ExpenseForm(Tab);
                 await AppRun.WaitFor(() => form.AddedModeofTransportList != null);
                 Assert.Equal("Pune East field day", form.ReasonTitle);
                 Assert.Equal("Two Wheeler", form.AddedModeofTransportList.Single().Mode);
@@ -199,10 +171,10 @@ namespace ZenreVo.Tests
                 // a route with no expense: open, submitted under the route, then locked
                 await run.CurrentPage.Navigation.PopAsync();
                 routes.Single(r => r.Id == 13).ItemSelectedCommand.Execute(null);
-                form = await ExpenseForm(Tab);
+                form = await AppRun.ExpenseForm(Tab);
                 Assert.True(form.IsExpensesDetailEnabled);
                 Assert.Equal("Pune East", form.ReasonTitle);
-                AddLeg(form, "Four Wheeler", "30", "300");
+                AppRun.AddLeg(form, "Four Wheeler", "30", "300");
                 form.SubmitExpensesCommand.Execute(null);
                 Assert.Equal("Expense added successfully", await NextAlert(2));
                 await AppRun.WaitFor(() => !form.IsExpensesDetailEnabled);
@@ -212,16 +184,16 @@ namespace ZenreVo.Tests
                 Assert.Equal(300m, Dec(stored["totalAmount"]));
 
                 // tapped in the list: a rejected one stays open, a pending one is locked
-                var list = await OpenList(run);
+                var list = await run.OpenExpenses();
                 list.ListOfExpenses.Single(e => e.ExpensesID == 604).ItemSelectedCommand.Execute(null);
-                form = await ExpenseForm(() => run.CurrentPage as ExpensesPage);
+                form = await AppRun.ExpenseForm(() => run.CurrentPage as ExpensesPage);
                 await AppRun.WaitFor(() => form.AddedModeofTransportList != null);
                 Assert.Equal("Hotel stay", form.ReasonTitle);
                 Assert.Equal(new DateTime(2025, 5, 27), form.Date);
                 Assert.True(form.IsExpensesDetailEnabled);
                 await run.CurrentPage.Navigation.PopAsync();
                 list.ListOfExpenses.Single(e => e.ExpensesID == 602).ItemSelectedCommand.Execute(null);
-                form = await ExpenseForm(() => run.CurrentPage as ExpensesPage);
+                form = await AppRun.ExpenseForm(() => run.CurrentPage as ExpensesPage);
                 await AppRun.WaitFor(() => form.AddedModeofTransportList != null);
                 Assert.Equal("Pune West travel", form.ReasonTitle);
                 Assert.False(form.IsExpensesDetailEnabled);

@@ -1,19 +1,15 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Backend;
 using Plugin.FilePicker;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
-using Xamarin.Forms;
 using Xunit;
 using ZenreVo.Helper;
 using ZenreVo.Manager;
 using ZenreVo.Models;
-using ZenreVo.PopUpViews;
 using ZenreVo.ViewModels;
 using ZenreVo.Views;
 using static Backend.Store;
@@ -28,7 +24,7 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var leads = await OpenLeads(run);
+                var leads = await run.OpenLeads();
 
                 Assert.Equal(new[] { "Chakan Feed Traders", "Wagholi Agro Mart", "Kothrud Pet Clinic" }, leads.LeadsList.Select(l => l.Name));
                 var wagholi = leads.LeadsList.Single(l => l.Name == "Wagholi Agro Mart");
@@ -43,7 +39,7 @@ namespace ZenreVo.Tests
 
                 // Offline the menu shows the last unfiltered list, stored on the phone.
                 Connectivity.NetworkAccess = NetworkAccess.None;
-                var offline = await OpenLeads(run);
+                var offline = await run.OpenLeads();
                 Assert.Equal(3, offline.LeadsList.Count);
                 Assert.Contains(offline.LeadsList, l => l.Name == "Kothrud Pet Clinic" && l.CurrentStatus == "Approved");
             }
@@ -55,25 +51,25 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var leads = await OpenLeads(run);
-                var form = await OpenNewLead(leads, run);
+                var leads = await run.OpenLeads();
+                var form = await run.OpenNewLead(leads);
 
                 form.Name = "Aundh Vet Hospital";
                 form.OpenPopUpCommand.Execute(null);
-                TapPopupRow("Doctor");
+                AppRun.TapRow("Doctor");
                 form.OpenDoctorSpecializationPopUpCommand.Execute(null);
-                TapPopupRow("Surgery");
-                await PickAddress(form, "baner", "Baner Road, Baner, Pune, Maharashtra, India");
+                AppRun.TapRow("Surgery");
+                await AppRun.PickAddress(form, "baner", "Baner Road, Baner, Pune, Maharashtra, India");
                 form.Pincode = "411045";
                 form.MobileNumber1 = "9876501234";
                 form.MobileNumber2 = "9876501235";
                 form.EmailAddress = "aundh.vet@example.com";
                 form.PANNumber = "ABCPE1234K";
-                var pan = TempFile("pan-card.pdf", "%PDF-1.4 pan");
+                var pan = AppRun.DataFile("pan-card.pdf", "%PDF-1.4 pan");
                 CrossFilePicker.Current.NextFile = pan;
                 form.PickPanCardCommand.Execute(null);
                 Assert.Equal("pan-card.pdf", form.PANCardFile);
-                CrossFilePicker.Current.NextFile = TempFile("licence.jpg", "jpeg bytes");
+                CrossFilePicker.Current.NextFile = AppRun.DataFile("licence.jpg", "jpeg bytes");
                 form.PickFSSILicenseCommand.Execute(null);
                 Assert.Equal("licence.jpg", form.FSSILicense);
 
@@ -100,14 +96,14 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var leads = await OpenLeads(run);
-                var form = await OpenNewLead(leads, run);
+                var leads = await run.OpenLeads();
+                var form = await run.OpenNewLead(leads);
 
                 await Submits(form, "Please enter name");
                 form.Name = "Aundh Vet Hospital";
                 await Submits(form, "Please select type");
                 form.OpenPopUpCommand.Execute(null);
-                TapPopupRow("Doctor");
+                AppRun.TapRow("Doctor");
                 await Submits(form, "Please enter address");
                 form.Address = "Baner Road, Baner, Pune, Maharashtra, India";
                 await Submits(form, "Please enter mobile number1");
@@ -123,13 +119,13 @@ namespace ZenreVo.Tests
                 Assert.Equal(4, run.Backend.GetStore().All("leads").Count());
                 Assert.Same(form, run.CurrentPage.BindingContext);
 
-                CrossFilePicker.Current.NextFile = TempFile("pan-card.pdf", "%PDF-1.4 pan");
+                CrossFilePicker.Current.NextFile = AppRun.DataFile("pan-card.pdf", "%PDF-1.4 pan");
                 form.PickPanCardCommand.Execute(null);
-                CrossFilePicker.Current.NextFile = TempFile("pan-card.docx", "doc");
+                CrossFilePicker.Current.NextFile = AppRun.DataFile("pan-card.docx", "doc");
                 form.PickPanCardCommand.Execute(null);
                 Assert.Equal(("Validation Error", "Please select only image or pdf file"), Platform.Phone.Alerts.Last());
                 Assert.Equal("Select file", form.PANCardFile);
-                CrossFilePicker.Current.NextFile = TempFile("licence.txt", "text");
+                CrossFilePicker.Current.NextFile = AppRun.DataFile("licence.txt", "text");
                 form.PickFSSILicenseCommand.Execute(null);
                 Assert.Equal(("Validation Error", "Please select only image or pdf file"), Platform.Phone.Alerts.Last());
                 Assert.Equal("Select file", form.FSSILicense);
@@ -139,10 +135,10 @@ namespace ZenreVo.Tests
                 {
                     run.Backend.GetStore().Section("clientSubTypes").Remove(run.Backend.GetStore().Find("clientSubTypes", 2));
                 }
-                form = await OpenNewLead(leads, run);
+                form = await run.OpenNewLead(leads);
                 form.Name = "Aundh Vet Hospital";
                 form.OpenPopUpCommand.Execute(null);
-                TapPopupRow("Doctor");
+                AppRun.TapRow("Doctor");
                 await Submits(form, "Please select sub-type");
             }
         }
@@ -153,14 +149,14 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var leads = await OpenLeads(run);
-                var form = await OpenNewLead(leads, run);
-                await PickAddress(form, "market", "Market Yard, Gultekdi, Pune, Maharashtra, India");
+                var leads = await run.OpenLeads();
+                var form = await run.OpenNewLead(leads);
+                await AppRun.PickAddress(form, "market", "Market Yard, Gultekdi, Pune, Maharashtra, India");
 
                 Connectivity.NetworkAccess = NetworkAccess.None;
                 form.Name = "Gultekdi Agro Store";
                 form.OpenPopUpCommand.Execute(null);
-                TapPopupRow("Retailer");
+                AppRun.TapRow("Retailer");
                 form.MobileNumber1 = "9876509999";
                 form.EmailAddress = "gultekdi.agro@example.com";
                 form.AddCommand.Execute(null);
@@ -174,11 +170,11 @@ namespace ZenreVo.Tests
                 Assert.Equal(("Gultekdi Agro Store", 2L, 2L, 18.4886, 73.8656), (queued.Name, queued.LeadTypeId, queued.LeadSubTypeId, queued.Latitude, queued.Longitude));
 
                 // A form opened offline has the lists stored on the phone; the address search needs a connection.
-                form = await OpenNewLead(leads, run);
+                form = await run.OpenNewLead(leads);
                 Assert.Equal(new[] { "Doctor", "Retailer", "Distributor" }, form.ListOfType.Select(t => t.Text));
                 Assert.Equal("Pharmacy", form.SubTypeNameForNewLead);
                 form.OpenDoctorSpecializationPopUpCommand.Execute(null);
-                TapPopupRow("Surgery");
+                AppRun.TapRow("Surgery");
                 Assert.Equal("Surgery", form.DoctorSpecializationNameForNewLead);
                 form.OpenAddressPopUpCommand.Execute(null);
                 Assert.Empty(PopupNavigation.Instance.PopupStack);
@@ -192,68 +188,10 @@ namespace ZenreVo.Tests
             }
         }
 
-        /// <summary>Opens the leads page from the menu and waits for its list.</summary>
-        static async Task<LeadViewModel> OpenLeads(AppRun run)
-        {
-            var master = (MasterDetailPage)run.App.MainPage;
-            var menu = (MasterViewModel)master.Master.BindingContext;
-            var item = ((StackLayout)menu.MasterMenuList.Content).Children.Select(v => v.BindingContext).OfType<MasterMenuItem>().Single(m => m.ID == 17);
-            item.NavigationCommand.Execute(null);
-            await AppRun.WaitFor(() => run.CurrentPage is LeadsDetailPage page && ((LeadViewModel)page.BindingContext).LeadsList != null
-                && PopupNavigation.Instance.PopupStack.Count == 0);
-            return (LeadViewModel)run.CurrentPage.BindingContext;
-        }
-
-        /// <summary>Taps "+ New Lead" and waits for the form's lists.</summary>
-        static async Task<NewLeadViewModel> OpenNewLead(LeadViewModel leads, AppRun run)
-        {
-            leads.OpenNewLeadPageCommand.Execute(null);
-            // Online the specializations come last; offline every list is read at once.
-            await AppRun.WaitFor(() => run.CurrentPage is NewLeadPage page && page.BindingContext is NewLeadViewModel form
-                && form.ListOfSubType != null && (form.ListOfDoctorSpecialization != null || Connectivity.NetworkAccess != NetworkAccess.Internet));
-            return (NewLeadViewModel)run.CurrentPage.BindingContext;
-        }
-
-        /// <summary>Types in the address search, taps the suggestion and waits for the place's position.</summary>
-        static async Task PickAddress(NewLeadViewModel form, string typed, string description)
-        {
-            form.OpenAddressPopUpCommand.Execute(null);
-            var popup = (SuggetionListPopup)PopupNavigation.Instance.PopupStack.Last();
-            popup.FindByName<Entry>("SearchEntry").Text = typed;
-            var list = popup.FindByName<ListView>("SuggestionList");
-            await AppRun.WaitFor(() => list.ItemsSource is IList rows && rows.Cast<Prediction>().Any(p => p.description == description));
-            TapPopupRow(description);
-            Assert.Equal(description, form.Address);
-            var lead = (LeadsModel)typeof(NewLeadViewModel).GetField("leadsModel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-            await AppRun.WaitFor(() => lead.Latitude != 0);
-        }
-
-        /// <summary>Taps the row of the open suggestion popup whose text is the given one.</summary>
-        static void TapPopupRow(string text)
-        {
-            var popup = (SuggetionListPopup)PopupNavigation.Instance.PopupStack.Last();
-            var list = popup.FindByName<ListView>("SuggestionList");
-            var rows = ((IEnumerable)list.ItemsSource).Cast<object>().ToList();
-            var index = rows.FindIndex(r => (r.GetType().GetProperty("Text") ?? r.GetType().GetProperty("description")).GetValue(r) as string == text);
-            Assert.True(index >= 0, $"no row {text}");
-            ((IListViewController)list).NotifyRowTapped(index, null);
-            Assert.DoesNotContain(popup, PopupNavigation.Instance.PopupStack);
-        }
-
         /// <summary>Taps ADD and waits for the form's one alert.</summary>
         static async Task Submits(NewLeadViewModel form, string message)
         {
-            var count = Platform.Phone.Alerts.Count;
-            form.AddCommand.Execute(null);
-            await AppRun.WaitFor(() => Platform.Phone.Alerts.Count == count + 1);
-            Assert.Equal(("Validation Error", message), Platform.Phone.Alerts.Last());
-        }
-
-        static string TempFile(string name, string content)
-        {
-            var path = Path.Combine(Platform.Phone.DataFolder, name);
-            File.WriteAllText(path, content);
-            return path;
+            Assert.Equal(("Validation Error", message), await AppRun.AlertAfter(form.AddCommand));
         }
     }
 }

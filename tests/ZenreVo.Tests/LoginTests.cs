@@ -7,7 +7,6 @@ using ZenreVo.LocalModel;
 using ZenreVo.Manager;
 using ZenreVo.Models;
 using ZenreVo.ViewModels;
-using ZenreVo.Views;
 
 namespace ZenreVo.Tests
 {
@@ -35,12 +34,7 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                run.Start();
-                var login = (LoginViewModel)run.CurrentPage.BindingContext;
-                login.Username = "demo";
-                login.Password = "demo123";
-                login.LoginBtnClick.Execute(null);
-                await AppRun.WaitFor(() => run.App.MainPage is MasterDetailPage);
+                await run.SignIn();
 
                 var user = LocalManager<UserModel>.Instance.ReadListOfData("userprofile").Single();
                 Assert.Equal(1, user.UserId);
@@ -52,8 +46,7 @@ namespace ZenreVo.Tests
                 Assert.NotEmpty(LocalManager<DropDownListModel>.Instance.ReadListOfData("ModeOfTransportList"));
                 Assert.NotEmpty(LocalManager<ClientListModel>.Instance.ReadListOfData("LeadTypeList"));
 
-                var master = (MasterDetailPage)run.App.MainPage;
-                var menu = (MasterViewModel)master.Master.BindingContext;
+                var menu = run.Menu;
                 Assert.Equal(user.MenuList.Count, ((StackLayout)menu.MasterMenuList.Content).Children.Count);
                 var dashboard = (DashboardViewModel)run.CurrentPage.BindingContext;
                 await AppRun.WaitFor(() => dashboard.PendingVisitCount != null);

@@ -8,7 +8,6 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
-using ZenreVo.ContentViews;
 using ZenreVo.Helper;
 using ZenreVo.LocalModel;
 using ZenreVo.Manager;
@@ -114,7 +113,7 @@ namespace ZenreVo.Tests
                 Assert.Equal("Sneha Kulkarni", profile.ReportingTo);
 
                 var shown = run.CurrentPage;
-                var menu = (MasterViewModel)master.Master.BindingContext;
+                var menu = run.Menu;
                 master.IsPresented = true;
                 menu.MyProfileCommand.Execute(null);
                 await AppRun.WaitFor(() => run.CurrentPage is MyProfileView && run.CurrentPage != shown);
@@ -129,7 +128,7 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await SignIn(run);
-                var menu = (MasterViewModel)((MasterDetailPage)run.App.MainPage).Master.BindingContext;
+                var menu = run.Menu;
                 var shown = run.CurrentPage;
                 Connectivity.NetworkAccess = NetworkAccess.None;
 
@@ -172,13 +171,13 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => Platform.Phone.Alerts.Contains(("Error", "Unable to logout")));
                 Assert.IsType<MasterDetailPage>(run.App.MainPage);
                 Assert.Single(LocalManager<UserModel>.Instance.ReadListOfData("userprofile"));
-                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0);
+                await AppRun.PopupsClosed();
 
                 Settings.BaseUrl = "http://127.0.0.1:9";
                 Tap(EntryView(run, 26));
                 await AppRun.WaitFor(() => Platform.Phone.Alerts.Count(a => a.Message == "Unable to logout") == 2);
                 Assert.Single(LocalManager<UserModel>.Instance.ReadListOfData("userprofile"));
-                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0);
+                await AppRun.PopupsClosed();
             }
         }
 
@@ -198,7 +197,7 @@ namespace ZenreVo.Tests
                 store.Add("routePlans", new JsonObject { ["id"] = 15, ["userId"] = 1, ["routeId"] = 1, ["fromDate"] = "2025-06-09T00:00:00", ["toDate"] = "2025-06-09T00:00:00", ["statusId"] = 2 });
 
                 Tap(EntryView(run, 28));
-                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0);
+                await AppRun.PopupsClosed();
 
                 long[] Ids(string section) => store.All(section).Select(r => Long(r["id"]).Value).OrderBy(i => i).ToArray();
                 Assert.Equal(Ids("specializations"), LocalManager<ClientListModel>.Instance.ReadListOfData("SpecializationList").Select(c => c.Value).OrderBy(i => i));
@@ -242,7 +241,7 @@ namespace ZenreVo.Tests
                 var popup = (AlongWithConfirmationPopup)PopupNavigation.Instance.PopupStack.Last();
                 Assert.Equal(invite.Description, popup.Description);
                 popup.AcceptCommand.Execute(null);
-                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0);
+                await AppRun.PopupsClosed();
                 var answered = store.Find("notifications", 4);
                 Assert.True(Bool(answered["isConfirm"]));
                 Assert.Equal(18.52m, Dec(answered["confirmLat"]));
@@ -261,7 +260,7 @@ namespace ZenreVo.Tests
                 var popup = StartFrom(info);
                 Assert.IsType<Notifications>(((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).RootPage);
                 popup.DeclineCommand.Execute(null);
-                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0);
+                await AppRun.PopupsClosed();
                 Assert.False(Bool(store.Find("notifications", 4)["isConfirm"]));
                 Assert.NotNull(store.Find("notifications", 4)["isConfirm"]);
 
@@ -277,7 +276,7 @@ namespace ZenreVo.Tests
         static async Task SignIn(AppRun run)
         {
             await run.SignIn();
-            await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0);
+            await AppRun.PopupsClosed();
         }
 
         /// <summary>Starts the app as a tap on a pushed notification does; returns the confirmation popup it shows.</summary>
@@ -289,11 +288,7 @@ namespace ZenreVo.Tests
             return (AlongWithConfirmationPopup)PopupNavigation.Instance.PopupStack.Single();
         }
 
-        static System.Collections.Generic.IEnumerable<View> MenuViews(AppRun run)
-        {
-            var menu = (MasterViewModel)((MasterDetailPage)run.App.MainPage).Master.BindingContext;
-            return ((StackLayout)menu.MasterMenuList.Content).Children;
-        }
+        static System.Collections.Generic.IEnumerable<View> MenuViews(AppRun run) => ((StackLayout)run.Menu.MasterMenuList.Content).Children;
 
         /// <summary>The view of a menu entry or sub-menu entry, found by its ID.</summary>
         static View EntryView(AppRun run, long id) =>

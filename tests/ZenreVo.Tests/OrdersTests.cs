@@ -19,15 +19,6 @@ namespace ZenreVo.Tests
 {
     public class OrdersTests
     {
-        /// <summary>Taps a menu entry (or a sub-menu entry) of the side menu by its id.</summary>
-        static void OpenMenu(AppRun run, long id)
-        {
-            var menu = (MasterViewModel)((MasterDetailPage)run.App.MainPage).Master.BindingContext;
-            var items = ((StackLayout)menu.MasterMenuList.Content).Children.Select(v => (MasterMenuItem)v.BindingContext);
-            items.SelectMany(i => new[] { i }.Concat(i.SubMenuItemList ?? new List<MasterMenuItem>())).Single(i => i.ID == id)
-                .NavigationCommand.Execute(null);
-        }
-
         /// <summary>Types into the open suggestion popup's search box and taps the one row left.</summary>
         static void Pick(string text)
         {
@@ -37,16 +28,6 @@ namespace ZenreVo.Tests
             Assert.Single(list.ItemsSource.Cast<object>());
             list.NotifyRowTapped(0, null);
             Assert.Empty(PopupNavigation.Instance.PopupStack);
-        }
-
-        /// <summary>Opens the new order page from the menu and waits for its clients, sellers and items.</summary>
-        static async Task<NewOrderViewModel> OpenNewOrder(AppRun run)
-        {
-            OpenMenu(run, 41);
-            var page = Assert.IsType<NewsOrderPage>(run.CurrentPage);
-            var order = (NewOrderViewModel)page.BindingContext;
-            await AppRun.WaitFor(() => order.ListOfItemSelection != null && PopupNavigation.Instance.PopupStack.Count == 0);
-            return order;
         }
 
         /// <summary>Taps a tab: the tab shown before disappears and the tapped one appears.</summary>
@@ -70,7 +51,7 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var order = await OpenNewOrder(run);
+                var order = await run.OpenNewOrder();
 
                 order.OpenPopUpCommand.Execute(null);
                 Pick("Green Pastures");
@@ -112,7 +93,7 @@ namespace ZenreVo.Tests
                     store.Add("sellers", new JsonObject { ["id"] = 104, ["name"] = "Shree Medical Stores", ["isWellalor"] = false, ["areaIds"] = new JsonArray(1), ["divisionIds"] = new JsonArray(1, 2) });
                 new ClientsListModel { Id = 104, Name = "Shree Medical Stores", IsDirectClient = false }.ItemSelectedCommand.Execute(null);
                 var tabs = Assert.IsType<ClientsOrdersTabbedPage>(run.CurrentPage);
-                await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0);
+                await AppRun.PopupsClosed();
                 ((ClientsOrdersTabbedPageViewModel)tabs.BindingContext).OpenAddNewOrderPageCommand.Execute(null);
                 var order = (NewOrderViewModel)Assert.IsType<NewsOrderPage>(run.CurrentPage).BindingContext;
                 await AppRun.WaitFor(() => order.ListOfItemSelection != null && PopupNavigation.Instance.PopupStack.Count == 0);
@@ -178,7 +159,7 @@ namespace ZenreVo.Tests
             {
                 await run.SignIn();
                 Connectivity.NetworkAccess = NetworkAccess.None;
-                var order = await OpenNewOrder(run);
+                var order = await run.OpenNewOrder();
                 order.OpenPopUpCommand.Execute(null);
                 Pick("Shree");
                 order.OpenPopUpCommandForSellerSeletion.Execute(null);
@@ -242,7 +223,7 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                OpenMenu(run, 42);
+                run.OpenMenu(42);
                 var all = await ShownOrders(run, ((OrderPage)run.CurrentPage).Children[0]);
 
                 all.OrderSelected = all.OrdersList.Single(o => o.OrderNumber == "ORD-2025-0501");
@@ -259,7 +240,7 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                OpenMenu(run, 42);
+                run.OpenMenu(42);
                 var tabs = Assert.IsType<OrderPage>(run.CurrentPage);
                 await ShownOrders(run, tabs.Children[0]);
 

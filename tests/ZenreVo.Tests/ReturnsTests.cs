@@ -6,10 +6,8 @@ using Refractored.XamForms.PullToRefresh;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
-using ZenreVo.ContentViews;
 using ZenreVo.Manager;
 using ZenreVo.Models;
-using ZenreVo.PopUpViews;
 using ZenreVo.ViewModels;
 using ZenreVo.Views;
 
@@ -23,7 +21,7 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var returns = await OpenReturns(run);
+                var returns = await run.OpenReturns();
                 Assert.Equal(new long[] { 3, 1 }, returns.ListOfReturns.Select(r => r.Id));
                 var first = returns.ListOfReturns[0];
                 Assert.Equal("Green Pastures Dairy", first.ClientName);
@@ -46,7 +44,7 @@ namespace ZenreVo.Tests
                 Assert.Equal("Shree Medical Stores", returns.ListOfReturns[0].ClientName);
 
                 Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
-                Menu(run, 24).NavigationCommand.Execute(null);
+                run.OpenMenu(24);
                 var offline = (ReturnPendingViewModel)run.CurrentPage.BindingContext;
                 Assert.NotSame(returns, offline);
                 Assert.True(offline.IsNoDataFound);
@@ -62,7 +60,7 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var returns = await OpenReturns(run);
+                var returns = await run.OpenReturns();
                 returns.ReturnDetails = returns.ListOfReturns.Single(r => r.Id == 3);
                 var page = Assert.IsType<ReturnDetailsPage>(run.CurrentPage);
                 var detail = (ReturnDetailsViewModel)page.BindingContext;
@@ -85,11 +83,11 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var returns = await OpenReturns(run);
-                var vm = await OpenNewReturn(run, returns);
+                var returns = await run.OpenReturns();
+                var vm = await run.OpenNewReturn(returns);
 
                 // Invoice INV-2025-0480 of client 101 and seller 202 dispatched 30 of batch DW2501; 8 came back already.
-                await PickLine(vm, "Sunrise Veterinary Clinic", "Metro Pharma Distributors", "INV-2025-0480", "Dewormex 500 Tablet", "DW2501");
+                await AppRun.PickLine(vm, "Sunrise Veterinary Clinic", "Metro Pharma Distributors", "INV-2025-0480", "Dewormex 500 Tablet", "DW2501");
                 Assert.Equal(new[] { "INV-2025-0492", "INV-2025-0480" }, vm.InvoiceList.Select(i => i.Text));
                 Assert.Equal(22m, vm.ReturnOrderRemaningItems);
                 vm.SelectedReturnReason = vm.ReturnReasonList.Single(r => r.Text == "Damaged in transit");
@@ -119,7 +117,7 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var vm = await OpenNewReturn(run, await OpenReturns(run));
+                var vm = await run.OpenNewReturn(await run.OpenReturns());
                 var alerts = Platform.Phone.Alerts;
 
                 vm.SubmitCommand.Execute(null);
@@ -128,7 +126,7 @@ namespace ZenreVo.Tests
 
                 // A direct client gets the company seller and its invoices without the seller picker.
                 vm.OpenClientPopUpCommand.Execute(null);
-                await Pick("Green Pastures Dairy");
+                await AppRun.Pick("Green Pastures Dairy");
                 await AppRun.WaitFor(() => vm.InvoiceList?.Count == 1 && PopupNavigation.Instance.PopupStack.Count == 0);
                 Assert.Equal("Demo Pharma (Direct)", vm.SellerName);
                 vm.SubmitCommand.Execute(null);
@@ -136,7 +134,7 @@ namespace ZenreVo.Tests
                 Assert.Equal("Minimum one item need to be added", alerts[1].Message);
 
                 // Batch DW2502: 60 dispatched on INV-2025-0455, 10 returned.
-                await PickLine(vm, null, null, "INV-2025-0455", "Dewormex 500 Tablet", "DW2502");
+                await AppRun.PickLine(vm, null, null, "INV-2025-0455", "Dewormex 500 Tablet", "DW2502");
                 Assert.Equal(50m, vm.ReturnOrderRemaningItems);
                 vm.QuantityForAddItem = "4";
                 vm.AddItemAddCommand.Execute(null);
@@ -153,7 +151,7 @@ namespace ZenreVo.Tests
                 vm.AddItemAddCommand.Execute(null);
                 Assert.Single(vm.AddedItemsList);
 
-                await PickLine(vm, null, null, null, "Dewormex 500 Tablet", "DW2502");
+                await AppRun.PickLine(vm, null, null, null, "Dewormex 500 Tablet", "DW2502");
                 vm.SelectedReturnReason = vm.ReturnReasonList[0];
                 vm.QuantityForAddItem = "3";
                 vm.AddItemAddCommand.Execute(null);
@@ -173,8 +171,8 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var vm = await OpenNewReturn(run, await OpenReturns(run));
-                await PickLine(vm, "Sunrise Veterinary Clinic", "Metro Pharma Distributors", "INV-2025-0492", "Calcivet Injection 100 ml", "CV2507");
+                var vm = await run.OpenNewReturn(await run.OpenReturns());
+                await AppRun.PickLine(vm, "Sunrise Veterinary Clinic", "Metro Pharma Distributors", "INV-2025-0492", "Calcivet Injection 100 ml", "CV2507");
                 vm.SelectedReturnReason = vm.ReturnReasonList[0];
                 vm.QuantityForAddItem = "12";
                 vm.AddItemAddCommand.Execute(null);
@@ -202,72 +200,6 @@ namespace ZenreVo.Tests
                 Assert.Single(vm.AddedItemsList);
                 Assert.Equal(stored + 1, store.All("returns").Count());
             }
-        }
-
-        private static MasterMenuItem Menu(AppRun run, long id)
-        {
-            var menu = (MasterViewModel)((MasterDetailPage)run.App.MainPage).Master.BindingContext;
-            return ((StackLayout)menu.MasterMenuList.Content).Children.OfType<MasterMenuItemView>()
-                .Select(v => (MasterMenuItem)v.BindingContext).Single(m => m.ID == id);
-        }
-
-        /// <summary>Opens the returns menu and waits for the list.</summary>
-        private static async Task<ReturnPendingViewModel> OpenReturns(AppRun run)
-        {
-            Menu(run, 24).NavigationCommand.Execute(null);
-            var returns = (ReturnPendingViewModel)Assert.IsType<ReturnPendingPage>(run.CurrentPage).BindingContext;
-            await AppRun.WaitFor(() => returns.ListOfReturns != null && PopupNavigation.Instance.PopupStack.Count == 0);
-            return returns;
-        }
-
-        /// <summary>Taps "+ New Return" and waits for the clients, sellers and reasons.</summary>
-        private static async Task<NewReturnOrderViewModel> OpenNewReturn(AppRun run, ReturnPendingViewModel returns)
-        {
-            returns.OpenNewReturnsPageCommand.Execute(null);
-            await AppRun.WaitFor(() => run.CurrentPage is NewReturnOrderPage);
-            var vm = (NewReturnOrderViewModel)run.CurrentPage.BindingContext;
-            await AppRun.WaitFor(() => vm.ListOfClientDemo != null && vm.ListOfSellerName != null && vm.ReturnReasonList != null
-                && PopupNavigation.Instance.PopupStack.Count == 0);
-            return vm;
-        }
-
-        /// <summary>Picks, in the page's order, each of client, seller, invoice, item and batch that is given.</summary>
-        private static async Task PickLine(NewReturnOrderViewModel vm, string client, string seller, string invoice, string item, string batch)
-        {
-            if (client != null)
-            {
-                vm.OpenClientPopUpCommand.Execute(null);
-                await Pick(client);
-            }
-            if (seller != null)
-            {
-                vm.OpenPopUpForSellerNameCommand.Execute(null);
-                await Pick(seller);
-                await AppRun.WaitFor(() => vm.InvoiceList?.Count > 0 && PopupNavigation.Instance.PopupStack.Count == 0);
-            }
-            if (invoice != null)
-            {
-                vm.SelectedInvoice = vm.InvoiceList.Single(i => i.Text == invoice);
-                await AppRun.WaitFor(() => vm.ListOfItemName != null && PopupNavigation.Instance.PopupStack.Count == 0);
-            }
-            vm.OpenPopUpForItemNameCommand.Execute(null);
-            await Pick(item);
-            await AppRun.WaitFor(() => vm.BatchList?.Count > 0 && PopupNavigation.Instance.PopupStack.Count == 0);
-            vm.OpenPopUpForBatchCommand.Execute(null);
-            await Pick(batch);
-            Assert.Equal(batch, vm.SelectedBatchText);
-        }
-
-        /// <summary>Types the text in the open list popup's search box and taps the row it leaves.</summary>
-        private static async Task Pick(string text)
-        {
-            await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is SuggetionListPopup);
-            var popup = PopupNavigation.Instance.PopupStack.Last();
-            popup.FindByName<Entry>("SearchEntry").Text = text;
-            var list = popup.FindByName<ListView>("SuggestionList");
-            Assert.Single(list.ItemsSource.Cast<object>());
-            list.NotifyRowTapped(0, null);
-            await AppRun.WaitFor(() => !PopupNavigation.Instance.PopupStack.Contains(popup));
         }
     }
 }

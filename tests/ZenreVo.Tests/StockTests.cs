@@ -95,9 +95,7 @@ namespace ZenreVo.Tests
         /// <summary>Taps the menu entry Stocks and returns the page it shows.</summary>
         private static StocksTabbedPage OpenStocks(AppRun run)
         {
-            var menu = (MasterViewModel)((MasterDetailPage)run.App.MainPage).Master.BindingContext;
-            ((StackLayout)menu.MasterMenuList.Content).Children
-                .Select(v => (MasterMenuItem)v.BindingContext).Single(m => m.ID == 16).NavigationCommand.Execute(null);
+            run.OpenMenu(16);
             return Assert.IsType<StocksTabbedPage>(run.CurrentPage);
         }
 

@@ -1,15 +1,11 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
-using ZenreVo.ContentViews;
 using ZenreVo.Helper;
 using ZenreVo.LocalModel;
 using ZenreVo.Manager;
@@ -28,15 +24,13 @@ namespace ZenreVo.Tests
     /// </summary>
     public class SyncTests
     {
-        static readonly DateTime June2025 = new DateTime(2025, 6, 10);
-
         [Fact]
         public async Task Route_changes_and_cancellations_made_offline_are_sent_on_reconnect()
         {
             using (var run = new AppRun())
             {
                 await StartSignedIn(run);
-                var vm = await OpenMyVisits(run, June2025);
+                var vm = await run.OpenMyVisits(AppRun.June2025);
                 Connectivity.NetworkAccess = NetworkAccess.None;
                 Platform.Phone.ActionSheetAnswers.Enqueue("Pune East");
                 vm.RouteEditCommand.Execute(vm.MyVisitsList.Single(r => r.Id == 12));
@@ -46,7 +40,7 @@ namespace ZenreVo.Tests
                 vm.SelectedCancellationReason = vm.CancellationReasonsList[0];
                 vm.SubmitCancellationReason.Execute(null);
                 await AppRun.WaitFor(() => LocalManager<LocalMyVisitsListModel>.Instance.ReadListOfData("CancelMyVisitSync").Count == 1);
-                var store = Server(run);
+                var store = run.Store;
                 lock (store.Sync) Assert.Equal(2, Long(store.Find("routePlans", 12)["routeId"]));
 
                 await Reconnect();
@@ -65,9 +59,9 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var plan = AddTodayPlan(run, false, 101, 102);
+                var plan = run.AddTodayPlan(false, 101, 102);
                 await StartSignedIn(run);
-                var (tabs, vm) = await OpenRoute(run, plan);
+                var (tabs, vm) = await run.OpenRoute(plan);
                 Connectivity.NetworkAccess = NetworkAccess.None;
                 vm.StartTripCommand.Execute(null);
                 await AppRun.WaitFor(() => vm.IsListEnable);
@@ -97,7 +91,7 @@ namespace ZenreVo.Tests
                 Assert.Empty(LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutVisitViewModelSync"));
                 Assert.Empty(LocalManager<CheckOutDayModel>.Instance.ReadListOfData("CheckOutForTheDaySync"));
                 Assert.DoesNotContain(Platform.Phone.Alerts, a => a.Title == "Error to Sync");
-                var store = Server(run);
+                var store = run.Store;
                 lock (store.Sync)
                 {
                     Assert.True(Bool(store.Find("routePlans", plan)["isRouteStarted"]));
@@ -115,9 +109,9 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var plan = AddTodayPlan(run, true, 101);
+                var plan = run.AddTodayPlan(true, 101);
                 await StartSignedIn(run);
-                var (tabs, vm) = await OpenRoute(run, plan);
+                var (tabs, vm) = await run.OpenRoute(plan);
                 Connectivity.NetworkAccess = NetworkAccess.None;
                 await AddVisit(vm, 104);
                 await AddVisit(vm, 102);
@@ -131,7 +125,7 @@ namespace ZenreVo.Tests
                 Assert.Empty(LocalManager<AddVisitModel>.Instance.ReadListOfData("AddVisitSync"));
                 Assert.Empty(LocalManager<ListCheckInModel>.Instance.ReadListOfData(Constants.CHECK_IN_ADDVISIT_DATA_SYC));
                 Assert.Empty(LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutAddedVisitViewModelSync"));
-                var store = Server(run);
+                var store = run.Store;
                 lock (store.Sync)
                 {
                     var added = store.Where("visits", "routePlanId", plan).Where(v => Bool(v["isAddedVisit"])).ToList();
@@ -151,18 +145,16 @@ namespace ZenreVo.Tests
             {
                 await StartSignedIn(run);
                 Connectivity.NetworkAccess = NetworkAccess.None;
-                OpenMenu(run, 41);
-                var order = (NewOrderViewModel)Assert.IsType<NewsOrderPage>(run.CurrentPage).BindingContext;
-                await AppRun.WaitFor(() => order.ListOfItemSelection != null && PopupNavigation.Instance.PopupStack.Count == 0);
+                var order = await run.OpenNewOrder();
                 order.OpenPopUpCommand.Execute(null);
-                await Pick("Shree");
+                await AppRun.Pick("Shree");
                 order.OpenPopUpCommandForSellerSeletion.Execute(null);
-                await Pick("Metro");
+                await AppRun.Pick("Metro");
                 order.OpenPopUpCommandForItemSeletion.Execute(null);
-                await Pick("Calcivet");
+                await AppRun.Pick("Calcivet");
                 order.QuantityForAddItem = "4";
                 order.AddItemAddCommand.Execute(null);
-                var store = Server(run);
+                var store = run.Store;
                 var before = store.All("orders").Count();
                 order.NewOrderSubmitCommand.Execute(null);
                 await AppRun.WaitFor(() => run.CurrentPage is AllOrdersPage);
@@ -186,27 +178,19 @@ namespace ZenreVo.Tests
             {
                 await StartSignedIn(run);
                 Connectivity.NetworkAccess = NetworkAccess.None;
-                new MasterMenuItem { ID = 19 }.NavigationCommand.Execute(null);
-                await AppRun.WaitFor(() => run.CurrentPage is ListOfExpensesPage);
-                var list = (ListOfExpensesPageViewModel)run.CurrentPage.BindingContext;
-                await AppRun.WaitFor(() => list.ListOfExpenses != null);
+                var list = await run.OpenExpenses();
                 list.OpenExpensesPageCommand.Execute(null);
-                await AppRun.WaitFor(() => run.CurrentPage is ExpensesPage);
-                var form = (ExpenseViewModel)run.CurrentPage.BindingContext;
-                await AppRun.WaitFor(() => form.ModeOfTransportList != null && PopupNavigation.Instance.PopupStack.Count == 0);
+                var form = await AppRun.ExpenseForm(() => run.CurrentPage as ExpensesPage);
                 form.Date = new DateTime(2025, 6, 9);
                 form.ReasonTitle = "Satara depot trip";
-                form.ModeOfTransportSelectedModel = form.ModeOfTransportList.Single(m => m.Text == "Train");
-                form.ModeOfTransportDistance = "90";
-                form.ModeOfTransportFare = "65";
-                form.AddModeOfTransportCommand.Execute(null);
+                AppRun.AddLeg(form, "Train", "90", "65");
                 form.SubmitExpensesCommand.Execute(null);
                 await AppRun.WaitFor(() => run.CurrentPage is ListOfExpensesPage);
                 Assert.Single(LocalManager<VisitExpensesViewModel>.Instance.ReadListOfData("ListOfVisitExpenseSync"));
 
                 await Reconnect();
                 Assert.Empty(LocalManager<VisitExpensesViewModel>.Instance.ReadListOfData("ListOfVisitExpenseSync"));
-                var store = Server(run);
+                var store = run.Store;
                 lock (store.Sync)
                 {
                     Assert.Equal(6, store.All("expenses").Count());
@@ -221,27 +205,14 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await StartSignedIn(run);
-                var menu = (MasterViewModel)((MasterDetailPage)run.App.MainPage).Master.BindingContext;
-                ((StackLayout)menu.MasterMenuList.Content).Children.Select(v => v.BindingContext).OfType<MasterMenuItem>().Single(m => m.ID == 17)
-                    .NavigationCommand.Execute(null);
-                await AppRun.WaitFor(() => run.CurrentPage is LeadsDetailPage page && ((LeadViewModel)page.BindingContext).LeadsList != null
-                    && PopupNavigation.Instance.PopupStack.Count == 0);
-                ((LeadViewModel)run.CurrentPage.BindingContext).OpenNewLeadPageCommand.Execute(null);
-                await AppRun.WaitFor(() => run.CurrentPage is NewLeadPage page && page.BindingContext is NewLeadViewModel form
-                    && form.ListOfSubType != null && form.ListOfDoctorSpecialization != null);
-                var form = (NewLeadViewModel)run.CurrentPage.BindingContext;
+                var form = await run.OpenNewLead(await run.OpenLeads());
                 // The address search needs the network: the address is picked before going offline.
-                form.OpenAddressPopUpCommand.Execute(null);
-                ((SuggetionListPopup)PopupNavigation.Instance.PopupStack.Last()).FindByName<Entry>("SearchEntry").Text = "market";
-                await AppRun.WaitFor(() => Rows().Any(r => Text(r) == "Market Yard, Gultekdi, Pune, Maharashtra, India"));
-                TapRow("Market Yard, Gultekdi, Pune, Maharashtra, India");
-                var lead = (LeadsModel)typeof(NewLeadViewModel).GetField("leadsModel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-                await AppRun.WaitFor(() => lead.Latitude != 0);
+                await AppRun.PickAddress(form, "market", "Market Yard, Gultekdi, Pune, Maharashtra, India");
 
                 Connectivity.NetworkAccess = NetworkAccess.None;
                 form.Name = "Gultekdi Agro Store";
                 form.OpenPopUpCommand.Execute(null);
-                TapRow("Retailer");
+                AppRun.TapRow("Retailer");
                 form.MobileNumber1 = "9876509999";
                 form.EmailAddress = "gultekdi.agro@example.com";
                 form.AddCommand.Execute(null);
@@ -250,7 +221,7 @@ namespace ZenreVo.Tests
 
                 await Reconnect();
                 Assert.Empty(LocalManager<LeadListModel>.Instance.ReadListOfData(Constants.NEW_LEADS_Sync));
-                var store = Server(run);
+                var store = run.Store;
                 lock (store.Sync)
                 {
                     var sent = store.All("leads").Single(l => Str(l["name"]) == "Gultekdi Agro Store");
@@ -269,12 +240,9 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => run.CurrentPage is ClientsOrdersTabbedPage && PopupNavigation.Instance.PopupStack.Count == 0);
                 var tabs = (ClientsOrdersTabbedPage)run.CurrentPage;
                 var payments = tabs.Children.OfType<ClientPendingPaymentsPage>().Single();
-                ((ClientsOrdersTabbedPageViewModel)payments.BindingContext).OpenAddNewPaymentPageCommand.Execute(null);
-                await AppRun.WaitFor(() => run.CurrentPage is NewCollectionPage page
-                    && ((NewCollectionViewModel)page.BindingContext).ClientsList != null && PopupNavigation.Instance.PopupStack.Count == 0);
-                var form = (NewCollectionViewModel)run.CurrentPage.BindingContext;
+                var form = await run.OpenCollectionForm(((ClientsOrdersTabbedPageViewModel)payments.BindingContext).OpenAddNewPaymentPageCommand);
                 form.OpenPopUpCommand.Execute(null);
-                TapRow("Deccan Agro Distributors");
+                AppRun.TapRow("Deccan Agro Distributors");
                 await AppRun.WaitFor(() => form.ClientSelectedModel?.Value == 105 && form.InvoiceNumberList != null);
                 form.InvoiceNumber = form.InvoiceNumberList.Single(i => i.Value == 103);
                 form.ReceivedDate = DateTime.Today;
@@ -288,7 +256,7 @@ namespace ZenreVo.Tests
 
                 await Reconnect();
                 Assert.Empty(LocalManager<AddCollectionModel>.Instance.ReadListOfData("ListOfCollectionList"));
-                var store = Server(run);
+                var store = run.Store;
                 lock (store.Sync)
                 {
                     var sent = store.All("collections").Single(c => Str(c["transactionNo"]) == "NEFT120612");
@@ -304,32 +272,12 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await StartSignedIn(run);
-                var menu = (MasterViewModel)((MasterDetailPage)run.App.MainPage).Master.BindingContext;
-                ((StackLayout)menu.MasterMenuList.Content).Children.OfType<MasterMenuItemView>().Select(v => (MasterMenuItem)v.BindingContext)
-                    .Single(m => m.ID == 24).NavigationCommand.Execute(null);
-                var returns = (ReturnPendingViewModel)Assert.IsType<ReturnPendingPage>(run.CurrentPage).BindingContext;
-                await AppRun.WaitFor(() => returns.ListOfReturns != null && PopupNavigation.Instance.PopupStack.Count == 0);
-                returns.OpenNewReturnsPageCommand.Execute(null);
-                await AppRun.WaitFor(() => run.CurrentPage is NewReturnOrderPage);
-                var vm = (NewReturnOrderViewModel)run.CurrentPage.BindingContext;
-                await AppRun.WaitFor(() => vm.ListOfClientDemo != null && vm.ListOfSellerName != null && vm.ReturnReasonList != null
-                    && PopupNavigation.Instance.PopupStack.Count == 0);
-                vm.OpenClientPopUpCommand.Execute(null);
-                await Pick("Sunrise Veterinary Clinic");
-                vm.OpenPopUpForSellerNameCommand.Execute(null);
-                await Pick("Metro Pharma Distributors");
-                await AppRun.WaitFor(() => vm.InvoiceList?.Count > 0 && PopupNavigation.Instance.PopupStack.Count == 0);
-                vm.SelectedInvoice = vm.InvoiceList.Single(i => i.Text == "INV-2025-0492");
-                await AppRun.WaitFor(() => vm.ListOfItemName != null && PopupNavigation.Instance.PopupStack.Count == 0);
-                vm.OpenPopUpForItemNameCommand.Execute(null);
-                await Pick("Calcivet Injection 100 ml");
-                await AppRun.WaitFor(() => vm.BatchList?.Count > 0 && PopupNavigation.Instance.PopupStack.Count == 0);
-                vm.OpenPopUpForBatchCommand.Execute(null);
-                await Pick("CV2507");
+                var vm = await run.OpenNewReturn(await run.OpenReturns());
+                await AppRun.PickLine(vm, "Sunrise Veterinary Clinic", "Metro Pharma Distributors", "INV-2025-0492", "Calcivet Injection 100 ml", "CV2507");
                 vm.SelectedReturnReason = vm.ReturnReasonList[0];
                 vm.QuantityForAddItem = "12";
                 vm.AddItemAddCommand.Execute(null);
-                var store = Server(run);
+                var store = run.Store;
                 var before = store.All("returns").Count();
                 Connectivity.NetworkAccess = NetworkAccess.None;
                 vm.SubmitCommand.Execute(null);
@@ -351,13 +299,13 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var plan = AddTodayPlan(run, true, 101);
+                var plan = run.AddTodayPlan(true, 101);
                 await StartSignedIn(run);
-                var (tabs, vm) = await OpenRoute(run, plan);
+                var (tabs, vm) = await run.OpenRoute(plan);
                 Connectivity.NetworkAccess = NetworkAccess.None;
                 var visit = vm.AssignedVisits[0].VisitId;
                 await CheckInAndOut(run, tabs, 0, 0);
-                var store = Server(run);
+                var store = run.Store;
                 lock (store.Sync) store.Section("visits").Remove(store.Find("visits", visit));
 
                 await Reconnect();
@@ -388,46 +336,7 @@ namespace ZenreVo.Tests
         {
             Connectivity.NetworkAccess = NetworkAccess.Internet;
             Assert.IsType<OfflineSyncLoadingPopUp>(PopupNavigation.Instance.PopupStack.LastOrDefault());
-            await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0);
-        }
-
-        static Backend.Store Server(AppRun run) => Backend.BackendServer.GetStore(run.Backend);
-
-        /// <summary>Taps a menu entry (or a sub-menu entry) of the side menu by its id.</summary>
-        static void OpenMenu(AppRun run, long id)
-        {
-            var menu = (MasterViewModel)((MasterDetailPage)run.App.MainPage).Master.BindingContext;
-            var items = ((StackLayout)menu.MasterMenuList.Content).Children.Select(v => (MasterMenuItem)v.BindingContext);
-            items.SelectMany(i => new[] { i }.Concat(i.SubMenuItemList ?? new List<MasterMenuItem>())).Single(i => i.ID == id)
-                .NavigationCommand.Execute(null);
-        }
-
-        static List<object> Rows() =>
-            ((IEnumerable)((SuggetionListPopup)PopupNavigation.Instance.PopupStack.Last()).FindByName<ListView>("SuggestionList").ItemsSource)
-                .Cast<object>().ToList();
-
-        static string Text(object row) => (row.GetType().GetProperty("Text") ?? row.GetType().GetProperty("description")).GetValue(row) as string;
-
-        /// <summary>Taps the row of the open suggestion popup whose text is the given one.</summary>
-        static void TapRow(string text)
-        {
-            var popup = (SuggetionListPopup)PopupNavigation.Instance.PopupStack.Last();
-            var index = Rows().FindIndex(r => Text(r) == text);
-            Assert.True(index >= 0, $"no row {text}");
-            ((IListViewController)popup.FindByName<ListView>("SuggestionList")).NotifyRowTapped(index, null);
-            Assert.DoesNotContain(popup, PopupNavigation.Instance.PopupStack);
-        }
-
-        /// <summary>Types the text in the open suggestion popup's search box and taps the one row it leaves.</summary>
-        static async Task Pick(string text)
-        {
-            await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is SuggetionListPopup);
-            var popup = PopupNavigation.Instance.PopupStack.Last();
-            popup.FindByName<Entry>("SearchEntry").Text = text;
-            var list = popup.FindByName<ListView>("SuggestionList");
-            Assert.Single(list.ItemsSource.Cast<object>());
-            list.NotifyRowTapped(0, null);
-            await AppRun.WaitFor(() => !PopupNavigation.Instance.PopupStack.Contains(popup));
+            await AppRun.PopupsClosed();
         }
 
         /// <summary>Adds a visit to the open route for the client picked in the add-visit popup.</summary>
@@ -450,7 +359,7 @@ namespace ZenreVo.Tests
         /// </summary>
         static async Task CheckInAndOut(AppRun run, VisitScheduleTabbedPage tabs, int list, int row, bool checkOut = true)
         {
-            TapVisit(tabs, list, row);
+            AppRun.TapVisit(tabs, list, row);
             await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is VisitCheckInPopup);
             Geolocation.Current = new Xamarin.Essentials.Location(18.5204, 73.8567);
             try
@@ -478,80 +387,6 @@ namespace ZenreVo.Tests
                 await run.CurrentPage.Navigation.PopAsync();
             }
             await AppRun.WaitFor(() => run.CurrentPage == tabs && PopupNavigation.Instance.PopupStack.Count == 0);
-        }
-
-        /// <summary>Taps a row of one of the visit lists of the route's visit page (0 assigned ... 3 cancelled).</summary>
-        static void TapVisit(VisitScheduleTabbedPage tabs, int list, int row)
-        {
-            var lists = Descendants(tabs.Children[0]).OfType<ListView>().ToList();
-            var cell = (ViewCell)lists[list].TemplatedItems[row];
-            var tap = Descendants(cell.View).OfType<View>().SelectMany(v => v.GestureRecognizers.OfType<TapGestureRecognizer>()).First();
-            tap.Command.Execute(tap.CommandParameter);
-        }
-
-        static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
-
-        /// <summary>
-        /// Plans route 1 for the seed user from today to tomorrow, approved, with assigned visits to
-        /// the clients (the seed's plans lie in the past, and only a route in its dates can start).
-        /// </summary>
-        static long AddTodayPlan(AppRun run, bool started, params long[] clientIds)
-        {
-            var store = Server(run);
-            lock (store.Sync)
-            {
-                var plan = store.Add("routePlans", new JsonObject
-                {
-                    ["userId"] = 1,
-                    ["routeId"] = 1,
-                    ["fromDate"] = DateTime.Today.ToString("s"),
-                    ["toDate"] = DateTime.Today.AddDays(1).ToString("s"),
-                    ["statusId"] = 1,
-                    ["cancelledStatus"] = null,
-                    ["cancelReasonId"] = null,
-                    ["isRouteStarted"] = started,
-                    ["routeCheckInDateTime"] = started ? DateTime.Today.ToString("s") : null,
-                });
-                var id = Long(plan["id"]).Value;
-                foreach (var clientId in clientIds)
-                    store.Add("visits", new JsonObject
-                    {
-                        ["routePlanId"] = id, ["clientId"] = clientId, ["visitTypeId"] = 1, ["statusId"] = 2,
-                        ["isTechnicalVisit"] = false, ["isAddedVisit"] = false,
-                    });
-                return id;
-            }
-        }
-
-        /// <summary>Opens My visits from the menu and returns its view model once loaded (on the month given).</summary>
-        static async Task<MyVisitsViewModel> OpenMyVisits(AppRun run, DateTime? month = null)
-        {
-            OpenMenu(run, 14);
-            await AppRun.WaitFor(() => run.CurrentPage is MyVisitsView);
-            ((IPageController)run.CurrentPage).SendAppearing();
-            var vm = (MyVisitsViewModel)run.CurrentPage.BindingContext;
-            await AppRun.WaitFor(() => vm.MyVisitsList != null && PopupNavigation.Instance.PopupStack.Count == 0);
-            if (month != null)
-            {
-                var list = vm.MyVisitsList;
-                vm.MonthAndYear = month.Value;
-                await AppRun.WaitFor(() => vm.MyVisitsList != list && PopupNavigation.Instance.PopupStack.Count == 0);
-            }
-            return vm;
-        }
-
-        /// <summary>Taps the planned route in My visits and returns its visit tabs and the visit list's view model once loaded.</summary>
-        static async Task<(VisitScheduleTabbedPage, VisitScheduleViewModel)> OpenRoute(AppRun run, long planId)
-        {
-            var myVisits = await OpenMyVisits(run);
-            myVisits.MyVisitsList.Single(r => r.Id == planId).ItemSelectedCommand.Execute(null);
-            await AppRun.WaitFor(() => run.CurrentPage is VisitScheduleTabbedPage);
-            var tabs = (VisitScheduleTabbedPage)run.CurrentPage;
-            ((IPageController)tabs).SendAppearing();
-            var vm = (VisitScheduleViewModel)tabs.Children[0].BindingContext;
-            await AppRun.WaitFor(() => vm.AssignedVisits != null && PopupNavigation.Instance.PopupStack.Count == 0);
-            return (tabs, vm);
         }
     }
 }

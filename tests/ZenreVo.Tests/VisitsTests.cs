@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Refractored.XamForms.PullToRefresh;
 using Rg.Plugins.Popup.Services;
@@ -20,19 +19,17 @@ namespace ZenreVo.Tests
 {
     public class VisitsTests
     {
-        static readonly DateTime June2025 = new DateTime(2025, 6, 10);
-
         [Fact]
         public async Task Month_routes_show_dates_status_and_counts_and_reload_on_month_change_and_pull_to_refresh()
         {
             using (var run = new AppRun())
             {
-                var today = AddTodayPlan(run, false, 101);
+                var today = run.AddTodayPlan(false, 101);
                 await run.SignIn();
-                var vm = await OpenMyVisits(run);
+                var vm = await run.OpenMyVisits();
                 Assert.Equal(new[] { today }, vm.MyVisitsList.Select(r => r.Id));
 
-                vm.MonthAndYear = June2025;
+                vm.MonthAndYear = AppRun.June2025;
                 await AppRun.WaitFor(() => vm.MyVisitsList.Count == 4);
                 Assert.Equal(new long[] { 11, 12, 13, 14 }, vm.MyVisitsList.Select(r => r.Id));
                 var west = vm.MyVisitsList[1];
@@ -58,7 +55,7 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var vm = await OpenMyVisits(run, June2025);
+                var vm = await run.OpenMyVisits(AppRun.June2025);
                 Platform.Phone.ActionSheetAnswers.Enqueue("Pune West");
                 vm.RouteEditCommand.Execute(vm.MyVisitsList.Single(r => r.Id == 13));
                 await AppRun.WaitFor(() => Platform.Phone.Alerts.Any(a => a.Message == "Route updated successfully"));
@@ -89,7 +86,7 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var vm = await OpenMyVisits(run, June2025);
+                var vm = await run.OpenMyVisits(AppRun.June2025);
                 vm.RouteCancelCommand.Execute(vm.MyVisitsList.Single(r => r.Id == 12));
                 await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is VisitCancelationPopup);
                 Assert.Equal(4, vm.CancellationReasonsList.Count);
@@ -130,7 +127,7 @@ namespace ZenreVo.Tests
             using (var run = new AppRun())
             {
                 await run.SignIn();
-                var (tabs, vm) = await OpenRoute(run, 12, June2025);
+                var (tabs, vm) = await run.OpenRoute(12, AppRun.June2025);
                 Assert.Equal("Pune West", tabs.Title);
                 Assert.IsType<ExpensesPage>(tabs.Children[1]);
                 Assert.Equal(new[] { "City Pet Hospital", "Deccan Agro Distributors" }, vm.AssignedVisits.Select(v => v.ClientName));
@@ -149,10 +146,10 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var online = AddTodayPlan(run, false, 101, 102);
-                var offline = AddTodayPlan(run, false, 104);
+                var online = run.AddTodayPlan(false, 101, 102);
+                var offline = run.AddTodayPlan(false, 104);
                 await run.SignIn();
-                var (tabs, vm) = await OpenRoute(run, online);
+                var (tabs, vm) = await run.OpenRoute(online);
                 Assert.True(vm.IsStartTripEnable);
                 Assert.False(vm.IsListEnable);
                 vm.StartTripCommand.Execute(null);
@@ -168,7 +165,7 @@ namespace ZenreVo.Tests
                 }
 
                 Connectivity.NetworkAccess = NetworkAccess.None;
-                (tabs, vm) = await OpenRoute(run, offline);
+                (tabs, vm) = await run.OpenRoute(offline);
                 vm.StartTripCommand.Execute(null);
                 await AppRun.WaitFor(() => vm.IsListEnable);
                 var queued = LocalManager<ListCheckInModel>.Instance.ReadListOfData("StartTripSync").Single();
@@ -183,9 +180,9 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var plan = AddTodayPlan(run, true, 101);
+                var plan = run.AddTodayPlan(true, 101);
                 await run.SignIn();
-                var (tabs, vm) = await OpenRoute(run, plan);
+                var (tabs, vm) = await run.OpenRoute(plan);
                 vm.OpenAddVisitPopupCommand.Execute(null);
                 await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is AddVisitPopup);
                 Assert.Equal(new[] { "Sunrise Veterinary Clinic", "Green Pastures Dairy", "Shree Medical Stores" }, vm.ClientsList.Select(c => c.Text));
@@ -235,11 +232,11 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var plan = AddTodayPlan(run, true, 101, 102);
+                var plan = run.AddTodayPlan(true, 101, 102);
                 await run.SignIn();
-                var (tabs, vm) = await OpenRoute(run, plan);
+                var (tabs, vm) = await run.OpenRoute(plan);
                 var visit = vm.AssignedVisits[0];
-                TapVisit(tabs, 0, 0, cancel: true);
+                AppRun.TapVisit(tabs, 0, 0, cancel: true);
                 await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is VisitCancelationPopup);
                 vm.SubmitCancellationReason.Execute(null);
                 await AppRun.WaitFor(() => !string.IsNullOrEmpty(vm.WarningMessage));
@@ -276,10 +273,10 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var online = AddTodayPlan(run, true, 101);
-                var offline = AddTodayPlan(run, true, 102);
+                var online = run.AddTodayPlan(true, 101);
+                var offline = run.AddTodayPlan(true, 102);
                 await run.SignIn();
-                var (tabs, vm) = await OpenRoute(run, online);
+                var (tabs, vm) = await run.OpenRoute(online);
                 Assert.Equal("CHECK OUT FOR THE DAY", vm.ButtonText);
                 vm.CheckOutForTheDayOrTrip.Execute(null);
                 await AppRun.WaitFor(() => run.CurrentPage is MyVisitsView);
@@ -288,7 +285,7 @@ namespace ZenreVo.Tests
                 lock (store.Sync) Assert.Equal(online, Store.Long(store.All("dayCheckOuts").Single()["routePlanId"]));
 
                 Connectivity.NetworkAccess = NetworkAccess.None;
-                (tabs, vm) = await OpenRoute(run, offline);
+                (tabs, vm) = await run.OpenRoute(offline);
                 vm.CheckOutForTheDayOrTrip.Execute(null);
                 await AppRun.WaitFor(() => run.CurrentPage is MyVisitsView);
                 Assert.Equal(offline, LocalManager<CheckOutDayModel>.Instance.ReadListOfData("CheckOutForTheDaySync").Single().MTPDetailId);
@@ -301,12 +298,12 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var plan = AddTodayPlan(run, true, 103);
+                var plan = run.AddTodayPlan(true, 103);
                 await run.SignIn();
-                var (tabs, vm) = await OpenRoute(run, plan);
+                var (tabs, vm) = await run.OpenRoute(plan);
                 foreach (var late in new[] { false, true })
                 {
-                    TapVisit(tabs, 0, 0);
+                    AppRun.TapVisit(tabs, 0, 0);
                     await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is VisitCheckInPopup);
                     var popup = (VisitScheduleViewModel)PopupNavigation.Instance.PopupStack.Last().BindingContext;
                     Assert.Equal("City Pet Hospital", popup.ClientName);
@@ -327,7 +324,7 @@ namespace ZenreVo.Tests
         {
             using (var run = new AppRun())
             {
-                var plan = AddTodayPlan(run, true, 101, 102);
+                var plan = run.AddTodayPlan(true, 101, 102);
                 await run.SignIn();
                 var token = LocalManager<UserModel>.Instance.ReadListOfData("userprofile").Single().Token;
                 var api = APIManager.Instance;
@@ -385,85 +382,5 @@ namespace ZenreVo.Tests
             IsStartTrip = true,
             ListOfCheckInModel = new List<CheckInModel> { new CheckInModel { Id = planId, Date = DateTime.Now, Time = DateTime.Now.TimeOfDay } },
         };
-
-        /// <summary>
-        /// Taps a row of one of the visit lists of the code-built ListOfVistsPage (0 assigned ... 3
-        /// cancelled): on the card, or on its Cancel.
-        /// </summary>
-        static void TapVisit(VisitScheduleTabbedPage tabs, int list, int row, bool cancel = false)
-        {
-            var lists = Descendants(tabs.Children[0]).OfType<ListView>().ToList();
-            var cell = (ViewCell)lists[list].TemplatedItems[row];
-            var tap = Descendants(cell.View).OfType<View>().SelectMany(v => v.GestureRecognizers.OfType<TapGestureRecognizer>())
-                .ElementAt(cancel ? 1 : 0);
-            tap.Command.Execute(tap.CommandParameter);
-        }
-
-        static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
-
-        /// <summary>
-        /// Plans route 1 for the seed user from today to tomorrow, approved, with assigned visits to
-        /// the clients (the seed's plans lie in the past, and only a route in its dates can start).
-        /// </summary>
-        static long AddTodayPlan(AppRun run, bool started, params long[] clientIds)
-        {
-            var store = global::Backend.BackendServer.GetStore(run.Backend);
-            lock (store.Sync)
-            {
-                var plan = store.Add("routePlans", new JsonObject
-                {
-                    ["userId"] = 1,
-                    ["routeId"] = 1,
-                    ["fromDate"] = DateTime.Today.ToString("s"),
-                    ["toDate"] = DateTime.Today.AddDays(1).ToString("s"),
-                    ["statusId"] = 1,
-                    ["cancelledStatus"] = null,
-                    ["cancelReasonId"] = null,
-                    ["isRouteStarted"] = started,
-                    ["routeCheckInDateTime"] = started ? DateTime.Today.ToString("s") : null,
-                });
-                var id = Store.Long(plan["id"]).Value;
-                foreach (var clientId in clientIds)
-                    store.Add("visits", new JsonObject
-                    {
-                        ["routePlanId"] = id, ["clientId"] = clientId, ["visitTypeId"] = 1, ["statusId"] = 2,
-                        ["isTechnicalVisit"] = false, ["isAddedVisit"] = false,
-                    });
-                return id;
-            }
-        }
-
-        /// <summary>Opens My visits from the menu, as a user taps it, and returns its view model once loaded.</summary>
-        static async Task<MyVisitsViewModel> OpenMyVisits(AppRun run, DateTime? month = null)
-        {
-            var master = (MasterDetailPage)run.App.MainPage;
-            var menu = (MasterViewModel)master.Master.BindingContext;
-            var item = ((StackLayout)menu.MasterMenuList.Content).Children
-                .Select(v => v.BindingContext).OfType<MasterMenuItem>().Single(m => m.ID == 14);
-            item.NavigationCommand.Execute(null);
-            await AppRun.WaitFor(() => run.CurrentPage is MyVisitsView);
-            var vm = (MyVisitsViewModel)run.CurrentPage.BindingContext;
-            await AppRun.WaitFor(() => vm.MyVisitsList != null && PopupNavigation.Instance.PopupStack.Count == 0);
-            if (month != null)
-            {
-                var list = vm.MyVisitsList;
-                vm.MonthAndYear = month.Value;
-                await AppRun.WaitFor(() => vm.MyVisitsList != list && PopupNavigation.Instance.PopupStack.Count == 0);
-            }
-            return vm;
-        }
-
-        /// <summary>Taps the route in My visits and returns its visit tabs and the visit list's view model once loaded.</summary>
-        static async Task<(VisitScheduleTabbedPage, VisitScheduleViewModel)> OpenRoute(AppRun run, long planId, DateTime? month = null)
-        {
-            var myVisits = await OpenMyVisits(run, month);
-            myVisits.MyVisitsList.Single(r => r.Id == planId).ItemSelectedCommand.Execute(null);
-            await AppRun.WaitFor(() => run.CurrentPage is VisitScheduleTabbedPage);
-            var tabs = (VisitScheduleTabbedPage)run.CurrentPage;
-            var vm = (VisitScheduleViewModel)tabs.Children[0].BindingContext;
-            await AppRun.WaitFor(() => vm.AssignedVisits != null && PopupNavigation.Instance.PopupStack.Count == 0);
-            return (tabs, vm);
-        }
     }
 }
