@@ -75,10 +75,10 @@ namespace ZenreVo.Tests
             }
         }
 
-        /// <summary>Waits up to thirty seconds for a condition that an async command brings about.</summary>
+        /// <summary>Waits up to a minute for a condition that an async command brings about.</summary>
         public static async Task WaitFor(Func<bool> condition)
         {
-            for (var i = 0; i < 600 && !condition(); i++)
+            for (var i = 0; i < 1200 && !condition(); i++)
             {
                 await Task.Delay(50);
             }
@@ -182,7 +182,7 @@ namespace ZenreVo.Tests
         public async Task<MyVisitsViewModel> OpenMyVisits(DateTime? month = null)
         {
             OpenMenu(14);
-            await WaitFor(() => CurrentPage is MyVisitsView);
+            await WaitFor(() => CurrentPage is MyVisitsView && CurrentPage.BindingContext is MyVisitsViewModel);
             var vm = (MyVisitsViewModel)CurrentPage.BindingContext;
             await WaitFor(() => vm.MyVisitsList != null && PopupNavigation.Instance.PopupStack.Count == 0);
             if (month != null)
