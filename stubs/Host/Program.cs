@@ -31,30 +31,34 @@ namespace Host
             }
             Console.WriteLine("Backend: " + server);
 
-            Platform.Phone.Init(Option("--data") ?? "appdata");
-            Settings.BaseUrl = server;
-            Settings.MapsHost = server;
-
-            var notificationTypeId = Option("--notification");
-            var app = new App(notificationTypeId != null, notificationTypeId, null);
-            Platform.Phone.Attach(app);
-            app.SendStart();
-            Console.WriteLine("Showing: " + Describe(app.MainPage));
-
-            var user = Option("--login");
-            if (user != null)
+            // The app runs on the phone's main thread, as the phone starts it.
+            await Platform.Phone.Run(async () =>
             {
-                // Types the user name and password into the login page and taps its button.
-                var login = (LoginViewModel)CurrentPage(app.MainPage).BindingContext;
-                login.Username = user;
-                login.Password = Option("--login", 2);
-                login.LoginBtnClick.Execute(null);
-                for (var i = 0; i < 100 && app.MainPage is NavigationPage; i++)
-                {
-                    await Task.Delay(100);
-                }
+                Platform.Phone.Init(Option("--data") ?? "appdata");
+                Settings.BaseUrl = server;
+                Settings.MapsHost = server;
+
+                var notificationTypeId = Option("--notification");
+                var app = new App(notificationTypeId != null, notificationTypeId, null);
+                Platform.Phone.Attach(app);
+                app.SendStart();
                 Console.WriteLine("Showing: " + Describe(app.MainPage));
-            }
+
+                var user = Option("--login");
+                if (user != null)
+                {
+                    // Types the user name and password into the login page and taps its button.
+                    var login = (LoginViewModel)CurrentPage(app.MainPage).BindingContext;
+                    login.Username = user;
+                    login.Password = Option("--login", 2);
+                    login.LoginBtnClick.Execute(null);
+                    for (var i = 0; i < 100 && app.MainPage is NavigationPage; i++)
+                    {
+                        await Task.Delay(100);
+                    }
+                    Console.WriteLine("Showing: " + Describe(app.MainPage));
+                }
+            });
 
             if (backend != null)
             {

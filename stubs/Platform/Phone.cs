@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using ZenreVo.Interface;
@@ -11,6 +12,7 @@ namespace Platform
     public static class Phone
     {
         static readonly object subscriber = new object();
+        static readonly MainThread main = new MainThread();
         static bool registered;
 
         public static string DataFolder { get; private set; }
@@ -40,7 +42,7 @@ namespace Platform
             if (registered) return;
             registered = true;
 
-            Device.PlatformServices = new PlatformServices();
+            Device.PlatformServices = new PlatformServices(main);
             Device.Info = new ScreenInfo();
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new Resources());
             DependencyService.RegisterSingleton<IDeserializer>(new Deserializer());
@@ -61,6 +63,9 @@ namespace Platform
                 a.SetResult(ActionSheetAnswers.Count > 0 ? ActionSheetAnswers.Dequeue() : buttons.FirstOrDefault() ?? a.Cancel);
             });
         }
+
+        // Runs the work on the phone's main thread, where the app's code runs; ends when the work has ended.
+        public static Task Run(Func<Task> work) => main.Run(work);
 
         // Call once after creating the App: from then on every page and view it shows counts as drawn
         // (IsPlatformEnabled), which navigation, alerts and layout wait for on a real phone, and

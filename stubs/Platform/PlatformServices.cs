@@ -12,22 +12,25 @@ namespace Platform
 {
     class PlatformServices : IPlatformServices
     {
-        public bool IsInvokeRequired => false;
+        readonly MainThread main;
+
+        public PlatformServices(MainThread main) { this.main = main; }
+
+        public bool IsInvokeRequired => !main.IsCurrent;
         public string RuntimePlatform => Device.Android;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
-        // There is no UI thread here: the action runs at once on the caller's thread.
-        public void BeginInvokeOnMainThread(Action action) => action();
+        public void BeginInvokeOnMainThread(Action action) => main.Post(_ => action(), null);
 
-        // One shot at a time, re-armed while the callback returns true.
+        // One shot at a time, run on the main thread and re-armed while the callback returns true.
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(_ =>
+            timer = new Timer(_ => main.Post(__ =>
             {
                 if (callback()) timer.Change(interval, Timeout.InfiniteTimeSpan);
                 else timer.Dispose();
-            }, null, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
+            }, null), null, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
             timer.Change(interval, Timeout.InfiniteTimeSpan);
         }
 
@@ -37,7 +40,7 @@ namespace Platform
             return AppDomain.CurrentDomain.GetAssemblies();
         }
 
-        public Ticker CreateTicker() => new TimerTicker();
+        public Ticker CreateTicker() => new TimerTicker(main);
 
         public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStorage(Path.Combine(Phone.DataFolder, "isolated"));
 
@@ -70,12 +73,12 @@ namespace Platform
 
         public void QuitApplication() { }
 
-        // Drives Xamarin.Forms animations (FadeTo and the like) from a 16 ms timer while any are running.
+        // Drives Xamarin.Forms animations (FadeTo and the like) on the main thread, every 16 ms while any are running.
         class TimerTicker : Ticker
         {
             readonly Timer timer;
 
-            public TimerTicker() { timer = new Timer(_ => { lock (this) SendSignals(); }); }
+            public TimerTicker(MainThread main) { timer = new Timer(_ => main.Post(__ => SendSignals(), null)); }
 
             protected override void EnableTimer() => timer.Change(16, 16);
 

@@ -18,6 +18,8 @@ namespace Rg.Plugins.Popup.Services
 
         public static PopupNavigation Instance { get; } = new PopupNavigation();
 
+        private const uint AppearingLength = 200;
+
         private PopupNavigation()
         {
         }
@@ -34,9 +36,11 @@ namespace Rg.Plugins.Popup.Services
 
         /// <summary>
         /// Puts the page on top of the stack, parents it to the running Application (so its
-        /// alerts and inherited bindings work) and makes it appear.
+        /// alerts and inherited bindings work) and makes it appear. As with the package, the task
+        /// ends once the popup has appeared: after its appearing animation (a fade in, run by the
+        /// Xamarin.Forms animation ticker), or without one after the caller has gone on.
         /// </summary>
-        public Task PushAsync(PopupPage page, bool animate = true)
+        public async Task PushAsync(PopupPage page, bool animate = true)
         {
             if (page == null)
                 throw new ArgumentNullException(nameof(page));
@@ -48,9 +52,19 @@ namespace Rg.Plugins.Popup.Services
             }
             if (page.Parent == null && Application.Current != null)
                 page.Parent = Application.Current;
+            if (animate)
+                page.Opacity = 0;
             page.SendAppearing();
+            if (animate)
+                await page.FadeTo(1, AppearingLength);
+            else
+                await Task.Yield();
+            lock (_gate)
+            {
+                if (!_stack.Contains(page))
+                    return;
+            }
             page.SendAppearingAnimationEnd();
-            return Task.CompletedTask;
         }
 
         /// <summary>Closes the topmost popup. Does nothing when no popup is open.</summary>

@@ -15,7 +15,7 @@ namespace ZenreVo.Tests
         [Fact]
         public async Task New_user_is_registered_once_and_a_missing_field_or_foreign_email_is_refused()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 run.Start();
                 ((LoginViewModel)run.CurrentPage.BindingContext).NewUserCommand.Execute(null);
@@ -45,13 +45,13 @@ namespace ZenreVo.Tests
                 form.EmailId = "asha@evtera.com";
                 await Submit(form, "Unable to confirm");
                 Assert.Single(run.Backend.GetStore().All("registrations"));
-            }
+            });
         }
 
         [Fact]
         public async Task Forgot_password_resets_it_with_the_one_time_code_and_refuses_a_wrong_code()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 run.Start();
                 ((LoginViewModel)run.CurrentPage.BindingContext).ForgotPasswordCommand.Execute(null);
@@ -78,7 +78,7 @@ namespace ZenreVo.Tests
 
                 Assert.NotEqual(200, (await APIManager.Instance.Login(new UserModel { UserName = "demo", Password = "demo123" })).StatusCode);
                 Assert.Equal(200, (await APIManager.Instance.Login(new UserModel { UserName = "demo", Password = "fresh456" })).StatusCode);
-            }
+            });
         }
 
         /// <summary>Taps submit and waits for the alert it shows.</summary>

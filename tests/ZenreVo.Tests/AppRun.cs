@@ -42,6 +42,18 @@ namespace ZenreVo.Tests
             Settings.MapsHost = Address;
         }
 
+        /// <summary>
+        /// Runs a test on the phone's main thread, where the app's code runs and its awaited
+        /// continuations come back, with a new run of the app that ends after it.
+        /// </summary>
+        public static Task Use(Func<AppRun, Task> test) => Platform.Phone.Run(async () =>
+        {
+            using (var run = new AppRun())
+                await test(run);
+        });
+
+        public static Task Use(Action<AppRun> test) => Use(run => { test(run); return Task.CompletedTask; });
+
         public App Start(string notificationTypeId = null)
         {
             App = new App(notificationTypeId != null, notificationTypeId, null);
@@ -52,7 +64,7 @@ namespace ZenreVo.Tests
 
         /// <summary>
         /// Starts the app and signs the seed user in through the login page, as a user types and
-        /// taps; returns when the menu and the dashboard show.
+        /// taps; returns when the menu and the dashboard show, with the dashboard's counts loaded.
         /// </summary>
         public async Task<App> SignIn(string userName = "demo", string password = "demo123")
         {
@@ -61,7 +73,7 @@ namespace ZenreVo.Tests
             login.Username = userName;
             login.Password = password;
             login.LoginBtnClick.Execute(null);
-            await WaitFor(() => App.MainPage is MasterDetailPage);
+            await WaitFor(() => App.MainPage is MasterDetailPage && ((DashboardViewModel)CurrentPage.BindingContext).PendingVisitCount != null);
             return App;
         }
 
@@ -353,7 +365,7 @@ namespace ZenreVo.Tests
         {
             PopupNavigation.Instance.PopAllAsync().Wait();
             Xamarin.Essentials.Connectivity.Reset();
-            Backend.StopAsync().Wait();
+            Task.Run(() => Backend.StopAsync()).Wait();
             try { Directory.Delete(folder, true); } catch (IOException) { }
         }
     }

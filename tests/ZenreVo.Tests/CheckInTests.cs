@@ -26,7 +26,7 @@ namespace ZenreVo.Tests
         [Fact]
         public async Task Checking_in_on_time_and_late_shows_time_position_and_along_with_users_and_Next_sends_it_and_opens_the_visit()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var plan = run.AddTodayPlan(true, 101, 103);
                 Geolocation.Current = new Xamarin.Essentials.Location(18.5236, 73.8413);
@@ -94,13 +94,13 @@ namespace ZenreVo.Tests
                     Assert.Equal(DateTime.Today.AddDays(1).AddHours(9.5), Store.Date(stored["date"]));
                     Assert.True(Store.Bool(store.Find("visits", visitId)["isLateEntry"]));
                 }
-            }
+            });
         }
 
         [Fact]
         public async Task Checking_in_offline_shows_no_map_queues_the_check_in_marks_the_stored_visit_and_opens_the_visit()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var plan = run.AddTodayPlan(true, new long[] { 101 }, new long[] { 104 });
                 Geolocation.Current = new Xamarin.Essentials.Location(18.5236, 73.8413);
@@ -139,13 +139,13 @@ namespace ZenreVo.Tests
                 Assert.Equal(7, StoredRoute(plan).UnAssignedVisits[0].StatusId);
                 var store = global::Backend.BackendServer.Store;
                 lock (store.Sync) Assert.Empty(store.All("visitCheckIns"));
-            }
+            });
         }
 
         [Fact]
         public async Task Checking_out_after_check_in_sends_every_line_entered_and_the_late_time_and_the_list_shows_it_completed()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var plan = run.AddTodayPlan(true, 101);
                 var store = run.Store;
@@ -264,13 +264,13 @@ namespace ZenreVo.Tests
                 ((PullToRefreshLayout)((ContentPage)tabs.Children[0]).Content).Refresh();
                 await AppRun.WaitFor(() => list.AssignedVisits[0].StatusId == 6 && !list.IsRefreshing);
                 Assert.True(list.AssignedVisits[0].IsCompletedVisible);
-            }
+            });
         }
 
         [Fact]
         public async Task A_direct_clients_visit_pending_check_out_orders_from_the_own_seller_through_a_depot_and_opens_read_only_once_completed()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var plan = run.AddTodayPlan(true, new long[] { 102 }, null, statusId: 7);
                 await run.SignIn();
@@ -319,13 +319,13 @@ namespace ZenreVo.Tests
                 Assert.Equal(("Demo Pharma (Direct)", "Dewormex 500 Tablet", 10m), shown.AddedItemsList.Select(i => (i.SellerName, i.ProductName, i.Quantity)).Single());
                 var stock = shown.AddStockDetailsWithStockList.Single();
                 Assert.Equal(("MilkBoost Feed Premix 1 kg", 6m, false), (stock.ProductName, stock.Stock, stock.IsAddVisible));
-            }
+            });
         }
 
         [Fact]
         public async Task Checking_out_offline_queues_it_by_kind_of_visit_marks_the_stored_visits_completed_and_opens_them_read_only()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var plan = run.AddTodayPlan(true, new long[] { 101 }, new long[] { 104 }, statusId: 7);
                 await run.SignIn();
@@ -341,6 +341,7 @@ namespace ZenreVo.Tests
                 vm.AddStock = "9";
                 vm.AddStockDetailsAddCommand.Execute(null);
                 vm.MinutesOfMeetingsText = "Stock checked";
+                vm.FollowUpDate = DateTime.Today.AddDays(3);
                 vm.CheckOutCommand.Execute(null);
                 await AppRun.WaitFor(() => run.CurrentPage is VisitScheduleTabbedPage);
                 var queued = LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutVisitViewModelSync").Single().checkOutVisitDetail.Single();
@@ -366,16 +367,17 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => run.CurrentPage is VisitDetailPage);
                 var shown = (VisitDetailViewModel)run.CurrentPage.BindingContext;
                 await AppRun.WaitFor(() => shown.MinutesOfMeetingsText == "Stock checked");
+                Assert.Equal(DateTime.Today.AddDays(3), shown.FollowUpDate);
                 Assert.False(shown.IsAddVisible);
                 Assert.Equal(("Calcivet Injection 100 ml", 4m), shown.AddedItemsList.Select(i => (i.ProductName, i.Quantity)).Single());
                 Assert.False(shown.AddStockDetailsWithStockList.Single().IsAddVisible);
-            }
+            });
         }
 
         [Fact]
         public async Task The_backend_refuses_a_check_out_the_rules_forbid_and_counts_what_is_given_out_of_a_batch()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var plan = run.AddTodayPlan(true, new long[] { 101, 103 }, null, statusId: 7);
                 await run.SignIn();
@@ -405,7 +407,7 @@ namespace ZenreVo.Tests
                 var batch = (await api.GetBatchListByIssuedProductIdAndUserIdApi(token, 304, 1)).Data.Single();
                 Assert.Equal((601, 50, 45), (batch.Value, batch.Quantity, batch.DistributedStock));
                 Assert.Equal("Met", (await api.GetVisitDetailsApi(token, visits[0])).Data.MOM);
-            }
+            });
         }
 
         /// <summary>Picks a seller and an item (Text) in the order section and adds the quantity.</summary>

@@ -19,7 +19,7 @@ namespace ZenreVo.Tests
         [Fact]
         public async Task Clients_lists_the_users_clients_with_type_and_active_orders_and_pulling_reloads()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var clients = await OpenClients(run);
@@ -39,13 +39,13 @@ namespace ZenreVo.Tests
                 ((PullToRefreshLayout)((ContentPage)run.CurrentPage).Content).Refresh();
                 await AppRun.WaitFor(() => clients.ClientsList.Count == 6 && PopupNavigation.Instance.PopupStack.Count == 0);
                 Assert.Equal("Aundh Pet Care", clients.ClientsList[0].Name);
-            }
+            });
         }
 
         [Fact]
         public async Task Filter_offers_types_and_sub_types_kept_for_offline_and_narrows_the_list_by_them_and_name()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var clients = await OpenClients(run);
@@ -70,13 +70,13 @@ namespace ZenreVo.Tests
                 var offline = (ClientsFilterPopupViewModel)new ClientsFilterPopup(clients).BindingContext;
                 Assert.Equal(new[] { "Doctor", "Retailer", "Distributor" }, offline.ClientTypesList.Select(t => t.Text));
                 Assert.Equal(new[] { "Veterinarian", "Pharmacy", "Stockist" }, offline.ClientSubTypeList.Select(t => t.Text));
-            }
+            });
         }
 
         [Fact]
         public async Task A_clients_orders_show_active_orders_with_pending_payments_or_order_history_and_open_new_order_and_payment()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var clients = await OpenClients(run);
@@ -101,13 +101,13 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => other.OrderHistoryList.Count == 1 && other.IsNoDataFoundActive);
                 Assert.Equal(("ORD-2025-0480-1", "Dispatched and delivered"), (other.OrderHistoryList[0].SubOrderNumber, other.OrderHistoryList[0].StatusName));
                 Assert.Equal(("Pune", "Animal Health"), (other.HQ, other.Division));
-            }
+            });
         }
 
         [Fact]
         public async Task An_orders_lines_show_and_offline_the_lines_kept_the_last_time()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var orders = await OpenClient(run, await OpenClients(run), 102);
@@ -129,13 +129,13 @@ namespace ZenreVo.Tests
                 var offline = (ClientOrderDetailsViewModel)run.CurrentPage.BindingContext;
                 await AppRun.WaitFor(() => offline.OrderedItemsList.Count == 2);
                 Assert.Equal(new[] { "Dewormex 500 Tablet 50", "MilkBoost Feed Premix 1 kg 20" }, offline.OrderedItemsList.Select(i => $"{i.Item} {i.Quantity:0}"));
-            }
+            });
         }
 
         [Fact]
         public async Task Targets_show_the_first_titles_products_with_target_and_achieved_then_the_chosen_one_or_the_no_targets_and_no_data_states()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 run.OpenMenu(20);
@@ -167,7 +167,7 @@ namespace ZenreVo.Tests
                 var offline = (TargetViewModel)run.CurrentPage.BindingContext;
                 Assert.True(offline.IsNoDataFound);
                 Assert.False(offline.IsTargateDetailVisible);
-            }
+            });
         }
 
         /// <summary>Opens Clients and returns its view model once the list has loaded.</summary>

@@ -20,7 +20,7 @@ namespace ZenreVo.Tests
         [Fact]
         public async Task Collection_list_shows_the_users_collections_and_pull_to_refresh_reloads()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var list = await OpenList(run);
@@ -45,13 +45,13 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => list.CollectionsList.Count == 3);
                 Assert.Equal("CASH0601", list.CollectionsList[0].TransactionNo);
                 Assert.Equal("INV-2025-0102", list.CollectionsList[0].InvoiceNo);
-            }
+            });
         }
 
         [Fact]
         public async Task New_collection_from_the_list_is_sent_closes_the_page_and_shows_in_the_list()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var list = await OpenList(run);
@@ -76,13 +76,13 @@ namespace ZenreVo.Tests
                     Assert.NotNull(Date(stored["clearanceDate"]));
                     Assert.Equal(2000m, Dec(store.Find("invoices", 102)["outstandingAmount"]));
                 }
-            }
+            });
         }
 
         [Fact]
         public async Task New_collection_refuses_each_missing_or_wrong_field_and_the_server_refuses_more_than_is_owed()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var list = await OpenList(run);
@@ -120,13 +120,13 @@ namespace ZenreVo.Tests
                     Assert.Equal(3, store.All("collections").Count());
                     Assert.Equal(6000m, Dec(store.Find("invoices", 103)["outstandingAmount"]));
                 }
-            }
+            });
         }
 
         [Fact]
         public async Task New_collection_from_a_direct_clients_pending_payments_tab_is_queued_offline_and_closes()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 new ClientsListModel { Id = 105, Name = "Deccan Agro Distributors", IsDirectClient = true }.ItemSelectedCommand.Execute(null);
@@ -150,7 +150,7 @@ namespace ZenreVo.Tests
                 {
                     Assert.Equal(3, store.All("collections").Count());
                 }
-            }
+            });
         }
 
         /// <summary>Opens the collections list from the menu and waits for its rows.</summary>

@@ -25,7 +25,7 @@ namespace ZenreVo.Tests
         [Fact]
         public async Task Expense_list_shows_the_users_expenses_with_reason_total_date_and_status()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var list = await run.OpenExpenses();
@@ -36,13 +36,13 @@ namespace ZenreVo.Tests
                 Assert.Equal(600m, decimal.Parse(first.TotalAmount, System.Globalization.CultureInfo.InvariantCulture));
                 Assert.Equal(new DateTime(2025, 6, 4), first.ExpenseDate);
                 Assert.Equal(new[] { "Pending", "Pending", "Approved", "Rejected" }, list.ListOfExpenses.Select(e => e.StatusType));
-            }
+            });
         }
 
         [Fact]
         public async Task New_expense_is_sent_with_its_legs_and_fares_closes_and_shows_in_the_list()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var list = await run.OpenExpenses();
@@ -72,13 +72,13 @@ namespace ZenreVo.Tests
                 Assert.Equal(200m, Dec(stored["headQuarterFare"]));
                 Assert.Equal(new long[] { 1, 3 }, ((JsonArray)stored["legs"]).Select(l => Long(l["transportModeId"]).Value));
                 Assert.Equal(40m, Dec(stored["legs"][1]["distance"]));
-            }
+            });
         }
 
         [Fact]
         public async Task New_expense_refuses_a_leg_missing_a_field_a_repeated_mode_and_no_date_reason_or_leg()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var list = await run.OpenExpenses();
@@ -110,13 +110,13 @@ namespace ZenreVo.Tests
 
                 Assert.IsType<ExpensesPage>(run.CurrentPage);
                 Assert.Equal(5, BackendServer.Store.All("expenses").Count());
-            }
+            });
         }
 
         [Fact]
         public async Task Offline_a_new_expense_is_queued_and_the_stored_list_shows_it_as_pending()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 Connectivity.NetworkAccess = NetworkAccess.None;
@@ -145,13 +145,13 @@ namespace ZenreVo.Tests
                 // the reopened list, still offline, reads the stored one
                 list = await run.OpenExpenses();
                 await AppRun.WaitFor(() => list.ListOfExpenses.Count == 1);
-            }
+            });
         }
 
         [Fact]
         public async Task A_routes_expense_tab_and_a_tapped_expense_load_it_and_an_approved_or_pending_one_is_locked()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var routes = LocalManager<LocalMyVisitOfflineDataModel>.Instance.ReadListOfData(Constants.MY_VISITLIST).Single().MyVisitsList;
@@ -197,13 +197,13 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => form.AddedModeofTransportList != null);
                 Assert.Equal("Pune West travel", form.ReasonTitle);
                 Assert.False(form.IsExpensesDetailEnabled);
-            }
+            });
         }
 
         [Fact]
         public async Task The_backend_refuses_a_second_route_expense_anothers_route_or_expense_and_a_bad_leg()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var token = LocalManager<UserModel>.Instance.ReadListOfData("userprofile").Single().Token;
@@ -234,7 +234,7 @@ namespace ZenreVo.Tests
                 Assert.Equal(5, store.All("expenses").Count());
                 Assert.Equal(2, Long(store.Find("expenses", 604)["statusId"]));
                 Assert.Equal(50m, Dec(store.Find("expenses", 604)["totalAmount"]));
-            }
+            });
         }
     }
 }

@@ -21,7 +21,7 @@ namespace ZenreVo.Tests
         [Fact]
         public async Task Lead_list_shows_the_users_leads_filters_by_status_and_offline_shows_the_stored_list()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var leads = await run.OpenLeads();
@@ -42,13 +42,13 @@ namespace ZenreVo.Tests
                 var offline = await run.OpenLeads();
                 Assert.Equal(3, offline.LeadsList.Count);
                 Assert.Contains(offline.LeadsList, l => l.Name == "Kothrud Pet Clinic" && l.CurrentStatus == "Approved");
-            }
+            });
         }
 
         [Fact]
         public async Task New_lead_sends_the_entered_data_and_the_picked_address_position_and_the_list_shows_it()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var leads = await run.OpenLeads();
@@ -87,13 +87,13 @@ namespace ZenreVo.Tests
                 var shown = leads.LeadsList.First();
                 Assert.Equal(("Aundh Vet Hospital", "Doctor", "Pharmacy", "Pending", "9876501234"),
                     (shown.Name, shown.LeadType, shown.LeadSubType, shown.CurrentStatus, shown.Mobile1));
-            }
+            });
         }
 
         [Fact]
         public async Task New_lead_refuses_each_missing_or_malformed_field_and_files_other_than_images_or_pdf()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var leads = await run.OpenLeads();
@@ -140,13 +140,13 @@ namespace ZenreVo.Tests
                 form.OpenPopUpCommand.Execute(null);
                 AppRun.TapRow("Doctor");
                 await Submits(form, "Please select sub-type");
-            }
+            });
         }
 
         [Fact]
         public async Task New_lead_offline_is_queued_shown_as_pending_and_the_form_takes_its_lists_from_the_phone()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var leads = await run.OpenLeads();
@@ -185,7 +185,7 @@ namespace ZenreVo.Tests
                 var sent = await APIManager.Instance.AddLead(token, LocalManager<LeadListModel>.Instance.ReadListOfData(Constants.NEW_LEADS_Sync).Single());
                 Assert.Equal(200, sent.StatusCode);
                 Assert.Equal("Gultekdi Agro Store", Str(run.Backend.GetStore().All("leads").Last()["name"]));
-            }
+            });
         }
 
         /// <summary>Taps ADD and waits for the form's one alert.</summary>

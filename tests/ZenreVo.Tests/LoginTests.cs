@@ -15,7 +15,7 @@ namespace ZenreVo.Tests
         [Fact]
         public async Task Login_call_gives_the_user_a_token_and_menu_and_refuses_a_wrong_password()
         {
-            using (new AppRun())
+            await AppRun.Use(async _ =>
             {
                 var ok = await APIManager.Instance.Login(new UserModel { UserName = "demo", Password = "demo123" });
                 Assert.Equal(200, ok.StatusCode);
@@ -26,13 +26,13 @@ namespace ZenreVo.Tests
                 Assert.NotEqual(200, refused.StatusCode);
                 Assert.Null(refused.Data);
                 Assert.Equal("Invalid Username/Password", refused.Message);
-            }
+            });
         }
 
         [Fact]
         public async Task Login_from_the_login_page_stores_the_user_and_offline_lists_and_opens_the_dashboard()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
 
@@ -53,7 +53,7 @@ namespace ZenreVo.Tests
                 Assert.Equal(5, dashboard.PendingVisitCount);
                 Assert.Equal(2, dashboard.PendingExpenseRequestCount);
                 Assert.Equal(2, dashboard.TaggedOrderCount);
-            }
+            });
         }
     }
 }

@@ -24,7 +24,7 @@ namespace ZenreVo.Tests
         [Fact]
         public async Task Side_menu_shows_every_entry_and_sub_menu_and_each_tap_replaces_the_detail_and_closes_the_menu()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var orders = run.Backend.GetStore().All("menus").Single(m => Long(m["id"]) == 15);
                 ((JsonArray)orders["subMenus"]).Add(new JsonObject { ["id"] = 43, ["name"] = "Order Returns" });
@@ -63,13 +63,13 @@ namespace ZenreVo.Tests
                     Assert.IsType(page, ((NavigationPage)master.Detail).RootPage);
                     Assert.False(master.IsPresented);
                 }
-            }
+            });
         }
 
         [Fact]
         public async Task Dashboard_counts_the_queued_check_ins_and_its_taps_open_pending_orders_visits_and_expenses()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await SignIn(run);
                 LocalManager<ListCheckInModel>.Instance.SaveData(new ListCheckInModel { ListOfCheckInModel = new() }, "CheckInDataSync");
@@ -92,13 +92,13 @@ namespace ZenreVo.Tests
                 var pendingExpenses = run.CurrentPage;
                 dashboard.RejectedExpenseRequestCommand.Execute(null);
                 await AppRun.WaitFor(() => run.CurrentPage is ListOfExpensesPage && run.CurrentPage != pendingExpenses);
-            }
+            });
         }
 
         [Fact]
         public async Task Profile_from_the_menu_and_the_header_shows_the_servers_profile_of_the_user()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await SignIn(run);
                 var master = (MasterDetailPage)run.App.MainPage;
@@ -119,13 +119,13 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => run.CurrentPage is MyProfileView && run.CurrentPage != shown);
                 Assert.Equal(Str(stored["fullName"]), menu.UserName);
                 Assert.False(master.IsPresented);
-            }
+            });
         }
 
         [Fact]
         public async Task Profile_offline_says_no_internet_and_stays_on_the_page()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await SignIn(run);
                 var menu = run.Menu;
@@ -136,13 +136,13 @@ namespace ZenreVo.Tests
                 menu.MyProfileCommand.Execute(null);
                 await AppRun.WaitFor(() => Platform.Phone.Alerts.Count(a => a.Message == "No Internet connection") == 2);
                 Assert.Same(shown, run.CurrentPage);
-            }
+            });
         }
 
         [Fact]
         public async Task Logout_ends_the_session_deletes_the_stored_user_and_shows_the_login_page_also_on_the_next_start()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await SignIn(run);
                 var token = LocalManager<UserModel>.Instance.ReadListOfData("userprofile").Single().Token;
@@ -155,13 +155,13 @@ namespace ZenreVo.Tests
 
                 run.Start();
                 Assert.IsType<LoginView>(run.CurrentPage);
-            }
+            });
         }
 
         [Fact]
         public async Task A_refused_or_unanswered_logout_keeps_the_user_and_says_unable_to_logout()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await SignIn(run);
                 var token = LocalManager<UserModel>.Instance.ReadListOfData("userprofile").Single().Token;
@@ -178,13 +178,13 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => Platform.Phone.Alerts.Count(a => a.Message == "Unable to logout") == 2);
                 Assert.Single(LocalManager<UserModel>.Instance.ReadListOfData("userprofile"));
                 await AppRun.PopupsClosed();
-            }
+            });
         }
 
         [Fact]
         public async Task Refresh_offline_data_replaces_each_local_list_with_the_servers_current_one()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await SignIn(run);
                 var store = run.Backend.GetStore();
@@ -206,13 +206,13 @@ namespace ZenreVo.Tests
                 Assert.Equal(new[] { 2 }, LocalManager<AlongWithUserList>.Instance.ReadListOfData("AlongWithUserList").Select(a => a.Value));
                 var visits = LocalManager<LocalMyVisitOfflineDataModel>.Instance.ReadListOfData(Constants.MY_VISITLIST).Single();
                 Assert.Equal(new long[] { 11, 12, 13, 14, 15 }, visits.MyVisitsList.Select(p => p.Id).OrderBy(i => i));
-            }
+            });
         }
 
         [Fact]
         public async Task Notifications_list_by_date_reads_refreshes_and_answers_a_joint_visit_invite()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await SignIn(run);
                 var store = run.Backend.GetStore();
@@ -245,13 +245,13 @@ namespace ZenreVo.Tests
                 var answered = store.Find("notifications", 4);
                 Assert.True(Bool(answered["isConfirm"]));
                 Assert.Equal(18.52m, Dec(answered["confirmLat"]));
-            }
+            });
         }
 
         [Fact]
         public async Task Started_from_an_invite_the_app_asks_at_once_records_a_decline_and_refuses_a_second_answer()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await SignIn(run);
                 var store = run.Backend.GetStore();
@@ -269,7 +269,7 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => Platform.Phone.Alerts.Any(a => a.Message == "The invite is already answered"));
                 Assert.Same(popup, PopupNavigation.Instance.PopupStack.Single());
                 Assert.False(Bool(store.Find("notifications", 4)["isConfirm"]));
-            }
+            });
         }
 
         /// <summary>Signs the seed user in and waits for the dashboard's loading popup to close.</summary>

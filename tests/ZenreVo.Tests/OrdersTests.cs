@@ -48,7 +48,7 @@ namespace ZenreVo.Tests
         [Fact]
         public async Task New_order_for_a_direct_client_takes_a_depot_line_and_is_stored_and_listed()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var order = await run.OpenNewOrder();
@@ -79,13 +79,13 @@ namespace ZenreVo.Tests
                 Assert.Equal((301L, 12m, 1L), (Long(item["productId"]).Value, Dec(item["quantity"]).Value, Long(item["depotId"]).Value));
                 var shown = list.OrdersList.First();
                 Assert.Equal((Str(stored["id"]), "Green Pastures Dairy", "Pending"), (shown.SubOrderId, shown.ClientName, shown.StatusName));
-            }
+            });
         }
 
         [Fact]
         public async Task New_order_from_a_client_tab_shows_seller_stock_and_refuses_no_client_the_client_as_seller_no_line_zero_and_repeated_products()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var store = run.Backend.GetStore();
@@ -149,13 +149,13 @@ namespace ZenreVo.Tests
                 Assert.Equal(before + 1, store.All("orders").Count());
                 Assert.Equal((104L, 202L), (Long(stored["clientId"]).Value, Long(stored["sellerId"]).Value));
                 Assert.Equal(5m, Dec(((JsonArray)stored["items"]).Single()["quantity"]));
-            }
+            });
         }
 
         [Fact]
         public async Task New_order_offline_is_queued_and_listed_as_pending_with_its_lines()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 Connectivity.NetworkAccess = NetworkAccess.None;
@@ -185,13 +185,13 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => detail.OrderDetails != null);
                 var row = Assert.Single(detail.OrderDetails);
                 Assert.Equal(("Calcivet Injection 100 ml", 4m), (row.Item, row.Quantity.Value));
-            }
+            });
         }
 
         [Fact]
         public async Task Orders_tabs_list_the_users_orders_by_status_and_reload_on_pull()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 ((DashboardViewModel)run.CurrentPage.BindingContext).PendingOrdersCommand.Execute(null);
@@ -214,13 +214,13 @@ namespace ZenreVo.Tests
                 ((Refractored.XamForms.PullToRefresh.PullToRefreshLayout)((ContentPage)tabs.Children[2]).Content).Refresh();
                 await AppRun.WaitFor(() => dispatched.OrdersList.Count == 2);
                 Assert.Equal("ORD-2025-0600,ORD-2025-0480", Numbers(dispatched));
-            }
+            });
         }
 
         [Fact]
         public async Task Tapping_an_order_shows_its_lines()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 run.OpenMenu(42);
@@ -231,13 +231,13 @@ namespace ZenreVo.Tests
                 Assert.Equal(("Green Pastures Dairy", "Demo Pharma (Direct)", "Pending"), (detail.ClientName, detail.SellerName, detail.StatusName));
                 await AppRun.WaitFor(() => detail.OrderDetails != null);
                 Assert.Equal(new[] { ("Dewormex 500 Tablet", 50m), ("MilkBoost Feed Premix 1 kg", 20m) }, detail.OrderDetails.Select(d => (d.Item, d.Quantity.Value)));
-            }
+            });
         }
 
         [Fact]
         public async Task Orders_filter_narrows_the_list_by_client_name_and_dates()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 run.OpenMenu(42);
@@ -261,7 +261,7 @@ namespace ZenreVo.Tests
                 Assert.Equal(new[] { "ORD-2025-0502", "ORD-2025-0501" }, await Filter(f => f.OrderedDate = new DateTime(2025, 6, 2)));
                 Assert.Equal(new[] { "ORD-2025-0502" }, await Filter(f => { f.OrderedDate = new DateTime(2025, 6, 2); f.ExpectedDate = new DateTime(2025, 6, 7); }));
                 Assert.Empty(await Filter(f => { f.ClientNametxt = "pastures"; f.ExpectedDate = new DateTime(2025, 6, 7); }));
-            }
+            });
         }
     }
 }

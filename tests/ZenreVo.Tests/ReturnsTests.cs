@@ -18,7 +18,7 @@ namespace ZenreVo.Tests
         [Fact]
         public async Task Pending_returns_show_the_users_status_13_returns_refresh_reloads_and_offline_shows_no_data()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var returns = await run.OpenReturns();
@@ -51,13 +51,13 @@ namespace ZenreVo.Tests
                 Assert.False(offline.IsReturnVisible);
                 Assert.False(offline.IsAddReturnRequestVisible);
                 Assert.Null(offline.ListOfReturns);
-            }
+            });
         }
 
         [Fact]
         public async Task Tapping_a_return_shows_its_header_and_lines()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var returns = await run.OpenReturns();
@@ -74,13 +74,13 @@ namespace ZenreVo.Tests
                 Assert.Equal("Pending for approval", detail.Status);
                 Assert.Equal(new[] { ("Dewormex 500 Tablet", 10m), ("MilkBoost Feed Premix 1 kg", 2m) },
                     detail.ListOfReturns.Select(i => (i.ItemName, i.Quantity.Value)));
-            }
+            });
         }
 
         [Fact]
         public async Task New_return_picks_invoice_product_and_batch_submits_closes_and_shows_in_the_pending_list()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var returns = await run.OpenReturns();
@@ -108,13 +108,13 @@ namespace ZenreVo.Tests
                 var user = LocalManager<UserModel>.Instance.ReadListOfData("userprofile")[0];
                 var batches = await APIManager.Instance.GetProductBatchesByProductIdAndInvoiceId(user.Token, 301, 1, false);
                 Assert.Equal(17, batches.Data.Single().Quantity);
-            }
+            });
         }
 
         [Fact]
         public async Task New_return_refuses_missing_fields_a_quantity_above_what_remains_and_a_repeated_product()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var vm = await run.OpenNewReturn(await run.OpenReturns());
@@ -162,13 +162,13 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => alerts.Count == 6);
                 Assert.Equal("Product already added", alerts[5].Message);
                 Assert.Single(vm.AddedItemsList);
-            }
+            });
         }
 
         [Fact]
         public async Task Offline_submit_stores_the_return_in_ReturnOrderSyncList_and_a_refused_submit_keeps_the_page()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var vm = await run.OpenNewReturn(await run.OpenReturns());
@@ -181,6 +181,7 @@ namespace ZenreVo.Tests
 
                 Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
                 vm.SubmitCommand.Execute(null);
+                await AppRun.WaitFor(() => LocalManager<AddReturnOrderViewModel>.Instance.ReadListOfData("ReturnOrderSyncList").Count == 1);
                 var queued = LocalManager<AddReturnOrderViewModel>.Instance.ReadListOfData("ReturnOrderSyncList").Single();
                 Assert.Equal((101L, 202L, 2L), (queued.ClientId, queued.SellerId, queued.InvoiceId));
                 Assert.Equal((302L, 403L, 12m), (queued.ProductList.Single().ProductId, queued.ProductList.Single().BatchNo.Value, queued.ProductList.Single().Quantity.Value));
@@ -199,7 +200,7 @@ namespace ZenreVo.Tests
                 Assert.IsType<NewReturnOrderPage>(run.CurrentPage);
                 Assert.Single(vm.AddedItemsList);
                 Assert.Equal(stored + 1, store.All("returns").Count());
-            }
+            });
         }
     }
 }

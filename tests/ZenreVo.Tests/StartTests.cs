@@ -11,20 +11,20 @@ namespace ZenreVo.Tests
     public class StartTests
     {
         [Fact]
-        public void With_no_stored_user_the_login_page_shows()
+        public Task With_no_stored_user_the_login_page_shows()
         {
-            using (var run = new AppRun())
+            return AppRun.Use(run =>
             {
                 run.Start();
                 Assert.IsType<NavigationPage>(run.App.MainPage);
                 Assert.IsType<LoginView>(run.CurrentPage);
-            }
+            });
         }
 
         [Fact]
-        public void With_a_stored_user_the_menu_and_dashboard_show_or_the_notifications_when_launched_from_one()
+        public Task With_a_stored_user_the_menu_and_dashboard_show_or_the_notifications_when_launched_from_one()
         {
-            using (var run = new AppRun())
+            return AppRun.Use(run =>
             {
                 LocalManager<UserModel>.Instance.SaveData(new UserModel { UserId = 1, Token = "t", MenuList = new System.Collections.Generic.List<ZenreVo.Models.Menu>() }, "userprofile");
                 run.Start();
@@ -34,13 +34,13 @@ namespace ZenreVo.Tests
 
                 run.Start("1");
                 Assert.IsType<Notifications>(run.CurrentPage);
-            }
+            });
         }
 
         [Fact]
         public async Task Login_refuses_empty_fields_a_wrong_password_and_no_network()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 run.Start();
                 var login = (LoginViewModel)run.CurrentPage.BindingContext;
@@ -62,7 +62,7 @@ namespace ZenreVo.Tests
                 Assert.Equal("No Internet connection", Platform.Phone.Alerts[2].Message);
                 Assert.IsType<LoginView>(run.CurrentPage);
                 Assert.Empty(LocalManager<UserModel>.Instance.ReadListOfData("userprofile"));
-            }
+            });
         }
     }
 }

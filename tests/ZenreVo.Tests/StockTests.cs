@@ -17,7 +17,7 @@ namespace ZenreVo.Tests
         [Fact]
         public async Task Primary_stock_shows_a_direct_clients_stock_of_a_product_by_batch_and_expiry()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var tabs = OpenStocks(run);
@@ -37,13 +37,13 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => ShownRows(page).Count == 2);
                 Assert.Equal("Dewormex 500 Tablet", stock.ProductName);
                 Assert.Equal(new[] { "DW2501 40 31 Dec 2026", "DW2502 25 31 Mar 2027" }, ShownRows(page));
-            }
+            });
         }
 
         [Fact]
         public async Task Depot_stock_shows_a_depots_stock_of_a_product_by_batch_and_expiry()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var page = (DepotStockPage)OpenStocks(run).Children[1];
@@ -60,13 +60,13 @@ namespace ZenreVo.Tests
                 await Pick("Dewormex 500 Tablet");
                 await AppRun.WaitFor(() => ShownRows(page).Count == 2);
                 Assert.Equal(new[] { "DW2501 500 31 Dec 2026", "DW2502 800 31 Mar 2027" }, ShownRows(page));
-            }
+            });
         }
 
         [Fact]
         public async Task A_product_before_its_client_or_depot_is_refused_and_so_is_another_users_client_or_depot()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var tabs = OpenStocks(run);
@@ -89,7 +89,7 @@ namespace ZenreVo.Tests
                 var depotStock = await APIManager.Instance.GetDepoProductStockByProductIdAndDepoId(token, 302, 2);
                 Assert.Equal(404, depotStock.StatusCode);
                 Assert.Equal("Depot not found", depotStock.Message);
-            }
+            });
         }
 
         /// <summary>Taps the menu entry Stocks and returns the page it shows.</summary>

@@ -27,7 +27,7 @@ namespace ZenreVo.Tests
         [Fact]
         public async Task Route_changes_and_cancellations_made_offline_are_sent_on_reconnect()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await StartSignedIn(run);
                 var vm = await run.OpenMyVisits(AppRun.June2025);
@@ -51,13 +51,13 @@ namespace ZenreVo.Tests
                     Assert.Equal(1, Long(store.Find("routePlans", 12)["routeId"]));
                     Assert.Equal((2L, 1L), (Long(store.Find("routePlans", 13)["cancelledStatus"]).Value, Long(store.Find("routePlans", 13)["cancelReasonId"]).Value));
                 }
-            }
+            });
         }
 
         [Fact]
         public async Task A_trip_started_visited_and_closed_offline_is_sent_in_order_on_reconnect()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var plan = run.AddTodayPlan(false, 101, 102);
                 await StartSignedIn(run);
@@ -101,13 +101,13 @@ namespace ZenreVo.Tests
                     Assert.Equal("Met the owner", Str(store.All("visitCheckOuts").Single()["mom"]));
                     Assert.Equal(plan, Long(store.All("dayCheckOuts").Single()["routePlanId"]));
                 }
-            }
+            });
         }
 
         [Fact]
         public async Task Visits_added_offline_are_sent_each_with_its_own_check_in_and_check_out()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var plan = run.AddTodayPlan(true, 101);
                 await StartSignedIn(run);
@@ -135,13 +135,13 @@ namespace ZenreVo.Tests
                     Assert.Equal(Long(added[0]["id"]), Long(checkOut["visitId"]));
                     Assert.Equal(DateTime.Today, Date(checkOut["date"])?.Date);
                 }
-            }
+            });
         }
 
         [Fact]
         public async Task An_order_placed_offline_is_sent_on_reconnect()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await StartSignedIn(run);
                 Connectivity.NetworkAccess = NetworkAccess.None;
@@ -157,7 +157,7 @@ namespace ZenreVo.Tests
                 var store = run.Store;
                 var before = store.All("orders").Count();
                 order.NewOrderSubmitCommand.Execute(null);
-                await AppRun.WaitFor(() => run.CurrentPage is AllOrdersPage);
+                await AppRun.WaitFor(() => run.CurrentPage is AllOrdersPage page && ((AllOrdersViewModel)page.BindingContext).OrdersList != null);
                 Assert.Single(LocalManager<AddOrderViewModel>.Instance.ReadListOfData("NewOrdersSync"));
 
                 await Reconnect();
@@ -168,13 +168,13 @@ namespace ZenreVo.Tests
                     var sent = store.All("orders").Last();
                     Assert.Equal((104L, 202L, 4m), (Long(sent["clientId"]).Value, Long(sent["sellerId"]).Value, Dec(sent["items"][0]["quantity"]).Value));
                 }
-            }
+            });
         }
 
         [Fact]
         public async Task An_expense_added_offline_is_sent_on_reconnect()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await StartSignedIn(run);
                 Connectivity.NetworkAccess = NetworkAccess.None;
@@ -184,8 +184,9 @@ namespace ZenreVo.Tests
                 form.Date = new DateTime(2025, 6, 9);
                 form.ReasonTitle = "Satara depot trip";
                 AppRun.AddLeg(form, "Train", "90", "65");
+                var shown = list.ListOfExpenses;
                 form.SubmitExpensesCommand.Execute(null);
-                await AppRun.WaitFor(() => run.CurrentPage is ListOfExpensesPage);
+                await AppRun.WaitFor(() => run.CurrentPage is ListOfExpensesPage && list.ListOfExpenses != shown);
                 Assert.Single(LocalManager<VisitExpensesViewModel>.Instance.ReadListOfData("ListOfVisitExpenseSync"));
 
                 await Reconnect();
@@ -196,16 +197,17 @@ namespace ZenreVo.Tests
                     Assert.Equal(6, store.All("expenses").Count());
                     Assert.Single(store.All("expenses"), e => Str(e["reasonTitle"]) == "Satara depot trip");
                 }
-            }
+            });
         }
 
         [Fact]
         public async Task A_lead_added_offline_is_sent_on_reconnect()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await StartSignedIn(run);
-                var form = await run.OpenNewLead(await run.OpenLeads());
+                var leads = await run.OpenLeads();
+                var form = await run.OpenNewLead(leads);
                 // The address search needs the network: the address is picked before going offline.
                 await AppRun.PickAddress(form, "market", "Market Yard, Gultekdi, Pune, Maharashtra, India");
 
@@ -215,8 +217,9 @@ namespace ZenreVo.Tests
                 AppRun.TapRow("Retailer");
                 form.MobileNumber1 = "9876509999";
                 form.EmailAddress = "gultekdi.agro@example.com";
+                var shown = leads.LeadsList;
                 form.AddCommand.Execute(null);
-                await AppRun.WaitFor(() => run.CurrentPage is LeadsDetailPage);
+                await AppRun.WaitFor(() => run.CurrentPage is LeadsDetailPage && leads.LeadsList != shown);
                 Assert.Single(LocalManager<LeadListModel>.Instance.ReadListOfData(Constants.NEW_LEADS_Sync));
 
                 await Reconnect();
@@ -227,13 +230,13 @@ namespace ZenreVo.Tests
                     var sent = store.All("leads").Single(l => Str(l["name"]) == "Gultekdi Agro Store");
                     Assert.Equal(("9876509999", 2L), (Str(sent["mobile1"]), Long(sent["leadTypeId"]).Value));
                 }
-            }
+            });
         }
 
         [Fact]
         public async Task A_collection_taken_offline_is_sent_on_reconnect()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await StartSignedIn(run);
                 new ClientsListModel { Id = 105, Name = "Deccan Agro Distributors", IsDirectClient = true }.ItemSelectedCommand.Execute(null);
@@ -263,13 +266,13 @@ namespace ZenreVo.Tests
                     Assert.Equal((105L, 103L, 2500m), (Long(sent["clientId"]).Value, Long(sent["invoiceId"]).Value, Dec(sent["amount"]).Value));
                     Assert.Equal(3500m, Dec(store.Find("invoices", 103)["outstandingAmount"]));
                 }
-            }
+            });
         }
 
         [Fact]
         public async Task A_return_submitted_offline_is_sent_on_reconnect()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await StartSignedIn(run);
                 var vm = await run.OpenNewReturn(await run.OpenReturns());
@@ -281,7 +284,7 @@ namespace ZenreVo.Tests
                 var before = store.All("returns").Count();
                 Connectivity.NetworkAccess = NetworkAccess.None;
                 vm.SubmitCommand.Execute(null);
-                Assert.Single(LocalManager<AddReturnOrderViewModel>.Instance.ReadListOfData("ReturnOrderSyncList"));
+                await AppRun.WaitFor(() => LocalManager<AddReturnOrderViewModel>.Instance.ReadListOfData("ReturnOrderSyncList").Count == 1);
 
                 await Reconnect();
                 Assert.Empty(LocalManager<AddReturnOrderViewModel>.Instance.ReadListOfData("ReturnOrderSyncList"));
@@ -291,13 +294,13 @@ namespace ZenreVo.Tests
                     var sent = store.All("returns").Last();
                     Assert.Equal((101L, 202L, 12m), (Long(sent["clientId"]).Value, Long(sent["sellerId"]).Value, Dec(sent["items"][0]["quantity"]).Value));
                 }
-            }
+            });
         }
 
         [Fact]
         public async Task A_check_in_and_check_out_of_a_visit_the_server_no_longer_holds_stay_queued_and_the_check_out_shows_error_to_sync()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var plan = run.AddTodayPlan(true, 101);
                 await StartSignedIn(run);
@@ -317,7 +320,7 @@ namespace ZenreVo.Tests
                     Assert.Empty(store.All("visitCheckIns"));
                     Assert.Empty(store.All("visitCheckOuts"));
                 }
-            }
+            });
         }
 
         /// <summary>
@@ -331,9 +334,10 @@ namespace ZenreVo.Tests
             await AppRun.WaitFor(() => run.App.MainPage is MasterDetailPage && PopupNavigation.Instance.PopupStack.Count == 0);
         }
 
-        /// <summary>The network comes back: the upload runs under the sync popup, which closes when it is done.</summary>
+        /// <summary>Once the page has settled the network comes back: the upload runs under the sync popup, which closes when it is done.</summary>
         static async Task Reconnect()
         {
+            await AppRun.PopupsClosed();
             Connectivity.NetworkAccess = NetworkAccess.Internet;
             Assert.IsType<OfflineSyncLoadingPopUp>(PopupNavigation.Instance.PopupStack.LastOrDefault());
             await AppRun.PopupsClosed();
@@ -373,7 +377,8 @@ namespace ZenreVo.Tests
             }
             var checkIn = (CheckInPageViewModel)run.CurrentPage.BindingContext;
             checkIn.OnNextClicked.Execute(null);
-            await AppRun.WaitFor(() => run.CurrentPage is VisitDetailPage && PopupNavigation.Instance.PopupStack.Count == 0);
+            await AppRun.WaitFor(() => run.CurrentPage is VisitDetailPage page && ((VisitDetailViewModel)page.BindingContext).AddStockDetailsList != null
+                && PopupNavigation.Instance.PopupStack.Count == 0);
             if (checkOut)
             {
                 var detail = (VisitDetailViewModel)run.CurrentPage.BindingContext;

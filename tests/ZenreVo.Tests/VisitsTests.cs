@@ -22,7 +22,7 @@ namespace ZenreVo.Tests
         [Fact]
         public async Task Month_routes_show_dates_status_and_counts_and_reload_on_month_change_and_pull_to_refresh()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var today = run.AddTodayPlan(false, 101);
                 await run.SignIn();
@@ -46,13 +46,13 @@ namespace ZenreVo.Tests
                 ((PullToRefreshLayout)((ContentPage)run.CurrentPage).Content).Refresh();
                 await AppRun.WaitFor(() => vm.MyVisitsList != list && !vm.IsRefreshing);
                 Assert.Equal("Approved", vm.MyVisitsList.Single(r => r.Id == 13).StatusName);
-            }
+            });
         }
 
         [Fact]
         public async Task Editing_a_route_saves_the_picked_route_and_offline_queues_the_change()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var vm = await run.OpenMyVisits(AppRun.June2025);
@@ -77,13 +77,13 @@ namespace ZenreVo.Tests
                 Assert.Equal(1, queued.RouteId);
                 await AppRun.WaitFor(() => vm.MyVisitsList.Single(r => r.Id == 12).RouteName == "Pune East");
                 lock (store.Sync) Assert.Equal(2, Store.Long(store.Find("routePlans", 12)["routeId"]));
-            }
+            });
         }
 
         [Fact]
         public async Task Cancelling_a_route_needs_a_reason_shows_cancellation_pending_and_offline_queues_it()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var vm = await run.OpenMyVisits(AppRun.June2025);
@@ -118,13 +118,13 @@ namespace ZenreVo.Tests
                 var queued = LocalManager<LocalMyVisitsListModel>.Instance.ReadListOfData("CancelMyVisitSync").Single();
                 Assert.Equal(13, queued.Id);
                 Assert.Equal(1, queued.CancelReasonId);
-            }
+            });
         }
 
         [Fact]
         public async Task Tapping_a_route_shows_its_visits_by_list_its_expenses_tab_and_the_colour_legend()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 await run.SignIn();
                 var (tabs, vm) = await run.OpenRoute(12, AppRun.June2025);
@@ -138,13 +138,13 @@ namespace ZenreVo.Tests
 
                 vm.OnVisitScheduleInformation_Tapped.Execute(null);
                 await AppRun.WaitFor(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is VisitScheduleInformationPopup);
-            }
+            });
         }
 
         [Fact]
         public async Task Starting_the_trip_records_the_route_check_in_and_enables_the_visits_and_offline_queues_it()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var online = run.AddTodayPlan(false, 101, 102);
                 var offline = run.AddTodayPlan(false, 104);
@@ -172,13 +172,13 @@ namespace ZenreVo.Tests
                 Assert.True(queued.IsStartRoute);
                 Assert.Equal(offline, queued.ListOfCheckInModel.Single().Id);
                 lock (store.Sync) Assert.Single(store.All("routeCheckIns"));
-            }
+            });
         }
 
         [Fact]
         public async Task Adding_a_visit_for_a_route_client_or_a_technical_visit_shows_it_unassigned_and_offline_queues_it()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var plan = run.AddTodayPlan(true, 101);
                 await run.SignIn();
@@ -224,13 +224,13 @@ namespace ZenreVo.Tests
                 Assert.Equal(plan, queued.RouteId);
                 Assert.Equal(queued.VisitId, vm.UnAssignedVisits[0].VisitId);
                 lock (store.Sync) Assert.Equal(3, store.Where("visits", "routePlanId", plan).Count());
-            }
+            });
         }
 
         [Fact]
         public async Task Cancelling_a_visit_needs_a_reason_moves_it_to_the_cancelled_list_and_offline_queues_it()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var plan = run.AddTodayPlan(true, 101, 102);
                 await run.SignIn();
@@ -265,13 +265,13 @@ namespace ZenreVo.Tests
                 Assert.Equal(visit.VisitId, queued.VisitId);
                 Assert.Equal(1, queued.CancelReasonId);
                 Assert.Equal(6, queued.VisiteTypeId);
-            }
+            });
         }
 
         [Fact]
         public async Task Checking_out_for_the_day_is_recorded_and_goes_back_and_offline_is_queued()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var online = run.AddTodayPlan(true, 101);
                 var offline = run.AddTodayPlan(true, 102);
@@ -290,13 +290,13 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => run.CurrentPage is MyVisitsView);
                 Assert.Equal(offline, LocalManager<CheckOutDayModel>.Instance.ReadListOfData("CheckOutForTheDaySync").Single().MTPDetailId);
                 lock (store.Sync) Assert.Single(store.All("dayCheckOuts"));
-            }
+            });
         }
 
         [Fact]
         public async Task Tapping_a_visit_not_checked_in_opens_the_check_in_popup_and_its_check_ins_open_the_check_in_page()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var plan = run.AddTodayPlan(true, 103);
                 await run.SignIn();
@@ -311,18 +311,18 @@ namespace ZenreVo.Tests
                     Assert.Equal(DateTime.Now.ToString("dd MMM yyyy"), popup.CheckInDate);
                     (late ? popup.LateCheckInCommand : popup.OnTimeCheckInCommand).Execute(null);
                     await AppRun.WaitFor(() => run.CurrentPage is CheckInPage);
-                    Assert.Empty(PopupNavigation.Instance.PopupStack);
+                    await AppRun.PopupsClosed();
                     var checkIn = (CheckInPageViewModel)run.CurrentPage.BindingContext;
                     Assert.Equal(late, checkIn.LateCheckIn);
                     await run.CurrentPage.Navigation.PopAsync();
                 }
-            }
+            });
         }
 
         [Fact]
         public async Task The_backend_refuses_what_the_rules_forbid_and_stores_a_visit_check_in()
         {
-            using (var run = new AppRun())
+            await AppRun.Use(async run =>
             {
                 var plan = run.AddTodayPlan(true, 101, 102);
                 await run.SignIn();
@@ -373,7 +373,7 @@ namespace ZenreVo.Tests
                     Assert.Equal(7, Store.Long(visit["statusId"]));
                     Assert.True(Store.Bool(visit["isLateEntry"]));
                 }
-            }
+            });
         }
 
         static ListCheckInModel StartTrip(long planId) => new ListCheckInModel
