@@ -89,7 +89,8 @@ namespace ZenreVo.ViewModels
                         var localOrders = LocalManager<OrderListModel>.Instance.ReadListOfData("AllOrdersList").FirstOrDefault();
                         if (localOrders != null && localOrders.OrdersList != null)
                         {
-                            OrdersList = _statusId == 0 ? localOrders.OrdersList : localOrders.OrdersList.Where(o => o.StatusId == _statusId).ToList();
+                            // An order saved offline has no status yet and counts as pending.
+                            OrdersList = _statusId == 0 ? localOrders.OrdersList : localOrders.OrdersList.Where(o => o.StatusId == _statusId || (o.StatusId == null && _statusId == MyVisitStatus.Pending)).ToList();
                         }
                     }
                 }

@@ -24,6 +24,8 @@ namespace ZenreVo.ViewModels
         public UserModel userdata;
 
         public List<AreaDepoModel> UserAreaDepoList;
+        // The chosen direct client's depots (the intersection below), which each item filters by its division.
+        public List<AreaDepoModel> ClientAreaDepoList;
 
         public ClientListModel selectedClient;
 
@@ -586,7 +588,7 @@ namespace ZenreVo.ViewModels
                         // depot keeps the DepotId and DepoCode from the user's list. The projected
                         // client entries carry only AreaId and DivisionId for the comparer.
                         if (clientData.AreaDivisionList != null && clientData.AreaDivisionList.Count() > 0 && UserAreaDepoList != null && UserAreaDepoList.Count() > 0)
-                            AreaDepoIntersectedList = new ObservableCollection<AreaDepoModel>(UserAreaDepoList.Intersect(clientData.AreaDivisionList.Select(s => new AreaDepoModel()
+                            AreaDepoIntersectedList = new ObservableCollection<AreaDepoModel>(ClientAreaDepoList = UserAreaDepoList.Intersect(clientData.AreaDivisionList.Select(s => new AreaDepoModel()
                             {
                                 AreaId = s.AreaId,
                                 DivisionId = s.DivisionId
@@ -758,11 +760,10 @@ namespace ZenreVo.ViewModels
                 itemForNewOrderSelected = value;
                 if (value != null)
                 {
-                    if (this.AreaDepoIntersectedList != null)
+                    if (this.ClientAreaDepoList != null)
                     {
-                        // This filters the current list rather than the full intersection. The
-                        // full set is rebuilt only when a direct client is chosen again.
-                        AreaDepoIntersectedList = new ObservableCollection<AreaDepoModel>(this.AreaDepoIntersectedList.Where(s => s.DivisionId == value.DivisionId));
+                        // The depot choices are the client's depots of this item's division.
+                        AreaDepoIntersectedList = new ObservableCollection<AreaDepoModel>(this.ClientAreaDepoList.Where(s => s.DivisionId == value.DivisionId));
                     }
                     // Seller stock is fetched only online and only for clients that are not
                     // direct. ClientForNewOrderSelected must already be set, or this line throws.

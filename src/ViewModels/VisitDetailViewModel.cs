@@ -30,6 +30,8 @@ namespace ZenreVo.ViewModels
         /// </summary>
         public CheckOutVisitViewModel detailsViewModel;
         public List<AreaDepoModel> UserAreaDepoList;
+        // The direct client's depots (the intersection built with the products), which each item filters by its division.
+        public List<AreaDepoModel> ClientAreaDepoList;
         #endregion
         /// <summary>
         /// A value of 6 opens the screen read-only with saved details. A value of 7 dates a late
@@ -1017,11 +1019,10 @@ namespace ZenreVo.ViewModels
                 {
                     SelectItemNameForAddItemDetails = value.Text;
 
-                    // The depot choices are replaced with the subset for this item's division, and
-                    // the wider list is not kept. A later item is filtered from this subset.
-                    if (AreaDepoIntersectedList != null)
+                    // The depot choices are the client's depots of this item's division.
+                    if (ClientAreaDepoList != null)
                     {
-                        AreaDepoIntersectedList = new ObservableCollection<AreaDepoModel>(AreaDepoIntersectedList.Where(s => s.DivisionId == value.DivisionId));
+                        AreaDepoIntersectedList = new ObservableCollection<AreaDepoModel>(ClientAreaDepoList.Where(s => s.DivisionId == value.DivisionId));
                     }
                     // Seller stock is fetched only when online and the client is not direct. It is
                     // fire-and-forget, and SellerStockForAddItem updates when the reply arrives.
@@ -1706,10 +1707,11 @@ namespace ZenreVo.ViewModels
                 if (value != null)
                 {
                     ItemNameForBatch = value.Text;
-                    // The remaining count is taken from the batch only while the current remaining
-                    // is 0 or less. For example, Quantity 100 and DistributedStock 30 give 70.
-                    // Once it is positive, picking another product or batch keeps the old figure.
-                    RemainingItemSampleProduct = decimal.Parse(RemainingItemSampleProduct) > 0 ? RemainingItemSampleProduct : (value.Quantity - value.DistributedStock).ToString();
+                    // The remaining count is the picked batch's own: Quantity less DistributedStock,
+                    // less what this check-out already lists from the batch. For example, Quantity
+                    // 100, DistributedStock 30 and a listed 20 give 50.
+                    RemainingItemSampleProduct = (value.Quantity - value.DistributedStock - (SampleProductSelectedList?.Where(l => l.BatchId == value.Value).Sum(l => l.Quantity) ?? 0)).ToString();
+                    remainingBatchSampleProductId = value.Value;
                     // The "out of" figure shows the batch's full Quantity, not the amount still
                     // available.
                     OutOfSampleProduct = value.Quantity.ToString();
@@ -1720,6 +1722,8 @@ namespace ZenreVo.ViewModels
             }
         }
         public string itemNameForSampleProduct = "Select item";
+        // The batch whose remaining count RemainingItemSampleProduct shows.
+        long? remainingBatchSampleProductId;
         private string _remainingItemSampleProduct = "0";
         private string _outOfSampleProduct = "0";
         public string ItemNameForSampleProduct
@@ -1833,9 +1837,10 @@ namespace ZenreVo.ViewModels
                     if (SampleProductSelectedList.Contains(item))
                     {
                         SampleProductSelectedList.Remove(item);
-                        // Removing a line gives its quantity back to the remaining count. For
-                        // example, remaining 40 plus a removed 10 gives 50.
-                        RemainingItemSampleProduct = (decimal.Parse(RemainingItemSampleProduct) + item.Quantity).ToString();
+                        // Removing a line gives its quantity back to the remaining count when that
+                        // count is its batch's. For example, remaining 40 plus a removed 10 gives 50.
+                        if (item.BatchId == remainingBatchSampleProductId)
+                            RemainingItemSampleProduct = (decimal.Parse(RemainingItemSampleProduct) + item.Quantity).ToString();
                         SampleProdutSelectedListHeight = SampleProductSelectedList.Count * 50 + 74;
                         IsSampleProductSelectedListVisible = true;
                     }
@@ -1995,9 +2000,10 @@ namespace ZenreVo.ViewModels
                 if (value != null)
                 {
                     ItemNameForBatchGift = value.Text;
-                    // Works the same way as the sample batch: batch Quantity minus
-                    // DistributedStock, used only while the current remaining is 0 or less.
-                    RemainingItemGift = decimal.Parse(RemainingItemGift) > 0 ? RemainingItemGift : (value.Quantity - value.DistributedStock).ToString();
+                    // Works the same way as the sample batch: the batch's Quantity minus
+                    // DistributedStock, less what this check-out already lists from it.
+                    RemainingItemGift = (value.Quantity - value.DistributedStock - (GiftSelectedList?.Where(l => l.BatchId == value.Value).Sum(l => l.Quantity) ?? 0)).ToString();
+                    remainingBatchGiftId = value.Value;
                     OutOfGift = value.Quantity.ToString();
                 }
 
@@ -2006,6 +2012,8 @@ namespace ZenreVo.ViewModels
             }
         }
         public string itemNameForGifts = "Select item";
+        // The batch whose remaining count RemainingItemGift shows.
+        long? remainingBatchGiftId;
         public string ItemNameForGifts
         {
             get { return itemNameForGifts; }
@@ -2118,8 +2126,10 @@ namespace ZenreVo.ViewModels
                    if (GiftSelectedList.Contains(item))
                    {
                        GiftSelectedList.Remove(item);
-                       // Removing a gift line returns its quantity to the remaining count.
-                       RemainingItemGift = (decimal.Parse(RemainingItemGift) + item.Quantity).ToString();
+                       // Removing a gift line returns its quantity to the remaining count when
+                       // that count is its batch's.
+                       if (item.BatchId == remainingBatchGiftId)
+                           RemainingItemGift = (decimal.Parse(RemainingItemGift) + item.Quantity).ToString();
                        GiftSelectedListHeight = GiftSelectedList.Count * 50 + 74;
                        IsGiftsSelectedListVisible = true;
                    }
@@ -2721,13 +2731,13 @@ namespace ZenreVo.ViewModels
                             // so DepotId and DepoCode survive. The projected client entries carry
                             // only AreaId and DivisionId for matching. The result also holds no
                             // duplicates under the comparer.
-                            AreaDepoIntersectedList = new ObservableCollection<AreaDepoModel>(UserAreaDepoList.Intersect(
+                            AreaDepoIntersectedList = new ObservableCollection<AreaDepoModel>(ClientAreaDepoList = UserAreaDepoList.Intersect(
                                 clientData.AreaDivisionList.Select(s =>
                                 new AreaDepoModel
                                 {
                                     AreaId = s.AreaId,
                                     DivisionId = s.DivisionId
-                                }), new AreaDivisionComparer()));
+                                }), new AreaDivisionComparer()).ToList());
                         }
                     }
                 }
@@ -2953,6 +2963,7 @@ namespace ZenreVo.ViewModels
                                 // none.
                                 AddedItemsList.Add(new ItemViewModel
                                 {
+                                    SellerName = item.SellerName,
                                     IsAddVisible = IsAddVisible,
                                     ProductId = item.ProductId.Value,
                                     ProductName = item.Item,

@@ -289,6 +289,12 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => vm.DepotStockForAddItem == "800");
                 vm.QuantityForAddItem = "10";
                 vm.AddItemAddCommand.Execute(null);
+                // An item of the client's other division gets that division's depots.
+                await Pick(vm.OpenSelectItemPopUpCommand, "MilkBoost Feed Premix 1 kg");
+                await Pick(vm.OpenSelectDepotPopUpCommand, "DEP-PUN");
+                await AppRun.WaitFor(() => vm.DepotStockForAddItem == "300");
+                vm.QuantityForAddItem = "5";
+                vm.AddItemAddCommand.Execute(null);
                 await Pick(vm.OpenStockPopUpCommand, "MilkBoost Feed Premix 1 kg");
                 vm.AddStock = "6";
                 vm.AddStockDetailsAddCommand.Execute(null);
@@ -303,7 +309,7 @@ namespace ZenreVo.Tests
                     Assert.True(Store.Bool(sent["isCheckOutOnTime"]));
                     var line = sent["orderItemsList"][0]["details"][0];
                     Assert.Equal(201, Store.Long(sent["orderItemsList"][0]["sellerId"]));
-                    Assert.Equal(1, Store.Long(line["depotId"]));
+                    Assert.Equal(new long[] { 1, 1 }, Ids(sent["orderItemsList"][0]["details"], "depotId"));
                     Assert.Equal(10m, Store.Dec(line["quantity"]));
                 }
 
@@ -316,9 +322,44 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => shown.MinutesOfMeetingsText == "Monthly order placed");
                 Assert.False(shown.IsAddVisible);
                 Assert.False(shown.IsLateCheckOut);
-                Assert.Equal(("Demo Pharma (Direct)", "Dewormex 500 Tablet", 10m), shown.AddedItemsList.Select(i => (i.SellerName, i.ProductName, i.Quantity)).Single());
+                Assert.Equal(("Demo Pharma (Direct)", "Dewormex 500 Tablet", 10m), shown.AddedItemsList.Select(i => (i.SellerName, i.ProductName, i.Quantity)).First());
                 var stock = shown.AddStockDetailsWithStockList.Single();
                 Assert.Equal(("MilkBoost Feed Premix 1 kg", 6m, false), (stock.ProductName, stock.Stock, stock.IsAddVisible));
+            });
+        }
+
+        [Fact]
+        public async Task A_sample_batch_shows_and_checks_its_own_remaining_quantity()
+        {
+            await AppRun.Use(async run =>
+            {
+                var plan = run.AddTodayPlan(true, new long[] { 101 }, null, statusId: 7);
+                await run.SignIn();
+                var (tabs, _) = await run.OpenRoute(plan);
+                AppRun.TapVisit(tabs, 0, 0);
+                await AppRun.WaitFor(() => run.CurrentPage is VisitDetailPage page && ((VisitDetailViewModel)page.BindingContext).AddStockDetailsList != null
+                    && PopupNavigation.Instance.PopupStack.Count == 0);
+                var vm = (VisitDetailViewModel)run.CurrentPage.BindingContext;
+                async Task PickBatch(string product, string batch)
+                {
+                    await Pick(vm.OpenSelectItemForSampleProductPopUpCommand, product);
+                    await AppRun.WaitFor(() => vm.BatchListSampleProduct?.Any(b => b.Text == batch) == true);
+                    await Pick(vm.OpenSelectItemForBatchPopUpCommand, batch);
+                }
+                await PickBatch("Dewormex 500 Sample Strip", "DWS2503");
+                vm.SampleProductQuantity = "12";
+                vm.AddSampleProductsCommand.Execute(null);
+                Assert.Equal("38", vm.RemainingItemSampleProduct);
+
+                // Another batch shows its own figure, which a removed line of the first batch leaves as it is.
+                await PickBatch("MilkBoost Trial Pack 100 g", "MBT2504");
+                Assert.Equal(("30", "30"), (vm.RemainingItemSampleProduct, vm.OutOfSampleProduct));
+                vm.OnRemoveSampleProductFromListTapped.Execute(vm.SampleProductSelectedList[0]);
+                Assert.Equal("30", vm.RemainingItemSampleProduct);
+                vm.SampleProductQuantity = "31";
+                vm.AddSampleProductsCommand.Execute(null);
+                await AppRun.WaitFor(() => Platform.Phone.Alerts.Any(a => a.Message == "Quantity should not greater than remaining items"));
+                Assert.Empty(vm.SampleProductSelectedList);
             });
         }
 
@@ -369,7 +410,7 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => shown.MinutesOfMeetingsText == "Stock checked");
                 Assert.Equal(DateTime.Today.AddDays(3), shown.FollowUpDate);
                 Assert.False(shown.IsAddVisible);
-                Assert.Equal(("Calcivet Injection 100 ml", 4m), shown.AddedItemsList.Select(i => (i.ProductName, i.Quantity)).Single());
+                Assert.Equal(("Metro Pharma Distributors", "Calcivet Injection 100 ml", 4m), shown.AddedItemsList.Select(i => (i.SellerName, i.ProductName, i.Quantity)).Single());
                 Assert.False(shown.AddStockDetailsWithStockList.Single().IsAddVisible);
             });
         }

@@ -83,6 +83,29 @@ namespace ZenreVo.Tests
         }
 
         [Fact]
+        public async Task New_order_for_a_direct_client_offers_each_item_the_depots_of_its_division()
+        {
+            await AppRun.Use(async run =>
+            {
+                await run.SignIn();
+                var order = await run.OpenNewOrder();
+                order.OpenPopUpCommand.Execute(null);
+                Pick("Green Pastures");
+                foreach (var (item, stock) in new[] { ("Dewormex 500 Tablet", "800"), ("MilkBoost Feed Premix 1 kg", "300") })
+                {
+                    order.OpenPopUpCommandForItemSeletion.Execute(null);
+                    Pick(item);
+                    order.OpenSelectDepotPopUpCommand.Execute(null);
+                    Pick("DEP-PUN");
+                    await AppRun.WaitFor(() => order.DepotStockForAddItem == stock);
+                    order.QuantityForAddItem = "5";
+                    order.AddItemAddCommand.Execute(null);
+                }
+                Assert.Equal(new long?[] { 1, 1 }, order.AddedItemsList.Select(l => l.DepotId));
+            });
+        }
+
+        [Fact]
         public async Task New_order_from_a_client_tab_shows_seller_stock_and_refuses_no_client_the_client_as_seller_no_line_zero_and_repeated_products()
         {
             await AppRun.Use(async run =>
@@ -185,6 +208,11 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => detail.OrderDetails != null);
                 var row = Assert.Single(detail.OrderDetails);
                 Assert.Equal(("Calcivet Injection 100 ml", 4m), (row.Item, row.Quantity.Value));
+
+                // The orders tabs list it as pending too.
+                run.OpenMenu(42);
+                var tabs = Assert.IsType<OrderPage>(run.CurrentPage);
+                Assert.Equal("Shree Medical Stores", Assert.Single((await ShownOrders(run, ShowTab(tabs, 1))).OrdersList).ClientName);
             });
         }
 
