@@ -135,8 +135,9 @@ namespace ZenreVo
         /// This method is async void because the connectivity handler starts it; its own try/catch
         /// handles every error. Records are uploaded one at a time in a fixed order: edits,
         /// cancellations, single cancellations, start trips, check-ins, check-outs, day check-outs,
-        /// orders, expenses, leads, collections, return orders, then offline-added visits. A local
-        /// record is deleted only after a 200 response. Any other response, or a null one, leaves
+        /// orders, expenses, leads, collections, return orders, offline-added visits, then the
+        /// check-ins and check-outs of visits added online. A local record is deleted only after a
+        /// 200 response. Any other response, or a null one, leaves
         /// the record queued for the next reconnect. Return orders ("ReturnOrderSyncList", queued
         /// by the new return page) had no upload: it was added here in the same pattern.
         /// </summary>
@@ -444,6 +445,35 @@ namespace ZenreVo
                                 // first entry is null.
                                 LocalManager<CheckOutVisitViewModelMain>.Instance.DeleteData(checkOutSingleVisistData.checkOutVisitDetail != null && checkOutSingleVisistData.checkOutVisitDetail[0] != null ? checkOutSingleVisistData.BsonId : 0, "CheckOutAddedVisitViewModelSync");
                             }
+                        }
+                    }
+                }
+                // Added visits the server already knows (added online) have no "AddVisitSync"
+                // record: their queued check-ins, then check-outs, are sent as the others are.
+                var visitsAddedOffline = (ListOfAddVisitSyncList ?? new List<AddVisitModel>()).Select(v => v.VisitId).ToList();
+                if (ListOfCheckInAddVisitSyncList != null && userdata != null && userdata.Count != 0)
+                {
+                    foreach (var checkInData in ListOfCheckInAddVisitSyncList.Where(l => !l.ListOfCheckInModel.Any(s => visitsAddedOffline.Contains(s.Id))))
+                    {
+                        var token = await APIManager.Instance.VisitCheckIn(userdata[0].Token, checkInData);
+                        if (token != null && token.StatusCode == 200)
+                        {
+                            LocalManager<ListCheckInModel>.Instance.DeleteData(checkInData.bsonId, Constants.CHECK_IN_ADDVISIT_DATA_SYC);
+                        }
+                    }
+                }
+                if (ListOfCheckoutAddVisitSyncList != null && userdata != null && userdata.Count != 0)
+                {
+                    foreach (var checkOutData in ListOfCheckoutAddVisitSyncList.Where(l => !l.checkOutVisitDetail.Any(s => visitsAddedOffline.Contains(s.VisitId))))
+                    {
+                        var check = await APIManager.Instance.CheckOutVisit(userdata[0].Token, checkOutData);
+                        if (check != null && check.StatusCode == 200)
+                        {
+                            LocalManager<CheckOutVisitViewModelMain>.Instance.DeleteData(checkOutData.BsonId, "CheckOutAddedVisitViewModelSync");
+                        }
+                        else
+                        {
+                            await Application.Current.MainPage.DisplayAlert("Error to Sync", "Something went wrong", "OK");
                         }
                     }
                 }

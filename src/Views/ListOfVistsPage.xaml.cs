@@ -353,6 +353,12 @@ namespace ZenreVo.Views
                 IsFirstLoad = false;
                 StartTime = DateTime.Now;
             }
+            else
+            {
+                // Each return to the page reloads the list, so a visit checked in or out meanwhile
+                // shows its new state.
+                _ = ((VisitScheduleViewModel)BindingContext).GetVisitsList();
+            }
 
             // Assumes the binding context is a VisitScheduleViewModel; any other context makes
             // ViewModel null and the next line throws.

@@ -261,8 +261,8 @@ namespace ZenreVo.Tests
                     Assert.Equal(6, Store.Long(store.Find("visits", visitId)["statusId"]));
                 }
 
-                ((PullToRefreshLayout)((ContentPage)tabs.Children[0]).Content).Refresh();
-                await AppRun.WaitFor(() => list.AssignedVisits[0].StatusId == 6 && !list.IsRefreshing);
+                // Back on the list, with no pull, the visit shows completed.
+                await AppRun.WaitFor(() => list.AssignedVisits[0].StatusId == 6 && PopupNavigation.Instance.PopupStack.Count == 0);
                 Assert.True(list.AssignedVisits[0].IsCompletedVisible);
             });
         }

@@ -139,6 +139,30 @@ namespace ZenreVo.Tests
         }
 
         [Fact]
+        public async Task A_visit_added_online_then_checked_in_and_out_offline_is_sent_on_reconnect()
+        {
+            await AppRun.Use(async run =>
+            {
+                var plan = run.AddTodayPlan(true, new long[] { 101 }, new long[] { 104 });
+                await StartSignedIn(run);
+                var (tabs, vm) = await run.OpenRoute(plan);
+                var visit = vm.UnAssignedVisits[0].VisitId;
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                await CheckInAndOut(run, tabs, 1, 0);
+
+                await Reconnect();
+                Assert.Empty(LocalManager<ListCheckInModel>.Instance.ReadListOfData(Constants.CHECK_IN_ADDVISIT_DATA_SYC));
+                Assert.Empty(LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutAddedVisitViewModelSync"));
+                var store = run.Store;
+                lock (store.Sync)
+                {
+                    Assert.Single(store.Where("visitCheckIns", "visitId", visit));
+                    Assert.Equal("Met the owner", Str(store.Where("visitCheckOuts", "visitId", visit).Single()["mom"]));
+                }
+            });
+        }
+
+        [Fact]
         public async Task An_order_placed_offline_is_sent_on_reconnect()
         {
             await AppRun.Use(async run =>
