@@ -1,13 +1,15 @@
 // Stands in for the phone's platform project: starts the phone stand-in, points the app at the
 // backend (the one given, or the backend stand-in started here), creates App as a notification tap
-// or a plain launch would, starts it and prints the page that shows.
-// Usage: Host [--server URL] [--data FOLDER] [--notification TYPEID] [--login USER PASSWORD]
+// or a plain launch would, starts it and prints the page that shows and any open popup.
+// Usage: Host [--server URL] [--data FOLDER] [--notification TYPEID [--invite ALONGWITHID TEXT]] [--login USER PASSWORD]
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using ZenreVo;
 using ZenreVo.Helper;
+using ZenreVo.Models;
 using ZenreVo.ViewModels;
 
 namespace Host
@@ -39,10 +41,17 @@ namespace Host
                 Settings.MapsHost = server;
 
                 var notificationTypeId = Option("--notification");
-                var app = new App(notificationTypeId != null, notificationTypeId, null);
+                // A joint-visit notification (type 4) carries its invite: the along-with id and the message.
+                var invite = Option("--invite");
+                var info = invite == null ? null : new NotificationInfo { Type = 4, VisitAlongWithId = long.Parse(invite), Description = Option("--invite", 2) };
+                var app = new App(notificationTypeId != null, notificationTypeId, info);
                 Platform.Phone.Attach(app);
                 app.SendStart();
                 Console.WriteLine("Showing: " + Describe(app.MainPage));
+                foreach (var popup in PopupNavigation.Instance.PopupStack)
+                {
+                    Console.WriteLine($"Popup: {popup.GetType().Name} ({string.Join(" | ", Descendants(popup).OfType<Label>().Select(l => l.Text))})");
+                }
 
                 var user = Option("--login");
                 if (user != null)
@@ -65,6 +74,11 @@ namespace Host
                 await backend.StopAsync();
             }
             return 0;
+        }
+
+        static System.Collections.Generic.IEnumerable<Element> Descendants(Element element)
+        {
+            return new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
         }
 
         static Page CurrentPage(Page page)
