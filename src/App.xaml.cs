@@ -22,6 +22,7 @@ namespace ZenreVo
         /// process. A second App instance therefore skips rebuilding the maps.
         /// </summary>
         public static bool ismapperinitialze = false;
+        static EventHandler<ConnectivityChangedEventArgs> connectivityChanged;
         public bool IsNotification;
         public string NotificationTypeId;
         public NotificationInfo VisitAlongWithIdAndMsg;
@@ -107,14 +108,17 @@ namespace ZenreVo
                             };
                         }
                         // Sync is wired up only for a signed-in user. It runs on every
-                        // connectivity change that reports Internet access.
-                        Connectivity.ConnectivityChanged += (o, e) =>
+                        // connectivity change that reports Internet access. The event is static,
+                        // so the handler of an earlier App is removed first.
+                        Connectivity.ConnectivityChanged -= connectivityChanged;
+                        connectivityChanged = (o, e) =>
                         {
                             if (e.NetworkAccess == NetworkAccess.Internet)
                             {
                                 SyncOfflineData();
                             }
                         };
+                        Connectivity.ConnectivityChanged += connectivityChanged;
                     }
                 }
                 else

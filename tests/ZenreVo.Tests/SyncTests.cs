@@ -168,6 +168,8 @@ namespace ZenreVo.Tests
             await AppRun.Use(async run =>
             {
                 await StartSignedIn(run);
+                // The app is created again, as the phone may do: the order is still sent once.
+                run.Start();
                 Connectivity.NetworkAccess = NetworkAccess.None;
                 var order = await run.OpenNewOrder();
                 order.OpenPopUpCommand.Execute(null);
