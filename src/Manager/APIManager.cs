@@ -14,6 +14,7 @@ using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using System.Xml;
 using System.Net;
+using System.Globalization;
 
 namespace ZenreVo.Manager
 {
@@ -143,13 +144,13 @@ namespace ZenreVo.Manager
             try
             {
                 string strAdd = string.Empty;
-                // The coordinates are joined with their default ToString() form. For example, 12.5
-                // and 77.6 become "latlng=12.5,77.6".
+                // The coordinates are joined in their invariant form, whatever the phone's locale.
+                // For example, 12.5 and 77.6 become "latlng=12.5,77.6".
                 WebRequest request = WebRequest.Create(Settings.MapsHost + "/maps/api/geocode/xml?latlng=" +
-               lat + "," + lng + "&sensor=false&key=YOUR_GOOGLE_MAPS_API_KEY");
-                // This is a blocking, synchronous request. Nothing is awaited before the catch
-                // block, so the method holds the calling thread until the response arrives.
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+               lat.ToString(CultureInfo.InvariantCulture) + "," + lng.ToString(CultureInfo.InvariantCulture) + "&sensor=false&key=YOUR_GOOGLE_MAPS_API_KEY");
+                // The response is awaited, so the calling thread is free until it arrives, and it
+                // is disposed when the method leaves, also when a step throws.
+                using HttpWebResponse response = (HttpWebResponse)await request.GetResponseAsync();
                 string xmlResponse = new StreamReader(response.GetResponseStream()).ReadToEnd();
                 response.Close();
                 XmlDocument xmlDoc = new XmlDocument();

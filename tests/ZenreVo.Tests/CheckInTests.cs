@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -93,6 +94,30 @@ namespace ZenreVo.Tests
                     var stored = store.Where("visitCheckIns", "visitId", visitId).Single();
                     Assert.Equal(DateTime.Today.AddDays(1).AddHours(9.5), Store.Date(stored["date"]));
                     Assert.True(Store.Bool(store.Find("visits", visitId)["isLateEntry"]));
+                }
+            });
+        }
+
+        [Fact]
+        public async Task Checking_in_under_a_locale_with_decimal_commas_shows_the_address_of_the_position()
+        {
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            await AppRun.Use(async run =>
+            {
+                var plan = run.AddTodayPlan(true, 101);
+                Geolocation.Current = new Xamarin.Essentials.Location(18.5236, 73.8413);
+                await run.SignIn();
+                var (tabs, _) = await run.OpenRoute(plan);
+                CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    var checkIn = await OpenCheckIn(run, tabs, 0, onTime: true);
+                    await AppRun.WaitFor(() => checkIn.ViewForMap != null);
+                    Assert.Equal("FC Road, Shivajinagar, Pune, Maharashtra 411004, India", checkIn.Address);
+                }
+                finally
+                {
+                    CultureInfo.DefaultThreadCurrentCulture = culture;
                 }
             });
         }
