@@ -48,8 +48,8 @@ namespace ZenreVo.Views
             // Back swaps the detail for a fresh dashboard stack instead of popping this page.
             myMasterDetail.Detail = new NavigationPage(new Dashboard()); //go to dashboard. 
 
-            // False leaves the press unhandled, so default back handling still runs.
-            return false;
+            // True marks the press handled, so default back handling does not run as well.
+            return true;
         }
 
     }

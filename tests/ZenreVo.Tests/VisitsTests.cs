@@ -46,6 +46,10 @@ namespace ZenreVo.Tests
                 ((PullToRefreshLayout)((ContentPage)run.CurrentPage).Content).Refresh();
                 await AppRun.WaitFor(() => vm.MyVisitsList != list && !vm.IsRefreshing);
                 Assert.Equal("Approved", vm.MyVisitsList.Single(r => r.Id == 13).StatusName);
+
+                // Back goes to the dashboard and is handled there, so the app is not closed too.
+                Assert.True(run.App.MainPage.SendBackButtonPressed());
+                Assert.IsType<Dashboard>(run.CurrentPage);
             });
         }
 
