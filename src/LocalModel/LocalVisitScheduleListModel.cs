@@ -140,8 +140,7 @@ namespace ZenreVo.LocalModel
             set
             {
                 _cancelReasonId = value;
-                // Raised under the name CancelReasonId, not the property name Cancelreasonid.
-                OnPropertyChanged("CancelReasonId");
+                OnPropertyChanged("Cancelreasonid");
             }
         }
         /// <summary>
@@ -277,12 +276,11 @@ namespace ZenreVo.LocalModel
             {
                 return selectedCancellationReason;
             }
-            // Assigning null, or a reason whose Value is null, throws here before the change is
-            // raised.
+            // Clearing the selection, or a reason whose Value is null, sets the id back to -1.
             set
             {
                 selectedCancellationReason = value;
-                Cancelreasonid = value.Value.Value;
+                Cancelreasonid = value?.Value ?? -1;
                 OnPropertyChanged("SelectedCancellationReason");
             }
         }

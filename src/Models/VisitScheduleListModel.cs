@@ -161,9 +161,7 @@ namespace ZenreVo.Models
             set
             {
                 _cancelReasonId = value;
-                // The notification name "CancelReasonId" does not match this property's name, so
-                // bindings to Cancelreasonid do not refresh.
-                OnPropertyChanged("CancelReasonId");
+                OnPropertyChanged(nameof(Cancelreasonid));
             }
         }
         public bool IsCancelable
