@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace ZenreVo.Models
 {
     public class MyProfileModel
@@ -16,15 +18,11 @@ namespace ZenreVo.Models
         {
             get
             {
-                // Each character is prepended along with a separator, so the order comes out
-                // reversed. For example, "AB" gives "B  |  A  |  " on the first read. The field
-                // keeps its value between reads, so each later read extends it.
-                string x = CompanyNames;
+                // The comma-separated names, in order, joined by a separator. For example,
+                // "A, B" gives "A  |  B"; no names give "".
+                string x = CompanyNames ?? string.Empty;
 
-                foreach (char i in x)
-                {
-                    allCompanyNames = i + "  |  " + allCompanyNames;
-                }
+                allCompanyNames = string.Join("  |  ", x.Split(',').Select(i => i.Trim()));
                 return allCompanyNames;
             }
         }
@@ -34,14 +32,10 @@ namespace ZenreVo.Models
         {
             get
             {
-                // Built the same way as AllCompanyNames, one character at a time with the order
-                // reversed.
-                string x = Divisions;
+                // Built the same way as AllCompanyNames.
+                string x = Divisions ?? string.Empty;
 
-                foreach (char i in x)
-                {
-                    allDivisions = i + "  |  " + allDivisions;
-                }
+                allDivisions = string.Join("  |  ", x.Split(',').Select(i => i.Trim()));
                 return allDivisions;
             }
         }
