@@ -61,7 +61,7 @@ namespace ZenreVo.PopUpViews
         {
                 // A background tap closes only the topmost popup.
                 Application.Current.MainPage.Navigation.PopPopupAsync();
-                return true;
+                return false;
         }
         #endregion
     }

@@ -234,7 +234,7 @@ namespace ZenreVo.PopUpViews
         protected override bool OnBackgroundClicked()
         {
             Application.Current.MainPage.Navigation.PopPopupAsync();
-            return true;
+            return false;
         }
     }
 }

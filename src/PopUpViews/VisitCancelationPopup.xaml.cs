@@ -70,13 +70,13 @@ namespace ZenreVo.PopUpViews
         }
 
         /// <summary>
-        /// Returning true after popping here keeps the outside tap from closing the popup a second
+        /// Returning false after popping here keeps the outside tap from closing the popup a second
         /// time.
         /// </summary>
         protected override bool OnBackgroundClicked()
         {
             Application.Current.MainPage.Navigation.PopPopupAsync();
-            return true;
+            return false;
         }
 
         /// <summary>
