@@ -97,9 +97,7 @@ namespace ZenreVo.LocalModel
             set
             {
                 isStatusVisible = value;
-                // The raised name does not match IsStatusVisible, so bindings to this property are
-                // not notified by it.
-                OnPropertyChanged("ISsStatusVisible");
+                OnPropertyChanged("IsStatusVisible");
             }
         }
 

@@ -12,6 +12,7 @@ namespace ZenreVo.Views
 	public partial class Dashboard : ContentPage
 	{
         long pendingVisitCout;
+        bool isBlinking;
         public bool IsAnimationStart { get; set; } = true;
         public Dashboard ()
 		{
@@ -35,10 +36,13 @@ namespace ZenreVo.Views
         /// <summary>
         /// Each pass takes about 1.5 s (500 ms wait, 250 ms fade out, 500 ms wait, 250 ms fade in),
         /// and the label gets a random color while hidden. The loop is checked only once per pass,
-        /// so it ends at the end of the pass in progress.
+        /// so it ends at the end of the pass in progress; a start while it runs leaves it the only
+        /// loop.
         /// </summary>
         private async void StartAnimationVisitSyncLable()
         {
+            if (isBlinking) return;
+            isBlinking = true;
             Random Rng = new Random();
             while (IsAnimationStart) {
                 await Task.Delay(500);
@@ -47,6 +51,7 @@ namespace ZenreVo.Views
                 await Task.Delay(500);
                 await PendingVisitSync.FadeTo(1, 250);
             }
+            isBlinking = false;
         }
 
         protected override void OnAppearing()
