@@ -22,8 +22,8 @@ namespace ZenreVo.PopUpViews
 
         protected override bool OnBackgroundClicked()
         {
-            // A tap around the indicator is handled here, so it does not close the popup.
-            return true;
+            // False keeps the popup open on a tap around the indicator.
+            return false;
         }
     }
 }

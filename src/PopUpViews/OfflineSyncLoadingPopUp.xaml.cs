@@ -23,7 +23,7 @@ namespace ZenreVo.PopUpViews
 
         protected override bool OnBackgroundClicked()
         {
-            return true;
+            return false;
         }
     }
 }

@@ -20,25 +20,25 @@ namespace Rg.Plugins.Popup.Pages
         }
 
         /// <summary>
-        /// Called when the user taps outside the popup. Return true when the tap was handled
-        /// here; return false to let the popup close itself.
+        /// Called when the user taps outside the popup. Return true to have the popup closed;
+        /// return false to keep it.
         /// </summary>
         protected virtual bool OnBackgroundClicked()
         {
-            return false;
+            return true;
         }
 
         /// <summary>
         /// Simulates a tap on the background around the popup: runs OnBackgroundClicked and, if it
-        /// did not handle the tap, removes this page from the popup stack (if it is still there).
+        /// asks for it, removes this page from the popup stack (if it is still there).
         /// Returns what OnBackgroundClicked returned.
         /// </summary>
         public bool SendBackgroundClick()
         {
-            bool handled = OnBackgroundClicked();
-            if (!handled)
+            bool close = OnBackgroundClicked();
+            if (close)
                 Services.PopupNavigation.Instance.Remove(this);
-            return handled;
+            return close;
         }
 
         internal void SendAppearingAnimationEnd()
