@@ -360,6 +360,11 @@ namespace ZenreVo.ViewModels
 				await Application.Current.MainPage.DisplayAlert("Alert", "All fields are mandatory", "ok");
 				return;
 			}
+			else if (!decimal.TryParse(ModeOfTransportDistance, out _) || !decimal.TryParse(ModeOfTransportFare, out _))
+			{
+				await Application.Current.MainPage.DisplayAlert("Alert", "Enter valid distance and fare", "ok");
+				return;
+			}
 			else
 			{
 				if (AddedModeofTransportList != null && AddedModeofTransportList.Count > 0)

@@ -76,7 +76,7 @@ namespace ZenreVo.Tests
         }
 
         [Fact]
-        public async Task New_expense_refuses_a_leg_missing_a_field_a_repeated_mode_and_no_date_reason_or_leg()
+        public async Task New_expense_refuses_a_leg_missing_a_field_or_not_a_number_a_repeated_mode_and_no_date_reason_or_leg()
         {
             await AppRun.Use(async run =>
             {
@@ -89,24 +89,26 @@ namespace ZenreVo.Tests
                 Assert.Equal("All fields are mandatory", await NextAlert(1));
                 AppRun.AddLeg(form, null, "40", "80");
                 Assert.Equal("All fields are mandatory", await NextAlert(2));
+                AppRun.AddLeg(form, "Bus", "40 km", "80");
+                Assert.Equal("Enter valid distance and fare", await NextAlert(3));
                 Assert.Null(form.AddedModeofTransportList);
 
                 form.ReasonTitle = "Satara depot trip";
                 form.SubmitExpensesCommand.Execute(null);
-                Assert.Equal("Minimum one expense is required", await NextAlert(3));
+                Assert.Equal("Minimum one expense is required", await NextAlert(4));
 
                 AppRun.AddLeg(form, "Bus", "40", "80");
                 AppRun.AddLeg(form, "Bus", "10", "20");
-                Assert.Equal("Already added", await NextAlert(4));
+                Assert.Equal("Already added", await NextAlert(5));
                 Assert.Single(form.AddedModeofTransportList);
 
                 form.ReasonTitle = "";
                 form.SubmitExpensesCommand.Execute(null);
-                Assert.Equal("Please mention reason", await NextAlert(5));
+                Assert.Equal("Please mention reason", await NextAlert(6));
                 form.ReasonTitle = "Satara depot trip";
                 form.Date = null;
                 form.SubmitExpensesCommand.Execute(null);
-                Assert.Equal("Please select date", await NextAlert(6));
+                Assert.Equal("Please select date", await NextAlert(7));
 
                 Assert.IsType<ExpensesPage>(run.CurrentPage);
                 Assert.Equal(5, BackendServer.Store.All("expenses").Count());
