@@ -217,7 +217,7 @@ namespace ZenreVo.ViewModels
             {
                 modeOfPaymentSelected = value;
                 // IsCheque is true only when IsClearanceDate is true. Any other value gives false.
-                if (value.IsClearanceDate == true)
+                if (value?.IsClearanceDate == true)
                 {
                     IsCheque = true;
                 }

@@ -103,6 +103,12 @@ namespace ZenreVo.Tests
                 form.InvoiceNumber = form.InvoiceNumberList[0];
                 await Refused("Select received date");
                 form.ReceivedDate = DateTime.Today;
+                // a cheque picked, then the picker cleared of its choice
+                var modes = AppRun.Descendants(run.CurrentPage).OfType<Picker>().Single(p => p.ItemsSource == form.ListOfModeOfPayment);
+                modes.SelectedItem = form.ListOfModeOfPayment.Single(m => m.Value == 2);
+                Assert.True(form.IsCheque);
+                modes.SelectedIndex = -1;
+                Assert.False(form.IsCheque);
                 await Refused("Select mode of payment");
                 form.ModeOfPaymentSelected = form.ListOfModeOfPayment.Single(m => m.Value == 1);
                 await Refused("Select transaction number");
