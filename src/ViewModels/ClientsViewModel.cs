@@ -87,6 +87,8 @@ namespace ZenreVo.ViewModels
                                 // A new collection is assigned instead of refilling the old one,
                                 // so the setter raises the change and the bound list rebinds.
                                 ClientsList = new ObservableCollection<ClientsListModel>(response.Data);
+                                IsClientvisible = true;
+                                IsNoDataFound = false;
 
                                 //resetting the values
 

@@ -17,7 +17,7 @@ namespace ZenreVo.Tests
     public class ClientsTests
     {
         [Fact]
-        public async Task Clients_lists_the_users_clients_with_type_and_active_orders_and_pulling_reloads()
+        public async Task Clients_lists_the_users_clients_with_type_and_active_orders_and_pulling_reloads_also_after_opening_offline()
         {
             await AppRun.Use(async run =>
             {
@@ -39,6 +39,17 @@ namespace ZenreVo.Tests
                 ((PullToRefreshLayout)((ContentPage)run.CurrentPage).Content).Refresh();
                 await AppRun.WaitFor(() => clients.ClientsList.Count == 6 && PopupNavigation.Instance.PopupStack.Count == 0);
                 Assert.Equal("Aundh Pet Care", clients.ClientsList[0].Name);
+
+                // Opened offline, the list shows once a pull after the connection returns loads it.
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                run.OpenMenu(25);
+                var offline = (ClientsViewModel)run.CurrentPage.BindingContext;
+                Assert.True(offline.IsNoDataFound);
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
+                ((PullToRefreshLayout)((ContentPage)run.CurrentPage).Content).Refresh();
+                await AppRun.WaitFor(() => offline.ClientsList?.Count == 6 && PopupNavigation.Instance.PopupStack.Count == 0);
+                Assert.True(offline.IsClientvisible);
+                Assert.False(offline.IsNoDataFound);
             });
         }
 
