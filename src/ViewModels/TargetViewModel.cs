@@ -87,6 +87,12 @@ namespace ZenreVo.ViewModels
 
 
                 }
+                // With no period to select (no profile, no connection or no data), nothing else
+                // closes the loading popup.
+                if (TargetTitleSelected == null && Settings.Instance.IsPopupStackContains())
+                {
+                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(Xamarin.Forms.Application.Current.MainPage.Navigation, true);
+                }
             }
             catch(Exception e)
             {

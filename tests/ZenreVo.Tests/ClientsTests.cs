@@ -144,7 +144,7 @@ namespace ZenreVo.Tests
         }
 
         [Fact]
-        public async Task Targets_show_the_first_titles_products_with_target_and_achieved_then_the_chosen_one_or_the_no_targets_and_no_data_states()
+        public async Task Targets_show_the_first_titles_products_with_target_and_achieved_then_the_chosen_one_or_the_no_targets_and_no_data_states_and_a_refusal_closes_the_loading_popup()
         {
             await AppRun.Use(async run =>
             {
@@ -178,6 +178,12 @@ namespace ZenreVo.Tests
                 var offline = (TargetViewModel)run.CurrentPage.BindingContext;
                 Assert.True(offline.IsNoDataFound);
                 Assert.False(offline.IsTargateDetailVisible);
+
+                // A refused title list closes the loading popup.
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
+                run.Store.RevokeToken(LocalManager<UserModel>.Instance.ReadListOfData("userprofile")[0].Token);
+                run.OpenMenu(20);
+                await AppRun.PopupsClosed();
             });
         }
 
