@@ -300,6 +300,10 @@ namespace ZenreVo.ViewModels
                                 }
                                 else
                                 {
+                                    if (Settings.Instance.IsPopupStackContains())
+                                    {
+                                        await Application.Current.MainPage.Navigation.PopPopupAsync();
+                                    }
                                     await Application.Current.MainPage.DisplayAlert("Alert", "Something went wrong", "OK");
                                 }
                             }
@@ -351,6 +355,10 @@ namespace ZenreVo.ViewModels
                     }
                     catch (Exception ex)
                     {
+                        if (Settings.Instance.IsPopupStackContains())
+                        {
+                            await Application.Current.MainPage.Navigation.PopAllPopupAsync();
+                        }
                         Console.WriteLine("Error : " + ex);
                     }
                 });

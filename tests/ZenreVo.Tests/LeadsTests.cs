@@ -91,7 +91,7 @@ namespace ZenreVo.Tests
         }
 
         [Fact]
-        public async Task New_lead_refuses_each_missing_or_malformed_field_and_files_other_than_images_or_pdf()
+        public async Task New_lead_refuses_each_missing_or_malformed_field_and_files_other_than_images_or_pdf_and_closes_its_popup_on_the_servers_refusal()
         {
             await AppRun.Use(async run =>
             {
@@ -116,6 +116,11 @@ namespace ZenreVo.Tests
                 await Submits(form, "Please enter email address");
                 form.EmailAddress = "aundh.vet@example";
                 await Submits(form, "Please enter valid email address");
+                // The server refuses a mobile number that is not all digits; the loading popup closes.
+                form.EmailAddress = "aundh.vet@example.com";
+                form.MobileNumber1 = "98765-0123";
+                Assert.Equal(("Alert", "Something went wrong"), await AppRun.AlertAfter(form.AddCommand));
+                await AppRun.PopupsClosed();
                 Assert.Equal(4, run.Backend.GetStore().All("leads").Count());
                 Assert.Same(form, run.CurrentPage.BindingContext);
 
