@@ -78,7 +78,7 @@ namespace ZenreVo.ViewModels
                                     var myVisitOfflineData = await APIManager.Instance.GetMyisitOffLineDataApi(result.Data.Token, result.Data.UserId);
 
 
-                                    if (myVisitOfflineData != null)
+                                    if (myVisitOfflineData != null && myVisitOfflineData.Data != null)
                                     {
                                         // The visit list is replaced as a whole: the old
                                         // collection is deleted, then one mapped object is saved.
@@ -95,7 +95,7 @@ namespace ZenreVo.ViewModels
                                     // Each list below is cleared and rewritten only when the
                                     // server sent it, so a null list keeps the data cached at an
                                     // earlier sign-in.
-                                    if (MyVisitCommonOfflineData != null )
+                                    if (MyVisitCommonOfflineData != null && MyVisitCommonOfflineData.Data != null)
                                     {
                                         if (MyVisitCommonOfflineData.Data.CancellationReasonList != null)
                                         {
@@ -148,7 +148,7 @@ namespace ZenreVo.ViewModels
 
                                   
                                    var CommonListOffLineData = await APIManager.Instance.GetCommonListOffLineDataByUserIdApi( result.Data.Token, result.Data.UserId);
-                                    if (CommonListOffLineData != null )
+                                    if (CommonListOffLineData != null && CommonListOffLineData.Data != null)
                                     {
                                         if (CommonListOffLineData.Data.ModeOfTransportList != null)
                                         {
