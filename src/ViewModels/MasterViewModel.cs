@@ -128,9 +128,9 @@ namespace ZenreVo.ViewModels
                         if (Settings.Instance.IsInternetAvailable())
                         {
                             ApiResponseModel<MyProfileModel> model = await APIManager.Instance.GetUserProfile(user[0].Token, user[0].UserId);
-                            // A null response leaves the current detail page in place. A response
-                            // whose Data is null throws inside this command.
-                            if (model != null)
+                            // A null response, or one whose Data is null, leaves the current
+                            // detail page in place.
+                            if (model != null && model.Data != null)
                             {
                                 UserName = model.Data.Name;
                                 mdp.Detail = new NavigationPage(new MyProfileView(model.Data));

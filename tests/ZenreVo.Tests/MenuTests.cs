@@ -159,17 +159,20 @@ namespace ZenreVo.Tests
         }
 
         [Fact]
-        public async Task A_refused_or_unanswered_logout_keeps_the_user_and_says_unable_to_logout()
+        public async Task A_refused_or_unanswered_logout_keeps_the_user_and_says_unable_to_logout_and_a_refused_profile_keeps_the_page()
         {
             await AppRun.Use(async run =>
             {
                 await SignIn(run);
                 var token = LocalManager<UserModel>.Instance.ReadListOfData("userprofile").Single().Token;
                 run.Backend.GetStore().RevokeToken(token);
+                var shown = run.CurrentPage;
+                run.Menu.MyProfileCommand.Execute(null);
 
                 Tap(EntryView(run, 26));
                 await AppRun.WaitFor(() => Platform.Phone.Alerts.Contains(("Error", "Unable to logout")));
                 Assert.IsType<MasterDetailPage>(run.App.MainPage);
+                Assert.Same(shown, run.CurrentPage);
                 Assert.Single(LocalManager<UserModel>.Instance.ReadListOfData("userprofile"));
                 await AppRun.PopupsClosed();
 
