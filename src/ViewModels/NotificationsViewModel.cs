@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using ZenreVo.Helper;
@@ -109,11 +110,11 @@ namespace ZenreVo.ViewModels
             }
             catch (Exception ex)
             {
-                // On any failure, every open popup is closed, including popups this method did not
-                // open.
-                if (Settings.Instance.IsPopupStackContains())
+                // On any failure, only a loading popup left on top is closed; the joint-visit
+                // confirmation popup stays open for its answer.
+                if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() is LoadingPopup)
                 {
-                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PopAllPopupAsync(Application.Current.MainPage.Navigation);
+                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(Application.Current.MainPage.Navigation);
                 }
                 Console.WriteLine("Error at target title api" + ex);
             }
