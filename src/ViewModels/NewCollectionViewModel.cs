@@ -552,7 +552,7 @@ namespace ZenreVo.ViewModels
 
         public override void ValidateProperty([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
-            IsValid = Errors.Any();
+            IsValid = !Errors.Any();
             RaiseErrorsChanged(propertyName);
         }
     }
