@@ -382,7 +382,7 @@ namespace ZenreVo.ViewModels
 
         public override void ValidateProperty([CallerMemberName] string propertyName = null)
         {
-            IsValid = Errors.Any();
+            IsValid = !Errors.Any();
             RaiseErrorsChanged(propertyName);
         }
     }
