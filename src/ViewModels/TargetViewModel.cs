@@ -148,7 +148,10 @@ namespace ZenreVo.ViewModels
                     }
                     // Each row counts for 41.5 plus 10 units, so 51.5 per row. For example, 4 rows
                     // give 206.
-                    TargetListViewHeight = (ListOfTarget.Count*41.5)+10*(ListOfTarget.Count);
+                    if (ListOfTarget != null)
+                    {
+                        TargetListViewHeight = (ListOfTarget.Count*41.5)+10*(ListOfTarget.Count);
+                    }
                 } 
                 if (Settings.Instance.IsPopupStackContains())
                 {
