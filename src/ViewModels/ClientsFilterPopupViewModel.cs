@@ -5,11 +5,13 @@ using ZenreVo.Helper;
 using ZenreVo.LocalModel;
 using ZenreVo.Manager;
 using ZenreVo.Models;
+using ZenreVo.PopUpViews;
 using ZenreVo.Services;
 using ZenreVo.Views;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -98,9 +100,9 @@ namespace ZenreVo.ViewModels
             }
             catch (Exception ex)
             {
-                // This method pushes no popup, so this pop removes whatever popup is on top, which
-                // may be the filter popup itself.
-                if (Settings.Instance.IsPopupStackContains())
+                // This method pushes no popup, so only a loading popup left on top is removed, not
+                // the filter popup itself.
+                if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() is LoadingPopup)
                 {
                     await Application.Current.MainPage.Navigation.PopPopupAsync();
                 }
@@ -160,7 +162,7 @@ namespace ZenreVo.ViewModels
             }
             catch (Exception ex)
             {
-                if (Settings.Instance.IsPopupStackContains())
+                if (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() is LoadingPopup)
                 {
                     await Application.Current.MainPage.Navigation.PopPopupAsync();
                 }
