@@ -68,6 +68,8 @@ namespace ZenreVo.ViewModels
                         if (response.Data != null)
                         {
                             CollectionsList = response.Data;
+                            IsCollectionVisible = true;
+                            IsNoDataFound = false;
                         }
                     }
                 }

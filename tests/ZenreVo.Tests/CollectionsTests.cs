@@ -18,7 +18,7 @@ namespace ZenreVo.Tests
     public class CollectionsTests
     {
         [Fact]
-        public async Task Collection_list_shows_the_users_collections_and_pull_to_refresh_reloads()
+        public async Task Collection_list_shows_the_users_collections_and_pull_to_refresh_reloads_also_after_opening_offline()
         {
             await AppRun.Use(async run =>
             {
@@ -45,6 +45,17 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => list.CollectionsList.Count == 3);
                 Assert.Equal("CASH0601", list.CollectionsList[0].TransactionNo);
                 Assert.Equal("INV-2025-0102", list.CollectionsList[0].InvoiceNo);
+
+                // Opened offline, the list shows once a pull after the connection returns loads it.
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                run.OpenMenu(18);
+                var offline = (CollectionsListViewModel)run.CurrentPage.BindingContext;
+                Assert.True(offline.IsNoDataFound);
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
+                ((PullToRefreshLayout)((ContentPage)run.CurrentPage).Content).Refresh();
+                await AppRun.WaitFor(() => offline.CollectionsList?.Count == 3 && PopupNavigation.Instance.PopupStack.Count == 0);
+                Assert.True(offline.IsCollectionVisible);
+                Assert.False(offline.IsNoDataFound);
             });
         }
 
