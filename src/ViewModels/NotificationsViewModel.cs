@@ -95,6 +95,8 @@ namespace ZenreVo.ViewModels
                                 // A fresh collection replaces the old one, so a refresh does not
                                 // add a second copy of each group.
                                 NotificationGroupingList = new ObservableCollection<Grouping<NotificationModel, NotificationInfo>>();
+                                IsNoDataFound = false;
+                                IsNotificationsvisible = true;
 
 
                                 foreach (var item in NotificationWithDateList)

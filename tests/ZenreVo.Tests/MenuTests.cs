@@ -213,7 +213,7 @@ namespace ZenreVo.Tests
         }
 
         [Fact]
-        public async Task Notifications_list_by_date_reads_refreshes_and_answers_a_joint_visit_invite()
+        public async Task Notifications_list_by_date_reads_refreshes_and_answers_a_joint_visit_invite_and_show_after_opening_offline()
         {
             await AppRun.Use(async run =>
             {
@@ -248,6 +248,17 @@ namespace ZenreVo.Tests
                 var answered = store.Find("notifications", 4);
                 Assert.True(Bool(answered["isConfirm"]));
                 Assert.Equal(18.52m, Dec(answered["confirmLat"]));
+
+                // Opened offline, the list shows once a pull after the connection returns loads it.
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                Tap(EntryView(run, 21));
+                var offline = (NotificationsViewModel)run.CurrentPage.BindingContext;
+                Assert.True(offline.IsNoDataFound);
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
+                ((PullToRefreshLayout)((ContentPage)run.CurrentPage).Content).Refresh();
+                await AppRun.WaitFor(() => offline.NotificationGroupingList?.Count > 0);
+                Assert.True(offline.IsNotificationsvisible);
+                Assert.False(offline.IsNoDataFound);
             });
         }
 
