@@ -322,7 +322,7 @@ namespace ZenreVo.ViewModels
 
 		public override void ValidateProperty([CallerMemberName] string propertyName = null)
 		{
-			IsValid = Errors.Any();
+			IsValid = !Errors.Any();
 			RaiseErrorsChanged(propertyName);
 		}
 
@@ -358,6 +358,11 @@ namespace ZenreVo.ViewModels
 			if (string.IsNullOrEmpty(ModeOfTransportDistance) || string.IsNullOrEmpty(ModeOfTransportFare) || ModeOfTransportSelectedModel == null)
 			{
 				await Application.Current.MainPage.DisplayAlert("Alert", "All fields are mandatory", "ok");
+				return;
+			}
+			else if (!decimal.TryParse(ModeOfTransportDistance, out _) || !decimal.TryParse(ModeOfTransportFare, out _))
+			{
+				await Application.Current.MainPage.DisplayAlert("Alert", "Enter valid distance and fare", "ok");
 				return;
 			}
 			else

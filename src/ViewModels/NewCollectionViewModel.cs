@@ -217,7 +217,7 @@ namespace ZenreVo.ViewModels
             {
                 modeOfPaymentSelected = value;
                 // IsCheque is true only when IsClearanceDate is true. Any other value gives false.
-                if (value.IsClearanceDate == true)
+                if (value?.IsClearanceDate == true)
                 {
                     IsCheque = true;
                 }
@@ -552,7 +552,7 @@ namespace ZenreVo.ViewModels
 
         public override void ValidateProperty([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
-            IsValid = Errors.Any();
+            IsValid = !Errors.Any();
             RaiseErrorsChanged(propertyName);
         }
     }

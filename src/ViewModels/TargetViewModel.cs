@@ -87,6 +87,12 @@ namespace ZenreVo.ViewModels
 
 
                 }
+                // With no period to select (no profile, no connection or no data), nothing else
+                // closes the loading popup.
+                if (TargetTitleSelected == null && Settings.Instance.IsPopupStackContains())
+                {
+                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(Xamarin.Forms.Application.Current.MainPage.Navigation, true);
+                }
             }
             catch(Exception e)
             {
@@ -142,7 +148,10 @@ namespace ZenreVo.ViewModels
                     }
                     // Each row counts for 41.5 plus 10 units, so 51.5 per row. For example, 4 rows
                     // give 206.
-                    TargetListViewHeight = (ListOfTarget.Count*41.5)+10*(ListOfTarget.Count);
+                    if (ListOfTarget != null)
+                    {
+                        TargetListViewHeight = (ListOfTarget.Count*41.5)+10*(ListOfTarget.Count);
+                    }
                 } 
                 if (Settings.Instance.IsPopupStackContains())
                 {

@@ -17,7 +17,7 @@ namespace ZenreVo.Tests
     public class ClientsTests
     {
         [Fact]
-        public async Task Clients_lists_the_users_clients_with_type_and_active_orders_and_pulling_reloads()
+        public async Task Clients_lists_the_users_clients_with_type_and_active_orders_and_pulling_reloads_also_after_opening_offline()
         {
             await AppRun.Use(async run =>
             {
@@ -39,6 +39,17 @@ namespace ZenreVo.Tests
                 ((PullToRefreshLayout)((ContentPage)run.CurrentPage).Content).Refresh();
                 await AppRun.WaitFor(() => clients.ClientsList.Count == 6 && PopupNavigation.Instance.PopupStack.Count == 0);
                 Assert.Equal("Aundh Pet Care", clients.ClientsList[0].Name);
+
+                // Opened offline, the list shows once a pull after the connection returns loads it.
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                run.OpenMenu(25);
+                var offline = (ClientsViewModel)run.CurrentPage.BindingContext;
+                Assert.True(offline.IsNoDataFound);
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
+                ((PullToRefreshLayout)((ContentPage)run.CurrentPage).Content).Refresh();
+                await AppRun.WaitFor(() => offline.ClientsList?.Count == 6 && PopupNavigation.Instance.PopupStack.Count == 0);
+                Assert.True(offline.IsClientvisible);
+                Assert.False(offline.IsNoDataFound);
             });
         }
 
@@ -133,7 +144,7 @@ namespace ZenreVo.Tests
         }
 
         [Fact]
-        public async Task Targets_show_the_first_titles_products_with_target_and_achieved_then_the_chosen_one_or_the_no_targets_and_no_data_states()
+        public async Task Targets_show_the_first_titles_products_with_target_and_achieved_then_the_chosen_one_or_the_no_targets_and_no_data_states_and_a_refusal_closes_the_loading_popup()
         {
             await AppRun.Use(async run =>
             {
@@ -167,6 +178,12 @@ namespace ZenreVo.Tests
                 var offline = (TargetViewModel)run.CurrentPage.BindingContext;
                 Assert.True(offline.IsNoDataFound);
                 Assert.False(offline.IsTargateDetailVisible);
+
+                // A refused title list closes the loading popup.
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
+                run.Store.RevokeToken(LocalManager<UserModel>.Instance.ReadListOfData("userprofile")[0].Token);
+                run.OpenMenu(20);
+                await AppRun.PopupsClosed();
             });
         }
 

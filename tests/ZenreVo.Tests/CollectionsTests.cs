@@ -18,7 +18,7 @@ namespace ZenreVo.Tests
     public class CollectionsTests
     {
         [Fact]
-        public async Task Collection_list_shows_the_users_collections_and_pull_to_refresh_reloads()
+        public async Task Collection_list_shows_the_users_collections_and_pull_to_refresh_reloads_also_after_opening_offline()
         {
             await AppRun.Use(async run =>
             {
@@ -45,6 +45,17 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => list.CollectionsList.Count == 3);
                 Assert.Equal("CASH0601", list.CollectionsList[0].TransactionNo);
                 Assert.Equal("INV-2025-0102", list.CollectionsList[0].InvoiceNo);
+
+                // Opened offline, the list shows once a pull after the connection returns loads it.
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                run.OpenMenu(18);
+                var offline = (CollectionsListViewModel)run.CurrentPage.BindingContext;
+                Assert.True(offline.IsNoDataFound);
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
+                ((PullToRefreshLayout)((ContentPage)run.CurrentPage).Content).Refresh();
+                await AppRun.WaitFor(() => offline.CollectionsList?.Count == 3 && PopupNavigation.Instance.PopupStack.Count == 0);
+                Assert.True(offline.IsCollectionVisible);
+                Assert.False(offline.IsNoDataFound);
             });
         }
 
@@ -103,6 +114,12 @@ namespace ZenreVo.Tests
                 form.InvoiceNumber = form.InvoiceNumberList[0];
                 await Refused("Select received date");
                 form.ReceivedDate = DateTime.Today;
+                // a cheque picked, then the picker cleared of its choice
+                var modes = AppRun.Descendants(run.CurrentPage).OfType<Picker>().Single(p => p.ItemsSource == form.ListOfModeOfPayment);
+                modes.SelectedItem = form.ListOfModeOfPayment.Single(m => m.Value == 2);
+                Assert.True(form.IsCheque);
+                modes.SelectedIndex = -1;
+                Assert.False(form.IsCheque);
                 await Refused("Select mode of payment");
                 form.ModeOfPaymentSelected = form.ListOfModeOfPayment.Single(m => m.Value == 1);
                 await Refused("Select transaction number");

@@ -159,17 +159,20 @@ namespace ZenreVo.Tests
         }
 
         [Fact]
-        public async Task A_refused_or_unanswered_logout_keeps_the_user_and_says_unable_to_logout()
+        public async Task A_refused_or_unanswered_logout_keeps_the_user_and_says_unable_to_logout_and_a_refused_profile_keeps_the_page()
         {
             await AppRun.Use(async run =>
             {
                 await SignIn(run);
                 var token = LocalManager<UserModel>.Instance.ReadListOfData("userprofile").Single().Token;
                 run.Backend.GetStore().RevokeToken(token);
+                var shown = run.CurrentPage;
+                run.Menu.MyProfileCommand.Execute(null);
 
                 Tap(EntryView(run, 26));
                 await AppRun.WaitFor(() => Platform.Phone.Alerts.Contains(("Error", "Unable to logout")));
                 Assert.IsType<MasterDetailPage>(run.App.MainPage);
+                Assert.Same(shown, run.CurrentPage);
                 Assert.Single(LocalManager<UserModel>.Instance.ReadListOfData("userprofile"));
                 await AppRun.PopupsClosed();
 
@@ -210,7 +213,7 @@ namespace ZenreVo.Tests
         }
 
         [Fact]
-        public async Task Notifications_list_by_date_reads_refreshes_and_answers_a_joint_visit_invite()
+        public async Task Notifications_list_by_date_reads_refreshes_and_answers_a_joint_visit_invite_and_show_after_opening_offline()
         {
             await AppRun.Use(async run =>
             {
@@ -245,6 +248,17 @@ namespace ZenreVo.Tests
                 var answered = store.Find("notifications", 4);
                 Assert.True(Bool(answered["isConfirm"]));
                 Assert.Equal(18.52m, Dec(answered["confirmLat"]));
+
+                // Opened offline, the list shows once a pull after the connection returns loads it.
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                Tap(EntryView(run, 21));
+                var offline = (NotificationsViewModel)run.CurrentPage.BindingContext;
+                Assert.True(offline.IsNoDataFound);
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
+                ((PullToRefreshLayout)((ContentPage)run.CurrentPage).Content).Refresh();
+                await AppRun.WaitFor(() => offline.NotificationGroupingList?.Count > 0);
+                Assert.True(offline.IsNotificationsvisible);
+                Assert.False(offline.IsNoDataFound);
             });
         }
 
