@@ -296,7 +296,7 @@ namespace ZenreVo.Models
             await Application.Current.MainPage.Navigation.PushPopupAsync(new OfflineSyncLoadingPopUp(), true);
 
             var myvisitoffliinedata = await APIManager.Instance.GetMyisitOffLineDataApi(_userData.Token, _userData.UserId);
-            if (myvisitoffliinedata != null)
+            if (myvisitoffliinedata != null && myvisitoffliinedata.Data != null)
             {
                 // Deleting before saving leaves the collection holding only the newly fetched
                 // visits.
@@ -308,7 +308,7 @@ namespace ZenreVo.Models
                 var localdata = LocalManager<MyVisitOfflineDataModel>.Instance.ReadListOfData(Constants.MY_VISITLIST);
             }
             var visitcommondata = await APIManager.Instance.GetVisitCommonOffLineDataByUserIdApi(_userData.Token, _userData.UserId);
-            if (visitcommondata != null)
+            if (visitcommondata != null && visitcommondata.Data != null)
             {
                 // Each list replaces its collection only when it arrives non-null, so a null list
                 // keeps the previous local copy.
@@ -366,7 +366,7 @@ namespace ZenreVo.Models
                 }
             }
             var commonlistdata = await APIManager.Instance.GetCommonListOffLineDataByUserIdApi(_userData.Token, _userData.UserId);
-            if (commonlistdata != null)
+            if (commonlistdata != null && commonlistdata.Data != null)
             {
                 if (commonlistdata.Data.ModeOfTransportList != null)
                 {
