@@ -884,10 +884,15 @@ namespace ZenreVo.ViewModels
             async (s) =>
             {
                 // A product and its stock must be given. The stock text goes through
-                // Convert.ToDecimal, which throws on non-numeric text.
+                // Convert.ToDecimal, so non-numeric text is refused first.
                 if (string.IsNullOrEmpty(AddStock) || SelectedProduct == null)
                 {
                     await Application.Current.MainPage.DisplayAlert("Alert", "All fields are mandatory", "Ok");
+                    return;
+                }
+                if (!decimal.TryParse(AddStock, out _))
+                {
+                    await Application.Current.MainPage.DisplayAlert("Alert", "Stock should be a number", "Ok");
                     return;
                 }
                 if (AddStockDetailsWithStockList != null && AddStockDetailsWithStockList.Count > 0)
@@ -1280,10 +1285,15 @@ namespace ZenreVo.ViewModels
             async (s) =>
             {
                 // Seller, item and quantity are required. The quantity is parsed as both decimal
-                // and long, so only whole numbers pass both parses.
+                // and long, so only whole numbers are taken.
                 if (string.IsNullOrEmpty(QuantityForAddItem) || SelectedSellerNameForAddItem == null || SelectedItemForAddItem == null)
                 {
                     await Application.Current.MainPage.DisplayAlert("Alert", "All fields are mandatory", "ok");
+                    return;
+                }
+                if (!long.TryParse(QuantityForAddItem, out _))
+                {
+                    await Application.Current.MainPage.DisplayAlert("Alert", "Quantity should be a whole number", "ok");
                     return;
                 }
                 if (AddedItemsList != null && AddedItemsList.Count > 0)
@@ -2649,7 +2659,7 @@ namespace ZenreVo.ViewModels
 
         public override void ValidateProperty([CallerMemberName] string propertyName = null)
         {
-            IsValid = Errors.Any();
+            IsValid = Errors.Any() == false;
             RaiseErrorsChanged(propertyName);
         }
 
@@ -2709,6 +2719,12 @@ namespace ZenreVo.ViewModels
                             await Application.Current.MainPage.Navigation.PopAllPopupAsync(true);
                         }
                     }
+                }
+                // With no catalog from the server or no stored profile, the loading popup is
+                // still up.
+                if (Settings.Instance.IsPopupStackContains())
+                {
+                    await Application.Current.MainPage.Navigation.PopAllPopupAsync(true);
                 }
                 // Direct clients order through depots. Their seller is preselected and depot
                 // choices are limited to the user's depots that match the client's area and

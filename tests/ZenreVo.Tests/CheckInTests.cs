@@ -166,6 +166,8 @@ namespace ZenreVo.Tests
                 await Pick(vm.OpenStockPopUpCommand, "Dewormex 500 Tablet");
                 vm.AddStockDetailsAddCommand.Execute(null);
                 await AppRun.WaitFor(() => Platform.Phone.Alerts.Any(a => a.Message == "All fields are mandatory"));
+                vm.AddStock = "1.2.";
+                Assert.Equal("Stock should be a number", (await AppRun.AlertAfter(vm.AddStockDetailsAddCommand)).Message);
                 vm.AddStock = "12";
                 vm.AddStockDetailsAddCommand.Execute(null);
                 await Pick(vm.OpenStockPopUpCommand, "Dewormex 500 Tablet");
@@ -182,6 +184,8 @@ namespace ZenreVo.Tests
                 await Pick(vm.OpenSellerPopUpCommand, "Metro Pharma Distributors");
                 await Pick(vm.OpenSelectItemPopUpCommand, "Dewormex 500 Tablet");
                 await AppRun.WaitFor(() => vm.SellerStockForAddItem == "500");
+                vm.QuantityForAddItem = "2.5";
+                Assert.Equal("Quantity should be a whole number", (await AppRun.AlertAfter(vm.AddItemAddCommand)).Message);
                 vm.QuantityForAddItem = "5";
                 vm.AddItemAddCommand.Execute(null);
                 await AddOrderLine(vm, "Baner Agro Traders", "Calcivet Injection 100 ml", "3");
