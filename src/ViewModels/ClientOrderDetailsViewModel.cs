@@ -55,8 +55,8 @@ namespace ZenreVo.ViewModels
 
         #region "Private"
         /// <summary>
-        /// Online, it fetches the items and replaces the offline cache. Offline, it reads the last
-        /// cached set, which is a single collection and not keyed by order. The loading popup is
+        /// Online, it fetches the items and replaces this order's offline cache. Offline, it reads
+        /// the set last cached for this order, keyed by its id. The loading popup is
         /// pushed first and popped on every path that reaches the end or the catch.
         /// </summary>
         public async void GetOrderDetailsByOrderId()
@@ -85,13 +85,13 @@ namespace ZenreVo.ViewModels
 
                                 // The cache is cleared only when fresh data arrived. An empty or
                                 // failed response therefore leaves the previous cache in place.
-                                LocalManager<LocalClientOrderDetailsItemListModel>.Instance.DeleteCollection("ClientOrderDetailItemList");
+                                LocalManager<LocalClientOrderDetailsItemListModel>.Instance.DeleteCollection("ClientOrderDetailItemList" + _clientOrderHeaderViewModel.Id);
                                 foreach (var item in OrderedItemsList)
                                 {
                                     // Items are mapped to the local model before saving, so the
                                     // configured mapping decides which fields survive offline.
                                     LocalClientOrderDetailsItemListModel localDataobj = AutoMapper.Mapper.Map<ClientOrderDetailsItemListModel, LocalClientOrderDetailsItemListModel>(item);
-                                    LocalManager<LocalClientOrderDetailsItemListModel>.Instance.SaveData(localDataobj, "ClientOrderDetailItemList");
+                                    LocalManager<LocalClientOrderDetailsItemListModel>.Instance.SaveData(localDataobj, "ClientOrderDetailItemList" + _clientOrderHeaderViewModel.Id);
                                 }
                             }
                             else
@@ -111,7 +111,7 @@ namespace ZenreVo.ViewModels
                 {
                     // The offline read uses the API model type on the same collection name that
                     // was written with the local model type.
-                    List<ClientOrderDetailsItemListModel> OrderedItemslocalList = LocalManager<ClientOrderDetailsItemListModel>.Instance.ReadListOfData("ClientOrderDetailItemList");
+                    List<ClientOrderDetailsItemListModel> OrderedItemslocalList = LocalManager<ClientOrderDetailsItemListModel>.Instance.ReadListOfData("ClientOrderDetailItemList" + _clientOrderHeaderViewModel.Id);
                     if (OrderedItemslocalList != null && OrderedItemslocalList.Count > 0)
                     {
                         OrderedItemsList = new ObservableCollection<ClientOrderDetailsItemListModel>(OrderedItemslocalList);

@@ -105,12 +105,13 @@ namespace ZenreVo.Tests
         }
 
         [Fact]
-        public async Task An_orders_lines_show_and_offline_the_lines_kept_the_last_time()
+        public async Task An_orders_lines_show_and_offline_the_lines_kept_the_last_time_for_that_order()
         {
             await AppRun.Use(async run =>
             {
                 await run.SignIn();
-                var orders = await OpenClient(run, await OpenClients(run), 102);
+                var clients = await OpenClients(run);
+                var orders = await OpenClient(run, clients, 102);
                 await AppRun.WaitFor(() => orders.ActiveOrdersList.Count == 1 && PopupNavigation.Instance.PopupStack.Count == 0);
                 var list = ((Page)((TabbedPage)run.CurrentPage).Children[0]).FindByName<ListView>("ActiveOrdersListView");
 
@@ -129,6 +130,19 @@ namespace ZenreVo.Tests
                 var offline = (ClientOrderDetailsViewModel)run.CurrentPage.BindingContext;
                 await AppRun.WaitFor(() => offline.OrderedItemsList.Count == 2);
                 Assert.Equal(new[] { "Dewormex 500 Tablet 50", "MilkBoost Feed Premix 1 kg 20" }, offline.OrderedItemsList.Select(i => $"{i.Item} {i.Quantity:0}"));
+                await AppRun.PopupsClosed();
+                await run.CurrentPage.Navigation.PopAsync();
+                await run.CurrentPage.Navigation.PopAsync();
+
+                // Another order, listed online but never opened, keeps none of those lines offline.
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
+                var other = await OpenClient(run, clients, 101);
+                await AppRun.WaitFor(() => other.OrderHistoryList.Count == 1 && PopupNavigation.Instance.PopupStack.Count == 0);
+                Connectivity.NetworkAccess = NetworkAccess.None;
+                ((Page)((TabbedPage)run.CurrentPage).Children[1]).FindByName<ListView>("OrderHistoryListView").SelectedItem = other.OrderHistoryList[0];
+                await AppRun.WaitFor(() => run.CurrentPage is ClientOrderDetailsPage);
+                await AppRun.PopupsClosed();
+                Assert.Empty(((ClientOrderDetailsViewModel)run.CurrentPage.BindingContext).OrderedItemsList);
             });
         }
 
