@@ -116,7 +116,8 @@ namespace ZenreVo.ViewModels
                     {
                         // A direct client gets the seller flagged IsWellalor. Setting
                         // SellerSelected then starts the invoice fetch. If no seller has the flag,
-                        // nothing is selected.
+                        // nothing is selected. The previous client's invoice is dropped.
+                        SelectedInvoice = null;
                         SellerSelected = ListOfSellerName.Where(x => x.IsWellalor == true).FirstOrDefault();
                     }
                     else
@@ -168,6 +169,11 @@ namespace ZenreVo.ViewModels
                         {
                             ListOfSellerName = new ObservableCollection<SellerListModel>(response.Data);
                         }
+                    }
+                    else
+                    {
+                        // Offline, the sellers come from the catalog kept in "VisitDetailListModel".
+                        ListOfSellerName = new ObservableCollection<SellerListModel>(LocalManager<ProductsModel>.Instance.ReadListOfData("VisitDetailListModel").FirstOrDefault()?.SellerList ?? new List<SellerListModel>());
                     }
                     GetReturnReasonList();
                 }
@@ -527,12 +533,12 @@ namespace ZenreVo.ViewModels
                     }
 
                     // DistributorId and SellerId both take the selected seller. IsWellalor comes
-                    // from the client's IsDirectClient, which must be non-null here.
+                    // from the client's IsDirectClient; a null one counts as not direct.
                     AddReturnOrderViewModel viewModel = new AddReturnOrderViewModel
                     {
                         ClientId = ClientDemoSelected.Value,
                         SellerId = SellerSelected.Value,
-                        IsWellalor = ClientDemoSelected.IsDirectClient.Value,
+                        IsWellalor = Convert.ToBoolean(ClientDemoSelected.IsDirectClient),
                         ProductList = AddedItemsList.ToList(),
                         DistributorId = SellerSelected.Value
                     };
@@ -919,7 +925,7 @@ namespace ZenreVo.ViewModels
 
         public override void ValidateProperty([CallerMemberName] string propertyName = null)
         {
-            IsValid = Errors.Any();
+            IsValid = Errors.Any() == false;
             RaiseErrorsChanged(propertyName);
         }
     }

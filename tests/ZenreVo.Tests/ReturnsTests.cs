@@ -95,6 +95,20 @@ namespace ZenreVo.Tests
                 vm.AddItemAddCommand.Execute(null);
                 Assert.Equal(5m, vm.AddedItemsList.Single().Quantity);
 
+                // Switching to a direct client drops the invoice chosen for the other one, offline too.
+                Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
+                vm.OpenClientPopUpCommand.Execute(null);
+                await AppRun.Pick("Green Pastures Dairy");
+                Assert.Null(vm.SelectedInvoice);
+                await AppRun.PopupsClosed();
+                Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
+                vm.OpenClientPopUpCommand.Execute(null);
+                await AppRun.Pick("Sunrise Veterinary Clinic");
+                vm.OpenPopUpForSellerNameCommand.Execute(null);
+                await AppRun.Pick("Metro Pharma Distributors");
+                await AppRun.WaitFor(() => vm.InvoiceList.Count == 2 && PopupNavigation.Instance.PopupStack.Count == 0);
+                vm.SelectedInvoice = vm.InvoiceList.Single(i => i.Text == "INV-2025-0480");
+
                 vm.SubmitCommand.Execute(null);
                 await AppRun.WaitFor(() => run.CurrentPage is ReturnPendingPage && returns.ListOfReturns.Count == 3 && PopupNavigation.Instance.PopupStack.Count == 0);
                 Assert.Equal("Return order added successfully", Platform.Phone.Alerts.Last().Message);
@@ -200,6 +214,24 @@ namespace ZenreVo.Tests
                 Assert.IsType<NewReturnOrderPage>(run.CurrentPage);
                 Assert.Single(vm.AddedItemsList);
                 Assert.Equal(stored + 1, store.All("returns").Count());
+            });
+        }
+
+        [Fact]
+        public async Task Offline_a_direct_client_gets_the_company_seller_kept_from_the_last_sign_in()
+        {
+            await AppRun.Use(async run =>
+            {
+                await run.SignIn();
+                var returns = await run.OpenReturns();
+                await run.OpenNewReturn(returns);
+                await run.CurrentPage.Navigation.PopAsync();
+
+                Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.None;
+                var vm = await run.OpenNewReturn(returns);
+                vm.OpenClientPopUpCommand.Execute(null);
+                await AppRun.Pick("Green Pastures Dairy");
+                Assert.Equal("Demo Pharma (Direct)", vm.SellerName);
             });
         }
     }
