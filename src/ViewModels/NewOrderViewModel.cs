@@ -621,14 +621,14 @@ namespace ZenreVo.ViewModels
                 return new Command(async (s) =>
                 {
                     // For a direct client the seller is fixed by the client choice, so the picker
-                    // does not open.
-                    if (!((ClientForNewOrderSelected != null && !string.IsNullOrEmpty(SellerNameForNewOrder)) && ClientForNewOrderSelected.IsDirectClient == true))
+                    // does not open; with no client yet, it asks for one.
+                    if (ClientForNewOrderSelected != null && !(!string.IsNullOrEmpty(SellerNameForNewOrder) && ClientForNewOrderSelected.IsDirectClient == true))
                     {
                         //if client is selected for under client but seller selected and any item is there already for order then it cant be changed and opeing thid popup not allowed
                         if (SellerForNewOrderSelected == null || AddedItemsList == null || AddedItemsList.Count == 0)
                             await Application.Current.MainPage.Navigation.PushPopupAsync(new SuggetionListPopup(this, false, true, false, false));
                     }
-                    else if (!Convert.ToBoolean(ClientForNewOrderSelected.IsDirectClient))
+                    else if (ClientForNewOrderSelected == null)
                     {
                         await Application.Current.MainPage.DisplayAlert("Alert", "Please select Client first", "ok");
                     }
@@ -862,12 +862,14 @@ namespace ZenreVo.ViewModels
         }
         public ObservableCollection<AreaDepoModel> AreaDepoIntersectedList { get; set; }
         /// <summary>
-        /// The seller stock label shows the raw API value as text; an exception here is not caught
-        /// by this method.
+        /// The seller stock label shows the raw API value as text; a failed request leaves it as it
+        /// was.
         /// </summary>
         async void GetSellerStock(long productId)
         {
             var apiResponse = await APIManager.Instance.GetSellerProductStockApi(userdata.Token, this.SellerForNewOrderSelected.Value, productId);
+            if (apiResponse == null)
+                return;
 
             var stock = apiResponse.Data;
             SellerStockForAddItem = apiResponse.Data.ToString();
@@ -879,6 +881,8 @@ namespace ZenreVo.ViewModels
         async void GetDepotStock(long? depotId)
         {
             var apiResponse = await APIManager.Instance.GetDepoStockApi(userdata.Token, depotId, this.ItemForNewOrderSelected.Value);
+            if (apiResponse == null)
+                return;
             var stock = apiResponse.Data;
 
             DepotStockForAddItem = apiResponse.Data.ToString();
@@ -958,7 +962,7 @@ namespace ZenreVo.ViewModels
         /// <param name="propertyName"></param>
         public override void ValidateProperty([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
-            IsValid = Errors.Any();
+            IsValid = Errors.Any() == false;
             RaiseErrorsChanged(propertyName);
         }
     }

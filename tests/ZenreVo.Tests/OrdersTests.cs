@@ -124,19 +124,21 @@ namespace ZenreVo.Tests
                 order.NewOrderSubmitCommand.Execute(null);
                 await AppRun.WaitFor(() => Platform.Phone.Alerts.Count == 1);
                 Assert.Equal("Select client", Platform.Phone.Alerts[0].Message);
+                Assert.Equal("Please select Client first", (await AppRun.AlertAfter(order.OpenPopUpCommandForSellerSeletion)).Message);
+                Assert.Empty(PopupNavigation.Instance.PopupStack);
 
                 order.OpenPopUpCommand.Execute(null);
                 Pick("Shree");
                 order.NewOrderSubmitCommand.Execute(null);
-                await AppRun.WaitFor(() => Platform.Phone.Alerts.Count == 2);
-                Assert.Equal("Minimum one item need to be added", Platform.Phone.Alerts[1].Message);
+                await AppRun.WaitFor(() => Platform.Phone.Alerts.Count == 3);
+                Assert.Equal("Minimum one item need to be added", Platform.Phone.Alerts[2].Message);
 
                 // a seller that is the client itself is refused and left unpicked
                 order.OpenPopUpCommandForSellerSeletion.Execute(null);
                 Pick("Shree");
                 order.OpenPopUpCommandForItemSeletion.Execute(null);
-                await AppRun.WaitFor(() => Platform.Phone.Alerts.Count == 4);
-                Assert.Equal(new[] { "Client and Seller cannot be the same", "Please select Seller first" }, Platform.Phone.Alerts.Skip(2).Select(a => a.Message));
+                await AppRun.WaitFor(() => Platform.Phone.Alerts.Count == 5);
+                Assert.Equal(new[] { "Client and Seller cannot be the same", "Please select Seller first" }, Platform.Phone.Alerts.Skip(3).Select(a => a.Message));
                 Platform.Phone.Alerts.Clear();
 
                 order.OpenPopUpCommandForSellerSeletion.Execute(null);
