@@ -49,7 +49,7 @@ namespace ZenreVo.ViewModels
             try
             {
                 // The loading popup is pushed before any check and popped below once the rows are
-                // set.
+                // set, or once no profile is found.
                 await Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync(Application.Current.MainPage.Navigation, new LoadingPopup());
 
                 List<UserModel> list = LocalManager<UserModel>.Instance.ReadListOfData("userprofile");
@@ -80,13 +80,13 @@ namespace ZenreVo.ViewModels
                                 OrderDetails = list1;
                             }
                         }
-                        // Pops just one popup, the loading popup pushed above. This is reached
-                        // only when a stored profile exists.
-                        if (Settings.Instance.IsPopupStackContains())
-                        {
-                            await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(Application.Current.MainPage.Navigation);
-                        }
                     }
+                }
+                // Pops just one popup, the loading popup pushed above, with or without a stored
+                // profile.
+                if (Settings.Instance.IsPopupStackContains())
+                {
+                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(Application.Current.MainPage.Navigation);
                 }
             }
             catch (Exception ex)

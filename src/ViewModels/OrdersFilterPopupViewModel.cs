@@ -95,12 +95,12 @@ namespace ZenreVo.ViewModels
                                     }
 
                                 }
-                                // Closes the loading popup and the filter popup together.
-                                if (Settings.Instance.IsPopupStackContains())
-                                {
-                                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PopAllPopupAsync(Application.Current.MainPage.Navigation);
-                                }
                             }
+                        }
+                        // Closes the loading popup and the filter popup together.
+                        if (Settings.Instance.IsPopupStackContains())
+                        {
+                            await Rg.Plugins.Popup.Extensions.NavigationExtension.PopAllPopupAsync(Application.Current.MainPage.Navigation);
                         }
 
 
@@ -141,11 +141,15 @@ namespace ZenreVo.ViewModels
             set
             {
                 clientNametxt = value;
-                // A null or empty name is not written, so clearing the box leaves the earlier name
-                // in the request.
+                // A null or empty name is written as none, so clearing the box drops the earlier
+                // name from the request.
                 if (!string.IsNullOrEmpty(value))
                 {
                     filterorders.clientName = value;
+                }
+                else
+                {
+                    filterorders.clientName = null;
                 }
                 OnPropertyChanged("ClientNametxt");
             }
