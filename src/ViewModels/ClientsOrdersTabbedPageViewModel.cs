@@ -89,9 +89,8 @@ namespace ZenreVo.ViewModels
                         ApiResponseModel<ClientActiveOrdersModel> response = await APIManager.Instance.GetActiveOrdersByClientIdApi(users[0].Token, _clientsListModel.Id, users[0].UserId, 0);
                         if (response != null && response.StatusCode == 200)
                         {
-                            // ClientOrderList is read without a null check, so a null list throws
-                            // and the catch only logs it.
-                            if (response.Data != null && response.Data.ClientOrderList.Count > 0)
+                            // A null ClientOrderList counts as no data.
+                            if (response.Data != null && response.Data.ClientOrderList?.Count > 0)
                             {
                                 _clientActiveOrdersModel = response.Data;
                                 ActiveOrdersList = new ObservableCollection<ClientOrderHeaderViewModel>(_clientActiveOrdersModel.ClientOrderList);
@@ -154,7 +153,7 @@ namespace ZenreVo.ViewModels
                         ApiResponseModel<ClientActiveOrdersModel> response = await APIManager.Instance.GetActiveOrdersByClientIdApi(users[0].Token, _clientsListModel.Id, users[0].UserId, 10);
                         if (response != null && response.StatusCode == 200)
                         {
-                            if (response.Data != null && response.Data.ClientOrderList.Count > 0)
+                            if (response.Data != null && response.Data.ClientOrderList?.Count > 0)
                             {
                                 _clientActiveOrdersModel = response.Data;
                                 OrderHistoryList = new ObservableCollection<ClientOrderHeaderViewModel>(_clientActiveOrdersModel.ClientOrderList);
