@@ -1875,6 +1875,11 @@ namespace ZenreVo.ViewModels
                     await Application.Current.MainPage.DisplayAlert("Alert", "All fields are mandatory", "Ok");
                     return;
                 }
+                if (!decimal.TryParse(SampleProductQuantity, out _))
+                {
+                    await Application.Current.MainPage.DisplayAlert("Alert", "Quantity should be a number", "Ok");
+                    return;
+                }
                 if (SampleProductSelectedList != null && SampleProductSelectedList.Count > 0)
                 {
                     // Only one sample line per ProductId is allowed, whatever the batch. A
@@ -2157,6 +2162,11 @@ namespace ZenreVo.ViewModels
                 if (string.IsNullOrEmpty(GiftQuantity) || GiftSelecteds == null || SelectedBatchGift == null)
                 {
                     await Application.Current.MainPage.DisplayAlert("Alert", "All fields are mandatory", "Ok");
+                    return;
+                }
+                if (!decimal.TryParse(GiftQuantity, out _))
+                {
+                    await Application.Current.MainPage.DisplayAlert("Alert", "Quantity should be a number", "Ok");
                     return;
                 }
                 if (GiftSelectedList != null && GiftSelectedList.Count > 0)

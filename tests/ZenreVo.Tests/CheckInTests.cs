@@ -205,6 +205,8 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => vm.BatchListSampleProduct != null);
                 await Pick(vm.OpenSelectItemForBatchPopUpCommand, "DWS2503");
                 Assert.Equal("50", vm.RemainingItemSampleProduct);
+                vm.SampleProductQuantity = "2..";
+                Assert.Equal("Quantity should be a number", (await AppRun.AlertAfter(vm.AddSampleProductsCommand)).Message);
                 vm.SampleProductQuantity = "60";
                 vm.AddSampleProductsCommand.Execute(null);
                 await AppRun.WaitFor(() => Platform.Phone.Alerts.Any(a => a.Message == "Quantity should not greater than remaining items"));
@@ -215,6 +217,8 @@ namespace ZenreVo.Tests
                 await Pick(vm.OpenSelectItemForGiftsPopUpCommand, "Desk Calendar");
                 await AppRun.WaitFor(() => vm.BatchListGift != null);
                 await Pick(vm.OpenSelectItemForBatchGiftPopUpCommand, "CAL2025");
+                vm.GiftQuantity = "-";
+                Assert.Equal("Quantity should be a number", (await AppRun.AlertAfter(vm.AddGiftCommand)).Message);
                 vm.GiftQuantity = "4";
                 vm.AddGiftCommand.Execute(null);
 
