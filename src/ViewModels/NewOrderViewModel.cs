@@ -149,6 +149,10 @@ namespace ZenreVo.ViewModels
 
                     GetSellerByUserId();
                 }
+                else if (Settings.Instance.IsPopupStackContains())
+                {
+                    await Application.Current.MainPage.Navigation.PopAllPopupAsync();
+                }
             }
             catch (Exception ex)
             {

@@ -37,7 +37,8 @@ namespace ZenreVo.ViewModels
             try
             {
                 // This loading popup covers the whole startup chain. It is closed in
-                // GetReturnReasonList or GetProductsByUserId, or in any step's catch.
+                // GetReturnReasonList or GetProductsByUserId, in any step's catch, or here when
+                // no profile is stored.
                 await Application.Current.MainPage.Navigation.PushPopupAsync(new LoadingPopup(), true);
 
                 var UserData = LocalManager<UserModel>.Instance.ReadListOfData("userprofile");
@@ -69,6 +70,10 @@ namespace ZenreVo.ViewModels
                     }
 
                     GetSellerByUserId();
+                }
+                else if (Settings.Instance.IsPopupStackContains())
+                {
+                    await Application.Current.MainPage.Navigation.PopAllPopupAsync(true);
                 }
             }
             catch (Exception e)
@@ -653,10 +658,10 @@ namespace ZenreVo.ViewModels
                                 InvoiceList = response.Data;
                             }
                         }
-                        if (Settings.Instance.IsPopupStackContains())
-                        {
-                            await Application.Current.MainPage.Navigation.PopPopupAsync(true);
-                        }
+                    }
+                    if (Settings.Instance.IsPopupStackContains())
+                    {
+                        await Application.Current.MainPage.Navigation.PopPopupAsync(true);
                     }
                 }
             }
@@ -756,10 +761,10 @@ namespace ZenreVo.ViewModels
                                 BatchList = response.Data;
                             }
                         }
-                        if (Settings.Instance.IsPopupStackContains())
-                        {
-                            await Application.Current.MainPage.Navigation.PopAllPopupAsync(true);
-                        }
+                    }
+                    if (Settings.Instance.IsPopupStackContains())
+                    {
+                        await Application.Current.MainPage.Navigation.PopAllPopupAsync(true);
                     }
                 }
             }
@@ -790,10 +795,10 @@ namespace ZenreVo.ViewModels
                             ListOfItemName = new ObservableCollection<ProductListModel>(response.Data);
                         }
                     }
-                    if (Settings.Instance.IsPopupStackContains())
-                    {
-                        await Application.Current.MainPage.Navigation.PopAllPopupAsync(true);
-                    }
+                }
+                if (Settings.Instance.IsPopupStackContains())
+                {
+                    await Application.Current.MainPage.Navigation.PopAllPopupAsync(true);
                 }
             }
             catch (Exception e)
