@@ -37,7 +37,8 @@ namespace ZenreVo.ViewModels
             try
             {
                 // This loading popup covers the whole startup chain. It is closed in
-                // GetReturnReasonList or GetProductsByUserId, or in any step's catch.
+                // GetReturnReasonList or GetProductsByUserId, in any step's catch, or here when
+                // no profile is stored.
                 await Application.Current.MainPage.Navigation.PushPopupAsync(new LoadingPopup(), true);
 
                 var UserData = LocalManager<UserModel>.Instance.ReadListOfData("userprofile");
@@ -69,6 +70,10 @@ namespace ZenreVo.ViewModels
                     }
 
                     GetSellerByUserId();
+                }
+                else if (Settings.Instance.IsPopupStackContains())
+                {
+                    await Application.Current.MainPage.Navigation.PopAllPopupAsync(true);
                 }
             }
             catch (Exception e)
@@ -116,7 +121,8 @@ namespace ZenreVo.ViewModels
                     {
                         // A direct client gets the seller flagged IsWellalor. Setting
                         // SellerSelected then starts the invoice fetch. If no seller has the flag,
-                        // nothing is selected.
+                        // nothing is selected. The previous client's invoice is dropped.
+                        SelectedInvoice = null;
                         SellerSelected = ListOfSellerName.Where(x => x.IsWellalor == true).FirstOrDefault();
                     }
                     else
@@ -168,6 +174,11 @@ namespace ZenreVo.ViewModels
                         {
                             ListOfSellerName = new ObservableCollection<SellerListModel>(response.Data);
                         }
+                    }
+                    else
+                    {
+                        // Offline, the sellers come from the catalog kept in "VisitDetailListModel".
+                        ListOfSellerName = new ObservableCollection<SellerListModel>(LocalManager<ProductsModel>.Instance.ReadListOfData("VisitDetailListModel").FirstOrDefault()?.SellerList ?? new List<SellerListModel>());
                     }
                     GetReturnReasonList();
                 }
@@ -527,12 +538,12 @@ namespace ZenreVo.ViewModels
                     }
 
                     // DistributorId and SellerId both take the selected seller. IsWellalor comes
-                    // from the client's IsDirectClient, which must be non-null here.
+                    // from the client's IsDirectClient; a null one counts as not direct.
                     AddReturnOrderViewModel viewModel = new AddReturnOrderViewModel
                     {
                         ClientId = ClientDemoSelected.Value,
                         SellerId = SellerSelected.Value,
-                        IsWellalor = ClientDemoSelected.IsDirectClient.Value,
+                        IsWellalor = Convert.ToBoolean(ClientDemoSelected.IsDirectClient),
                         ProductList = AddedItemsList.ToList(),
                         DistributorId = SellerSelected.Value
                     };
@@ -647,10 +658,10 @@ namespace ZenreVo.ViewModels
                                 InvoiceList = response.Data;
                             }
                         }
-                        if (Settings.Instance.IsPopupStackContains())
-                        {
-                            await Application.Current.MainPage.Navigation.PopPopupAsync(true);
-                        }
+                    }
+                    if (Settings.Instance.IsPopupStackContains())
+                    {
+                        await Application.Current.MainPage.Navigation.PopPopupAsync(true);
                     }
                 }
             }
@@ -750,10 +761,10 @@ namespace ZenreVo.ViewModels
                                 BatchList = response.Data;
                             }
                         }
-                        if (Settings.Instance.IsPopupStackContains())
-                        {
-                            await Application.Current.MainPage.Navigation.PopAllPopupAsync(true);
-                        }
+                    }
+                    if (Settings.Instance.IsPopupStackContains())
+                    {
+                        await Application.Current.MainPage.Navigation.PopAllPopupAsync(true);
                     }
                 }
             }
@@ -784,10 +795,10 @@ namespace ZenreVo.ViewModels
                             ListOfItemName = new ObservableCollection<ProductListModel>(response.Data);
                         }
                     }
-                    if (Settings.Instance.IsPopupStackContains())
-                    {
-                        await Application.Current.MainPage.Navigation.PopAllPopupAsync(true);
-                    }
+                }
+                if (Settings.Instance.IsPopupStackContains())
+                {
+                    await Application.Current.MainPage.Navigation.PopAllPopupAsync(true);
                 }
             }
             catch (Exception e)
@@ -919,7 +930,7 @@ namespace ZenreVo.ViewModels
 
         public override void ValidateProperty([CallerMemberName] string propertyName = null)
         {
-            IsValid = Errors.Any();
+            IsValid = Errors.Any() == false;
             RaiseErrorsChanged(propertyName);
         }
     }

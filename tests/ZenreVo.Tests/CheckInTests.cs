@@ -191,6 +191,8 @@ namespace ZenreVo.Tests
                 await Pick(vm.OpenStockPopUpCommand, "Dewormex 500 Tablet");
                 vm.AddStockDetailsAddCommand.Execute(null);
                 await AppRun.WaitFor(() => Platform.Phone.Alerts.Any(a => a.Message == "All fields are mandatory"));
+                vm.AddStock = "1.2.";
+                Assert.Equal("Stock should be a number", (await AppRun.AlertAfter(vm.AddStockDetailsAddCommand)).Message);
                 vm.AddStock = "12";
                 vm.AddStockDetailsAddCommand.Execute(null);
                 await Pick(vm.OpenStockPopUpCommand, "Dewormex 500 Tablet");
@@ -207,6 +209,8 @@ namespace ZenreVo.Tests
                 await Pick(vm.OpenSellerPopUpCommand, "Metro Pharma Distributors");
                 await Pick(vm.OpenSelectItemPopUpCommand, "Dewormex 500 Tablet");
                 await AppRun.WaitFor(() => vm.SellerStockForAddItem == "500");
+                vm.QuantityForAddItem = "2.5";
+                Assert.Equal("Quantity should be a whole number", (await AppRun.AlertAfter(vm.AddItemAddCommand)).Message);
                 vm.QuantityForAddItem = "5";
                 vm.AddItemAddCommand.Execute(null);
                 await AddOrderLine(vm, "Baner Agro Traders", "Calcivet Injection 100 ml", "3");
@@ -226,6 +230,8 @@ namespace ZenreVo.Tests
                 await AppRun.WaitFor(() => vm.BatchListSampleProduct != null);
                 await Pick(vm.OpenSelectItemForBatchPopUpCommand, "DWS2503");
                 Assert.Equal("50", vm.RemainingItemSampleProduct);
+                vm.SampleProductQuantity = "2..";
+                Assert.Equal("Quantity should be a number", (await AppRun.AlertAfter(vm.AddSampleProductsCommand)).Message);
                 vm.SampleProductQuantity = "60";
                 vm.AddSampleProductsCommand.Execute(null);
                 await AppRun.WaitFor(() => Platform.Phone.Alerts.Any(a => a.Message == "Quantity should not greater than remaining items"));
@@ -236,6 +242,8 @@ namespace ZenreVo.Tests
                 await Pick(vm.OpenSelectItemForGiftsPopUpCommand, "Desk Calendar");
                 await AppRun.WaitFor(() => vm.BatchListGift != null);
                 await Pick(vm.OpenSelectItemForBatchGiftPopUpCommand, "CAL2025");
+                vm.GiftQuantity = "-";
+                Assert.Equal("Quantity should be a number", (await AppRun.AlertAfter(vm.AddGiftCommand)).Message);
                 vm.GiftQuantity = "4";
                 vm.AddGiftCommand.Execute(null);
 
