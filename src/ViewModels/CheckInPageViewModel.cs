@@ -370,7 +370,7 @@ namespace ZenreVo.ViewModels
 
         public override void ValidateProperty([System.Runtime.CompilerServices.CallerMemberNameAttribute] string propertyName = null)
         {
-            IsValid = Errors.Any() == false;
+            IsValid = !Errors.Any();
             RaiseErrorsChanged(propertyName);
         }
 

@@ -966,7 +966,7 @@ namespace ZenreVo.ViewModels
         /// <param name="propertyName"></param>
         public override void ValidateProperty([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
-            IsValid = Errors.Any() == false;
+            IsValid = !Errors.Any();
             RaiseErrorsChanged(propertyName);
         }
     }

@@ -2669,7 +2669,7 @@ namespace ZenreVo.ViewModels
 
         public override void ValidateProperty([CallerMemberName] string propertyName = null)
         {
-            IsValid = Errors.Any() == false;
+            IsValid = !Errors.Any();
             RaiseErrorsChanged(propertyName);
         }
 
