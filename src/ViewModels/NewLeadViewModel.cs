@@ -1052,7 +1052,7 @@ namespace ZenreVo.ViewModels
 
             // The model is valid only when there are no errors. ErrorsChanged is then raised for
             // the property that was checked.
-            IsValid = !Errors.Any();
+            IsValid = Errors.Any() == false;
             RaiseErrorsChanged(propertyName);
         }
         #endregion
