@@ -162,7 +162,7 @@ namespace ZenreVo
                 var ListOfCheckInSync = LocalManager<ListCheckInModel>.Instance.ReadListOfData("CheckInDataSync");
                 var ListCheckoutSingleVisitSync = LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutVisitViewModelSync");
                 var ListOfCheckoutForTheDaySync = LocalManager<CheckOutDayModel>.Instance.ReadListOfData("CheckOutForTheDaySync");
-                var ListOfNewOrderRequestModel = LocalManager<AddOrderViewModel>.Instance.ReadListOfData("NewOrdersSync");
+                var ListOfNewOrdersSync = LocalManager<AddOrderViewModel>.Instance.ReadListOfData("NewOrdersSync");
                 var ListOfExpensesViewModellist = LocalManager<VisitExpensesViewModel>.Instance.ReadListOfData("ListOfVisitExpenseSync");
                 var ListOfLeadListModel = LocalManager<LeadListModel>.Instance.ReadListOfData(Constants.NEW_LEADS_Sync);
                 var ListOfCollectionList = LocalManager<AddCollectionModel>.Instance.ReadListOfData("ListOfCollectionList");
@@ -179,10 +179,10 @@ namespace ZenreVo
                     foreach (var localitem in ListOfEditMyVisitSync)
                     {
                         var data = Mapper.Map<LocalMyVisitsListModel, MyVisitsListModel>(localitem);
-                        var token = await APIManager.Instance.UpdateMyVisitRoute(userdata[0].Token, data);
-                        if (token != null)
+                        var response = await APIManager.Instance.UpdateMyVisitRoute(userdata[0].Token, data);
+                        if (response != null)
                         {
-                            if (token.StatusCode == 200)
+                            if (response.StatusCode == 200)
                             {
                                 // The data is mapped back to the local model only to get the Id
                                 // used for deletion.
@@ -199,10 +199,10 @@ namespace ZenreVo
                     foreach (var localitem in ListOfCancelVisitSync)
                     {
                         var data = Mapper.Map<LocalMyVisitsListModel, MyVisitsListModel>(localitem);
-                        var token = await APIManager.Instance.CancelMyVisit(userdata[0].Token, data);
-                        if (token != null)
+                        var response = await APIManager.Instance.CancelMyVisit(userdata[0].Token, data);
+                        if (response != null)
                         {
-                            if (token.StatusCode == 200)
+                            if (response.StatusCode == 200)
                             {
                                 var visitid_object = Mapper.Map<MyVisitsListModel, LocalMyVisitsListModel>(data);
                                 LocalManager<LocalMyVisitsListModel>.Instance.DeleteData(visitid_object.Id, "CancelMyVisitSync");
@@ -217,10 +217,10 @@ namespace ZenreVo
                     {
                         // A single-visit cancellation is sent through the add-or-update visit
                         // call.
-                        var token = await APIManager.Instance.AddOrUpdateMyVisit(userdata[0].Token, cancelSingleVisitData);
-                        if (token != null)
+                        var response = await APIManager.Instance.AddOrUpdateMyVisit(userdata[0].Token, cancelSingleVisitData);
+                        if (response != null)
                         {
-                            if (token.StatusCode == 200)
+                            if (response.StatusCode == 200)
                             {
                                 LocalManager<AddVisitModel>.Instance.DeleteData(cancelSingleVisitData.bsonId, "CancelSingleVisitSync");
                             }
@@ -234,10 +234,10 @@ namespace ZenreVo
                 {
                     foreach (var startTripData in ListOfStartTripSync)
                     {
-                        var token = await APIManager.Instance.VisitCheckIn(userdata[0].Token, startTripData);
-                        if (token != null)
+                        var response = await APIManager.Instance.VisitCheckIn(userdata[0].Token, startTripData);
+                        if (response != null)
                         {
-                            if (token.StatusCode == 200)
+                            if (response.StatusCode == 200)
                             {
                                 LocalManager<ListCheckInModel>.Instance.DeleteData(startTripData.bsonId, "StartTripSync");
                             }
@@ -246,14 +246,14 @@ namespace ZenreVo
                 }
                 if (ListOfCheckInSync != null && ListOfCheckInSync.Count != 0 && userdata != null && userdata.Count != 0)
                 {
-                    foreach (var startTripData in ListOfCheckInSync)
+                    foreach (var checkInData in ListOfCheckInSync)
                     {
-                        var token = await APIManager.Instance.VisitCheckIn(userdata[0].Token, startTripData);
-                        if (token != null)
+                        var response = await APIManager.Instance.VisitCheckIn(userdata[0].Token, checkInData);
+                        if (response != null)
                         {
-                            if (token.StatusCode == 200)
+                            if (response.StatusCode == 200)
                             {
-                                LocalManager<ListCheckInModel>.Instance.DeleteData(startTripData.bsonId, "CheckInDataSync");
+                                LocalManager<ListCheckInModel>.Instance.DeleteData(checkInData.bsonId, "CheckInDataSync");
                             }
                         }
                     }
@@ -289,14 +289,14 @@ namespace ZenreVo
                         }
                     }
                 }
-                if (ListOfNewOrderRequestModel != null && ListOfNewOrderRequestModel.Count != 0 && userdata != null && userdata.Count != 0)
+                if (ListOfNewOrdersSync != null && ListOfNewOrdersSync.Count != 0 && userdata != null && userdata.Count != 0)
                 {
-                    foreach (var data in ListOfNewOrderRequestModel)
+                    foreach (var data in ListOfNewOrdersSync)
                     {
-                        var token = await APIManager.Instance.AddNewOrder(userdata[0].Token, data);
-                        if (token != null)
+                        var response = await APIManager.Instance.AddNewOrder(userdata[0].Token, data);
+                        if (response != null)
                         {
-                            if (token.StatusCode == 200)
+                            if (response.StatusCode == 200)
                             {
                                 LocalManager<AddOrderViewModel>.Instance.DeleteData(data.bsonId, "NewOrdersSync");
                             }
@@ -308,10 +308,10 @@ namespace ZenreVo
                 {
                     foreach (var expensesViewModellist in ListOfExpensesViewModellist)
                     {
-                        var token = await APIManager.Instance.AddVisitExpensesAPI(userdata[0].Token, expensesViewModellist);
-                        if (token != null)
+                        var response = await APIManager.Instance.AddVisitExpensesAPI(userdata[0].Token, expensesViewModellist);
+                        if (response != null)
                         {
-                            if (token.StatusCode == 200)
+                            if (response.StatusCode == 200)
                             {
                                 LocalManager<VisitExpensesViewModel>.Instance.DeleteData(expensesViewModellist.bsonId, "ListOfVisitExpenseSync");
                             }
@@ -322,10 +322,10 @@ namespace ZenreVo
                 {
                     foreach (var leadListModel in ListOfLeadListModel)
                     {
-                        var token = await APIManager.Instance.AddLead(userdata[0].Token, leadListModel);
-                        if (token != null)
+                        var response = await APIManager.Instance.AddLead(userdata[0].Token, leadListModel);
+                        if (response != null)
                         {
-                            if (token.StatusCode == 200)
+                            if (response.StatusCode == 200)
                             {
                                 LocalManager<LeadListModel>.Instance.DeleteData(leadListModel.bsonId, Constants.NEW_LEADS_Sync);
                             }
@@ -342,10 +342,10 @@ namespace ZenreVo
                         {
                             CollectionList = new List<AddCollectionModel>() { data }
                         };
-                        var token = await APIManager.Instance.AddCollectionAPI(userdata[0].Token, list, userdata[0].UserId);
-                        if (token != null)
+                        var response = await APIManager.Instance.AddCollectionAPI(userdata[0].Token, list, userdata[0].UserId);
+                        if (response != null)
                         {
-                            if (token.StatusCode == 200)
+                            if (response.StatusCode == 200)
                             {
                                 LocalManager<AddCollectionModel>.Instance.DeleteData(data.ClientId.Value, "ListOfCollectionList");
                             }
@@ -358,10 +358,10 @@ namespace ZenreVo
                 {
                     foreach (var returnOrder in ListOfReturnOrderSyncList)
                     {
-                        var token = await APIManager.Instance.AddReturnOrder(userdata[0].Token, returnOrder);
-                        if (token != null)
+                        var response = await APIManager.Instance.AddReturnOrder(userdata[0].Token, returnOrder);
+                        if (response != null)
                         {
-                            if (token.StatusCode == 200)
+                            if (response.StatusCode == 200)
                             {
                                 LocalManager<AddReturnOrderViewModel>.Instance.DeleteData(returnOrder.ReturnOrderId, "ReturnOrderSyncList");
                             }
@@ -374,7 +374,7 @@ namespace ZenreVo
                     {
                         // These objects are created fresh for every visit. Their lists stay null
                         // when no check-in or check-out matches the visit.
-                        ListCheckInModel startTripData = new ListCheckInModel();
+                        ListCheckInModel checkInData = new ListCheckInModel();
                         CheckOutVisitViewModelMain checkOutSingleVisistData = new CheckOutVisitViewModelMain();
                         OfflineVisitDetailsModel addVisitData = new OfflineVisitDetailsModel();
                         addVisitData.RouteId = addVisitItem.RouteId;
@@ -397,9 +397,9 @@ namespace ZenreVo
                             var _checkInModel = checkInRecord?.ListOfCheckInModel.First(s => s.Id == addVisitItem.VisitId);
                             if (_checkInModel != null)
                             {
-                                startTripData.bsonId = checkInRecord.bsonId;
-                                startTripData.ListOfCheckInModel = new List<CheckInModel>();
-                                startTripData.ListOfCheckInModel.Add(_checkInModel);
+                                checkInData.bsonId = checkInRecord.bsonId;
+                                checkInData.ListOfCheckInModel = new List<CheckInModel>();
+                                checkInData.ListOfCheckInModel.Add(_checkInModel);
                                 addVisitData.Date = _checkInModel.Date;
                                 addVisitData.AlongWithUserList = _checkInModel.AlongWithUserList;
                                 addVisitData.Lat = _checkInModel.Lat;
@@ -444,7 +444,7 @@ namespace ZenreVo
                             {
                                 LocalManager<AddVisitModel>.Instance.DeleteData(addVisitItem.bsonId, "AddVisitSync");
                                 // Id 0 is passed when no check-in was matched for this visit.
-                                LocalManager<ListCheckInModel>.Instance.DeleteData(startTripData.ListOfCheckInModel != null && startTripData.ListOfCheckInModel[0] != null ? startTripData.bsonId : 0, Constants.CHECK_IN_ADDVISIT_DATA_SYC);
+                                LocalManager<ListCheckInModel>.Instance.DeleteData(checkInData.ListOfCheckInModel != null && checkInData.ListOfCheckInModel[0] != null ? checkInData.bsonId : 0, Constants.CHECK_IN_ADDVISIT_DATA_SYC);
                                 // Id 0 is passed when the check-out list was never filled or its
                                 // first entry is null.
                                 LocalManager<CheckOutVisitViewModelMain>.Instance.DeleteData(checkOutSingleVisistData.checkOutVisitDetail != null && checkOutSingleVisistData.checkOutVisitDetail[0] != null ? checkOutSingleVisistData.BsonId : 0, "CheckOutAddedVisitViewModelSync");
@@ -459,8 +459,8 @@ namespace ZenreVo
                 {
                     foreach (var checkInData in ListOfCheckInAddVisitSyncList.Where(l => !l.ListOfCheckInModel.Any(s => visitsAddedOffline.Contains(s.Id))))
                     {
-                        var token = await APIManager.Instance.VisitCheckIn(userdata[0].Token, checkInData);
-                        if (token != null && token.StatusCode == 200)
+                        var response = await APIManager.Instance.VisitCheckIn(userdata[0].Token, checkInData);
+                        if (response != null && response.StatusCode == 200)
                         {
                             LocalManager<ListCheckInModel>.Instance.DeleteData(checkInData.bsonId, Constants.CHECK_IN_ADDVISIT_DATA_SYC);
                         }
