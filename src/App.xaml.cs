@@ -182,7 +182,7 @@ namespace ZenreVo
                         var response = await APIManager.Instance.UpdateMyVisitRoute(userdata[0].Token, data);
                         if (response != null)
                         {
-                            if (response.StatusCode == 200)
+                            if (response.StatusCode == (int)StatusCode.Success)
                             {
                                 // The data is mapped back to the local model only to get the Id
                                 // used for deletion.
@@ -202,7 +202,7 @@ namespace ZenreVo
                         var response = await APIManager.Instance.CancelMyVisit(userdata[0].Token, data);
                         if (response != null)
                         {
-                            if (response.StatusCode == 200)
+                            if (response.StatusCode == (int)StatusCode.Success)
                             {
                                 var visitid_object = Mapper.Map<MyVisitsListModel, LocalMyVisitsListModel>(data);
                                 LocalManager<LocalMyVisitsListModel>.Instance.DeleteData(visitid_object.Id, "CancelMyVisitSync");
@@ -220,7 +220,7 @@ namespace ZenreVo
                         var response = await APIManager.Instance.AddOrUpdateMyVisit(userdata[0].Token, cancelSingleVisitData);
                         if (response != null)
                         {
-                            if (response.StatusCode == 200)
+                            if (response.StatusCode == (int)StatusCode.Success)
                             {
                                 LocalManager<AddVisitModel>.Instance.DeleteData(cancelSingleVisitData.bsonId, "CancelSingleVisitSync");
                             }
@@ -237,7 +237,7 @@ namespace ZenreVo
                         var response = await APIManager.Instance.VisitCheckIn(userdata[0].Token, startTripData);
                         if (response != null)
                         {
-                            if (response.StatusCode == 200)
+                            if (response.StatusCode == (int)StatusCode.Success)
                             {
                                 LocalManager<ListCheckInModel>.Instance.DeleteData(startTripData.bsonId, "StartTripSync");
                             }
@@ -251,7 +251,7 @@ namespace ZenreVo
                         var response = await APIManager.Instance.VisitCheckIn(userdata[0].Token, checkInData);
                         if (response != null)
                         {
-                            if (response.StatusCode == 200)
+                            if (response.StatusCode == (int)StatusCode.Success)
                             {
                                 LocalManager<ListCheckInModel>.Instance.DeleteData(checkInData.bsonId, "CheckInDataSync");
                             }
@@ -263,7 +263,7 @@ namespace ZenreVo
                     foreach (var checkOutSingleVisistData in ListCheckoutSingleVisitSync)
                     {
                         var check = await APIManager.Instance.CheckOutVisit(userdata[0].Token, checkOutSingleVisistData);
-                        if (check != null && check.StatusCode == 200)
+                        if (check != null && check.StatusCode == (int)StatusCode.Success)
                         {
                             LocalManager<CheckOutVisitViewModelMain>.Instance.DeleteData(checkOutSingleVisistData.BsonId, "CheckOutVisitViewModelSync");
                         }
@@ -282,7 +282,7 @@ namespace ZenreVo
                         var check = await APIManager.Instance.CheckOutForTheDay(userdata[0].Token, checkOutForTheDayData);
                         if (check != null)
                         {
-                            if (check.StatusCode == 200)
+                            if (check.StatusCode == (int)StatusCode.Success)
                             {
                                 LocalManager<CheckOutDayModel>.Instance.DeleteData(checkOutForTheDayData.basonId, "CheckOutForTheDaySync");
                             }
@@ -296,7 +296,7 @@ namespace ZenreVo
                         var response = await APIManager.Instance.AddNewOrder(userdata[0].Token, data);
                         if (response != null)
                         {
-                            if (response.StatusCode == 200)
+                            if (response.StatusCode == (int)StatusCode.Success)
                             {
                                 LocalManager<AddOrderViewModel>.Instance.DeleteData(data.bsonId, "NewOrdersSync");
                             }
@@ -311,7 +311,7 @@ namespace ZenreVo
                         var response = await APIManager.Instance.AddVisitExpensesAPI(userdata[0].Token, expensesViewModellist);
                         if (response != null)
                         {
-                            if (response.StatusCode == 200)
+                            if (response.StatusCode == (int)StatusCode.Success)
                             {
                                 LocalManager<VisitExpensesViewModel>.Instance.DeleteData(expensesViewModellist.bsonId, "ListOfVisitExpenseSync");
                             }
@@ -325,7 +325,7 @@ namespace ZenreVo
                         var response = await APIManager.Instance.AddLead(userdata[0].Token, leadListModel);
                         if (response != null)
                         {
-                            if (response.StatusCode == 200)
+                            if (response.StatusCode == (int)StatusCode.Success)
                             {
                                 LocalManager<LeadListModel>.Instance.DeleteData(leadListModel.bsonId, Constants.NEW_LEADS_Sync);
                             }
@@ -345,7 +345,7 @@ namespace ZenreVo
                         var response = await APIManager.Instance.AddCollectionAPI(userdata[0].Token, list, userdata[0].UserId);
                         if (response != null)
                         {
-                            if (response.StatusCode == 200)
+                            if (response.StatusCode == (int)StatusCode.Success)
                             {
                                 LocalManager<AddCollectionModel>.Instance.DeleteData(data.ClientId.Value, "ListOfCollectionList");
                             }
@@ -361,7 +361,7 @@ namespace ZenreVo
                         var response = await APIManager.Instance.AddReturnOrder(userdata[0].Token, returnOrder);
                         if (response != null)
                         {
-                            if (response.StatusCode == 200)
+                            if (response.StatusCode == (int)StatusCode.Success)
                             {
                                 LocalManager<AddReturnOrderViewModel>.Instance.DeleteData(returnOrder.ReturnOrderId, "ReturnOrderSyncList");
                             }
@@ -440,7 +440,7 @@ namespace ZenreVo
                         var offLineVisit = await APIManager.Instance.AddOffLineVisitDetailsApi(userdata[0].Token, addVisitData);
                         if (offLineVisit != null)
                         {
-                            if (offLineVisit.StatusCode == 200)
+                            if (offLineVisit.StatusCode == (int)StatusCode.Success)
                             {
                                 LocalManager<AddVisitModel>.Instance.DeleteData(addVisitItem.bsonId, "AddVisitSync");
                                 // Id 0 is passed when no check-in was matched for this visit.
@@ -460,7 +460,7 @@ namespace ZenreVo
                     foreach (var checkInData in ListOfCheckInAddVisitSyncList.Where(l => !l.ListOfCheckInModel.Any(s => visitsAddedOffline.Contains(s.Id))))
                     {
                         var response = await APIManager.Instance.VisitCheckIn(userdata[0].Token, checkInData);
-                        if (response != null && response.StatusCode == 200)
+                        if (response != null && response.StatusCode == (int)StatusCode.Success)
                         {
                             LocalManager<ListCheckInModel>.Instance.DeleteData(checkInData.bsonId, Constants.CHECK_IN_ADDVISIT_DATA_SYC);
                         }
@@ -471,7 +471,7 @@ namespace ZenreVo
                     foreach (var checkOutData in ListOfCheckoutAddVisitSyncList.Where(l => !l.checkOutVisitDetail.Any(s => visitsAddedOffline.Contains(s.VisitId))))
                     {
                         var check = await APIManager.Instance.CheckOutVisit(userdata[0].Token, checkOutData);
-                        if (check != null && check.StatusCode == 200)
+                        if (check != null && check.StatusCode == (int)StatusCode.Success)
                         {
                             LocalManager<CheckOutVisitViewModelMain>.Instance.DeleteData(checkOutData.BsonId, "CheckOutAddedVisitViewModelSync");
                         }

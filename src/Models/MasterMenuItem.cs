@@ -173,7 +173,7 @@ namespace ZenreVo.Models
                                                 // The local profile is deleted only after the server
                                                 // answers with 200. Any other status, or no answer,
                                                 // keeps the user logged in.
-                                                if (logOut != null && logOut.StatusCode == 200)
+                                                if (logOut != null && logOut.StatusCode == (int)StatusCode.Success)
                                                 {
                                                     LocalManager<UserModel>.Instance.DeleteCollection("userprofile");
                                                     mdp.IsPresented = false;
