@@ -46,7 +46,7 @@ namespace ZenreVo.LocalModel
                 {
                     // Only status 2 shows a label; any other non-null value blanks StatusName,
                     // which also hides the status and icon.
-                    if (value == 2)
+                    if (value == MyVisitStatus.Pending)
                     {
                         StatusName = "Cancellation pending";
                     }

@@ -61,7 +61,7 @@ namespace ZenreVo.Models
                 // value does not unlock the route.
                 if (null != value)
                 {
-                    StatusName = value == 2 ? "Cancellation pending" : string.Empty;
+                    StatusName = value == MyVisitStatus.Pending ? "Cancellation pending" : string.Empty;
                     IsCancelable = false;
                     IsEditable = false;
                 }

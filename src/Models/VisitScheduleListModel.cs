@@ -107,14 +107,14 @@ namespace ZenreVo.Models
             {
                 // Status 7 (pending checkout) and 6 (completed) lock cancellation and show their
                 // badge. Other values leave the flags as they were.
-                if (value == 7)
+                if (value == MyVisitStatus.PendingForCheckOut)
                 {
                     IsCancelable = false;
                     IsCheckOutPendingVisible = true;
                     IsCompletedVisible = false;
                     IsCancelledVisible = false;
                 }
-                else if (value == 6)
+                else if (value == MyVisitStatus.Completed)
                 {
                     IsCancelable = false;
                     IsCheckOutPendingVisible = false;
@@ -133,14 +133,14 @@ namespace ZenreVo.Models
                 // Type 6 shows the cancelled badge. For other types, a visit already pending
                 // checkout or completed stays non-cancellable. Anything else resets to cancellable
                 // with no badge. StatusId must be set before this so that the check sees it.
-                if (value == 6)
+                if (value == (long)VisitsType.Cancel)
                 {
                     IsCancelable = false;
                     IsCheckOutPendingVisible = false;
                     IsCompletedVisible = false;
                     IsCancelledVisible = true;
                 }
-                else if (StatusId == 7 || StatusId == 6)
+                else if (StatusId == MyVisitStatus.PendingForCheckOut || StatusId == MyVisitStatus.Completed)
                 {
                     IsCancelable = false;
                 }
@@ -280,7 +280,7 @@ namespace ZenreVo.Models
                 {
                     // A completed or pending-checkout visit opens its detail page with the
                     // matching status. Any other visit opens the check-in popup.
-                    if (StatusId == 7 || StatusId == 6)
+                    if (StatusId == MyVisitStatus.PendingForCheckOut || StatusId == MyVisitStatus.Completed)
                     {
                         // This assumes a MasterDetailPage with a NavigationPage as Detail. There
                         // is no try/catch here, so a different layout throws.
@@ -289,7 +289,7 @@ namespace ZenreVo.Models
                         NavigationPage navigationPage = mainPage.Detail as NavigationPage;
                         mainPage.IsPresented = false;
                         mainPage.IsGestureEnabled = false;
-                        if (StatusId == 6)
+                        if (StatusId == MyVisitStatus.Completed)
                         {
                             await navigationPage.PushAsync(new VisitDetailPage(this, MyVisitStatus.Completed));
 
