@@ -142,8 +142,7 @@ namespace ZenreVo
         /// orders, expenses, leads, collections, return orders, offline-added visits, then the
         /// check-ins and check-outs of visits added online. A local record is deleted only after a
         /// 200 response. Any other response, or a null one, leaves
-        /// the record queued for the next reconnect. Return orders ("ReturnOrderSyncList", queued
-        /// by the new return page) had no upload: it was added here in the same pattern.
+        /// the record queued for the next reconnect.
         /// </summary>
         private async void SyncOfflineData()
         {
@@ -352,8 +351,8 @@ namespace ZenreVo
                         }
                     }
                 }
-                // Return orders queued offline by the new return page ("ReturnOrderSyncList") had
-                // no upload; they are sent here in the same pattern, each removed on a 200.
+                // Return orders queued offline by the new return page ("ReturnOrderSyncList") are
+                // sent in the same pattern, each removed on a 200.
                 if (ListOfReturnOrderSyncList != null && ListOfReturnOrderSyncList.Count != 0 && userdata != null && userdata.Count != 0)
                 {
                     foreach (var returnOrder in ListOfReturnOrderSyncList)
