@@ -101,8 +101,8 @@ namespace ZenreVo.Manager
                     // components=country:IN limits the suggestions to one country.
                     string url = $"{Settings.MapsHost}/maps/api/place/autocomplete/json?input={Uri.EscapeDataString(address)}&key=YOUR_GOOGLE_MAPS_API_KEY&components=country:IN";
                     HttpClient _client = new HttpClient();
-                    var get = await _client.GetAsync(url);
-                    var jsonResult = await get.Content.ReadAsStringAsync();
+                    var response = await _client.GetAsync(url);
+                    var jsonResult = await response.Content.ReadAsStringAsync();
 
                     var _list = JsonConvert.DeserializeObject<MapListOfSuggestionModel>(jsonResult);
                     // On OVER_QUERY_LIMIT the calling thread is blocked for 2000 ms. The same
@@ -195,8 +195,8 @@ namespace ZenreVo.Manager
                 {
                     string url = $"{Settings.MapsHost}/maps/api/geocode/json?place_id={placeid}&key=YOUR_GOOGLE_MAPS_API_KEY";
                     HttpClient _client = new HttpClient();
-                    var get = await _client.GetAsync(url);
-                    var jsonResult = await get.Content.ReadAsStringAsync();
+                    var response = await _client.GetAsync(url);
+                    var jsonResult = await response.Content.ReadAsStringAsync();
 
                     var _list = JsonConvert.DeserializeObject<MapAddressesModel>(jsonResult);
                     // Same throttling rule as in GooglemapAddresses: the thread is blocked for 2 s
@@ -466,11 +466,11 @@ namespace ZenreVo.Manager
             {
                 var apiInterface = RestService.For<IEvteraApiInterface>(Settings.BaseUrl);
 
-                var checkinModel = await apiInterface.AddOrUpdateMyVisitApi(token, _addVisitModel);
+                var result = await apiInterface.AddOrUpdateMyVisitApi(token, _addVisitModel);
 
-                if (checkinModel != null)
+                if (result != null)
                 {
-                    return checkinModel;
+                    return result;
                 }
                 return null;
             }
@@ -837,11 +837,11 @@ namespace ZenreVo.Manager
             {
                 var apiInterface = RestService.For<IEvteraApiInterface>(Settings.BaseUrl);
 
-                var motlist = await apiInterface.GetModeOfPayment(token);
+                var modeOfPaymentList = await apiInterface.GetModeOfPayment(token);
 
-                if (motlist != null)
+                if (modeOfPaymentList != null)
                 {
-                    return motlist;
+                    return modeOfPaymentList;
                 }
                 return null;
             }
@@ -875,13 +875,13 @@ namespace ZenreVo.Manager
             }
         }
 
-        public async Task<ApiResponseModel<List<DropDownListModel>>> GetInvoicesListByClientIdAPI(string token, long UserId)
+        public async Task<ApiResponseModel<List<DropDownListModel>>> GetInvoicesListByClientIdAPI(string token, long clientId)
         {
             try
             {
                 var apiInterface = RestService.For<IEvteraApiInterface>(Settings.BaseUrl);
 
-                var invoicelist =await apiInterface.GetInvoicesListByClientId(token, UserId);
+                var invoicelist =await apiInterface.GetInvoicesListByClientId(token, clientId);
 
                 if (invoicelist != null)
                 {
