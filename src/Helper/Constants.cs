@@ -10,6 +10,6 @@ namespace ZenreVo.Helper
         public const string NEW_LEADS_Sync = "NewLeadsSync";
 
         public const string AddExpenses = "Add Expenses";
-        public const string InR = "remaining quantity";
+        public const string RemainingQuantity = "remaining quantity";
     }
 }

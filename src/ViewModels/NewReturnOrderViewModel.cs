@@ -435,7 +435,7 @@ namespace ZenreVo.ViewModels
                     }
                     else if (ReturnOrderRemaningItems < decimal.Parse(QuantityForAddItem) || ReturnOrderRemaningItems < ReturnOrderAddedItemsQuantity + decimal.Parse(QuantityForAddItem))
                     {
-                        await Application.Current.MainPage.DisplayAlert("Alert", "Return quantity can't be greater than " + Constants.InR + " ( " + ReturnOrderRemaningItems.ToString() + " ) ", "ok");
+                        await Application.Current.MainPage.DisplayAlert("Alert", "Return quantity can't be greater than " + Constants.RemainingQuantity + " ( " + ReturnOrderRemaningItems.ToString() + " ) ", "ok");
 
                     }
                     else
