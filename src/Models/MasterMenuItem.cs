@@ -398,9 +398,9 @@ namespace ZenreVo.Models
                 if (commonlistdata.Data.SpecializationList != null)
                 {
                     LocalManager<ClientListModel>.Instance.DeleteCollection("SpecializationList");
-                    foreach (var leadtypelist in commonlistdata.Data.SpecializationList)
+                    foreach (var specialization in commonlistdata.Data.SpecializationList)
                     {
-                        LocalManager<ClientListModel>.Instance.SaveData(leadtypelist, "SpecializationList");
+                        LocalManager<ClientListModel>.Instance.SaveData(specialization, "SpecializationList");
                     }
                 }
 

@@ -20,9 +20,9 @@ namespace ZenreVo.Models
             {
                 // The comma-separated names, in order, joined by a separator. For example,
                 // "A, B" gives "A  |  B"; no names give "".
-                string x = CompanyNames ?? string.Empty;
+                string companyNames = CompanyNames ?? string.Empty;
 
-                allCompanyNames = string.Join("  |  ", x.Split(',').Select(i => i.Trim()));
+                allCompanyNames = string.Join("  |  ", companyNames.Split(',').Select(i => i.Trim()));
                 return allCompanyNames;
             }
         }
@@ -33,9 +33,9 @@ namespace ZenreVo.Models
             get
             {
                 // Built the same way as AllCompanyNames.
-                string x = Divisions ?? string.Empty;
+                string divisions = Divisions ?? string.Empty;
 
-                allDivisions = string.Join("  |  ", x.Split(',').Select(i => i.Trim()));
+                allDivisions = string.Join("  |  ", divisions.Split(',').Select(i => i.Trim()));
                 return allDivisions;
             }
         }
