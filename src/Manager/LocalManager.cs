@@ -32,8 +32,7 @@ namespace ZenreVo.Manager
         public void UpdateData(T data, string collectionfor)
         {
 
-            var localdata = new LiteDBService<T>(collectionfor);
-            localdata.UpdateItem(data);
+            new LiteDBService<T>(collectionfor).UpdateItem(data);
         }
 
         /// <summary>
@@ -42,32 +41,27 @@ namespace ZenreVo.Manager
         public void SaveData(T data, string collectionfor)
         {
 
-            var localdata = new LiteDBService<T>(collectionfor);
-            localdata.UpsertItem(data);
+            new LiteDBService<T>(collectionfor).UpsertItem(data);
         }
 
         public void DeleteData(long id, string collectionfor)
         {
-            var localdata = new LiteDBService<T>(collectionfor);
-            localdata.DeleteItemAsync(id);
+            new LiteDBService<T>(collectionfor).DeleteItemAsync(id);
         }
 
         public void DeleteCollection(string collectionfor)
         {
-            var localdata = new LiteDBService<T>(collectionfor);
-            localdata.DeleteCollection(collectionfor);
+            new LiteDBService<T>(collectionfor).DeleteCollection(collectionfor);
         }
 
         public List<T> ReadListOfData(string collectionfor)
         {
-            var localdata = new LiteDBService<T>(collectionfor);
-            return localdata.ReadAllItems().ToList();
+            return new LiteDBService<T>(collectionfor).ReadAllItems().ToList();
         }
 
         public T ReadData(int id, string collectionfor)
         {
-            var localdata = new LiteDBService<T>(collectionfor);
-            return localdata.ReadItem(id);
+            return new LiteDBService<T>(collectionfor).ReadItem(id);
         }
     }
 }
