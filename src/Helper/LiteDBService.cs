@@ -57,7 +57,7 @@ namespace ZenreVo.Helper
             return Use((col, db) => col.Upsert(item));
         }
 
-        public bool DeleteItemAsync(long id)
+        public bool DeleteItem(long id)
         {
             return Use((col, db) => col.Delete(id));
         }

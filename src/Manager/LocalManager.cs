@@ -46,7 +46,7 @@ namespace ZenreVo.Manager
 
         public void DeleteData(long id, string collectionfor)
         {
-            new LiteDBService<T>(collectionfor).DeleteItemAsync(id);
+            new LiteDBService<T>(collectionfor).DeleteItem(id);
         }
 
         public void DeleteCollection(string collectionfor)
