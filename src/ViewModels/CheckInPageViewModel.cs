@@ -741,7 +741,7 @@ namespace ZenreVo.ViewModels
                                     // Only a non-null result with status code 200 counts as
                                     // success. Anything else shows the failure alert and leaves
                                     // the user on this page.
-                                    if (result != null && result.StatusCode == 200)
+                                    if (result != null && result.StatusCode == (int)StatusCode.Success)
                                     {
                                         await Application.Current.MainPage.DisplayAlert("Alert",
                                             "Checked in successfully", "OK");

@@ -74,7 +74,7 @@ namespace ZenreVo.ViewModels
                         // IsDivisionOrder goes through Convert.ToBoolean, so a null value becomes
                         // false.
                         ApiResponseModel<List<ClientOrderDetailsItemListModel>> response = await APIManager.Instance.GetOrderDetailsByOrderIdApi(users[0].Token, _clientOrderHeaderViewModel.Id, Convert.ToBoolean(_clientOrderHeaderViewModel.IsDivisionOrder));
-                        if (response != null && response.StatusCode == 200)
+                        if (response != null && response.StatusCode == (int)StatusCode.Success)
                         {
                             if (response.Data != null && response.Data.Count > 0)
                             {

@@ -61,7 +61,7 @@ namespace ZenreVo.ViewModels
                         ApiResponseModel<List<DropDownListModel>> response = await APIManager.Instance.GetClientTypeListApi(users[0].Token);
                         // The response is not checked for null here, so a null response goes to
                         // the catch and is only logged.
-                        if (response.StatusCode == 200)
+                        if (response.StatusCode == (int)StatusCode.Success)
                         {
                             if (response.Data != null && response.Data.Count > 0)
                             {
@@ -125,7 +125,7 @@ namespace ZenreVo.ViewModels
                     if (users != null && users.Count > 0 && !string.IsNullOrEmpty(users[0].Token))
                     {
                         ApiResponseModel<List<DropDownListModel>> response = await APIManager.Instance.GetClientSubTypesApi(users[0].Token);
-                        if (response.StatusCode == 200)
+                        if (response.StatusCode == (int)StatusCode.Success)
                         {
                             if (response.Data != null && response.Data.Count > 0)
                             {

@@ -87,7 +87,7 @@ namespace ZenreVo.ViewModels
                         // The last argument selects the kind of list: 0 gives active orders here,
                         // and 10 gives history in GetOrderHistory.
                         ApiResponseModel<ClientActiveOrdersModel> response = await APIManager.Instance.GetActiveOrdersByClientIdApi(users[0].Token, _clientsListModel.Id, users[0].UserId, 0);
-                        if (response != null && response.StatusCode == 200)
+                        if (response != null && response.StatusCode == (int)StatusCode.Success)
                         {
                             // A null ClientOrderList counts as no data.
                             if (response.Data != null && response.Data.ClientOrderList?.Count > 0)
@@ -151,7 +151,7 @@ namespace ZenreVo.ViewModels
                         // The value 10 selects history from the same endpoint that gives active
                         // orders.
                         ApiResponseModel<ClientActiveOrdersModel> response = await APIManager.Instance.GetActiveOrdersByClientIdApi(users[0].Token, _clientsListModel.Id, users[0].UserId, 10);
-                        if (response != null && response.StatusCode == 200)
+                        if (response != null && response.StatusCode == (int)StatusCode.Success)
                         {
                             if (response.Data != null && response.Data.ClientOrderList?.Count > 0)
                             {
@@ -201,7 +201,7 @@ namespace ZenreVo.ViewModels
                     if (users != null && users.Count > 0 && !string.IsNullOrEmpty(users[0].Token))
                     {
                         ApiResponseModel<List<ClientPendingPaymentModel>> response = await APIManager.Instance.GetPendingPaymentByClientIdApi(users[0].Token, _clientsListModel.Id);
-                        if (response != null && response.StatusCode == 200)
+                        if (response != null && response.StatusCode == (int)StatusCode.Success)
                         {
                             if (response.Data != null && response.Data.Count > 0)
                             {

@@ -79,7 +79,7 @@ namespace ZenreVo.ViewModels
 
                         var response = await APIManager.Instance.GetAllClientsByUserIdApi(user[0].Token, clientRequestModel);
 
-                        if (response.StatusCode == 200)
+                        if (response.StatusCode == (int)StatusCode.Success)
                         {
                             if (response.Data != null && response.Data.Count > 0)
                             {

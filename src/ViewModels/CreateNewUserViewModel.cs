@@ -59,7 +59,7 @@ namespace ZenreVo.ViewModels
                             {
                                 var response = await APIManager.Instance.NewUserRegistrationApi(requestModel);
 
-                                if (response.StatusCode == 200)
+                                if (response.StatusCode == (int)StatusCode.Success)
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Successfull", "Password has been send to your register email id.", "ok");
                                     // Returns to the previous page only on status 200, so the form

@@ -508,7 +508,7 @@ namespace ZenreVo.ViewModels
 
 						// Only status 200 counts as success. Anything else clears the popups and
 						// shows an error.
-						if (ApiResponse != null && ApiResponse.StatusCode == 200)
+						if (ApiResponse != null && ApiResponse.StatusCode == (int)StatusCode.Success)
 						{
 
 							await Application.Current.MainPage.DisplayAlert("Done", "Expense added successfully", "OK");

@@ -243,7 +243,7 @@ namespace ZenreVo.ViewModels
                         if (isOnline)
                         {
                             var result = await APIManager.Instance.UpdateMyVisitRoute(user[0].Token, route);
-                            isUpdated = result != null && result.StatusCode == 200;
+                            isUpdated = result != null && result.StatusCode == (int)StatusCode.Success;
                         }
                         else
                         {
@@ -369,7 +369,7 @@ namespace ZenreVo.ViewModels
                         if (Settings.Instance.IsInternetAvailable())
                         {
                             var result = await APIManager.Instance.CancelMyVisit(user[0].Token, _routeToCancel);
-                            isCancelled = result != null && result.StatusCode == 200;
+                            isCancelled = result != null && result.StatusCode == (int)StatusCode.Success;
                         }
                         else
                         {

@@ -461,7 +461,7 @@ namespace ZenreVo.ViewModels
                                     var uM = await APIManager.Instance.AddCollectionAPI(userModel[0].Token, addCollectionModel, userModel[0].UserId);
                                     // Only status 200 counts as success. Any other code shows an
                                     // error and keeps the user on this screen.
-                                    if (uM.StatusCode == 200)
+                                    if (uM.StatusCode == (int)StatusCode.Success)
                                     {
                                         await Application.Current.MainPage.DisplayAlert("Alert", "Collection added Successfully", "OK");
                                         // Requires MainPage to be a MasterDetailPage whose Detail

@@ -277,7 +277,7 @@ namespace ZenreVo.ViewModels
                             if (Settings.Instance.IsInternetAvailable())
                             {
                                 var responseStatus = await APIManager.Instance.AddLead(userdata[0].Token, newateauth);
-                                if (responseStatus.StatusCode == 200)
+                                if (responseStatus.StatusCode == (int)StatusCode.Success)
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Alert", "Lead added Successfully", "OK");
                                     // This expects MainPage to be a MasterDetailPage whose Detail

@@ -404,7 +404,7 @@ namespace ZenreVo.ViewModels
                                 // Only status 200 leaves the page. Any other status falls through
                                 // to the popup cleanup below and keeps the entered order on
                                 // screen.
-                                if (response.StatusCode == 200)
+                                if (response.StatusCode == (int)StatusCode.Success)
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Alert", "Order added successfully", "ok");
                                     var mdp = Application.Current.MainPage as MasterDetailPage;

@@ -573,7 +573,7 @@ namespace ZenreVo.ViewModels
 
                                 // Only status 200 counts as success. Any other code shows an alert
                                 // and keeps the entered lines so the user can retry.
-                                if (response.StatusCode == 200)
+                                if (response.StatusCode == (int)StatusCode.Success)
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Alert", "Return order added successfully", "ok");
 

@@ -2523,7 +2523,7 @@ namespace ZenreVo.ViewModels
                                 // Only status code 200 counts as success. Any other status shows
                                 // an error and leaves the user on this page with all entered data
                                 // intact.
-                                if (detailsResponse != null && detailsResponse.StatusCode == 200)
+                                if (detailsResponse != null && detailsResponse.StatusCode == (int)StatusCode.Success)
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Good Job!", "Checked out successfully", "OK");
                                     MasterDetailPage masterdetailspage = Application.Current.MainPage as MasterDetailPage;

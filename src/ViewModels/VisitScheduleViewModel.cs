@@ -289,7 +289,7 @@ namespace ZenreVo.ViewModels
                     if (Settings.Instance.IsInternetAvailable())
                     {
                         var result = await APIManager.Instance.GetVisitsByRouteId(user[0].Token, _route.Id);
-                        if (result != null && result.StatusCode == 200)
+                        if (result != null && result.StatusCode == (int)StatusCode.Success)
                         {
                             visitsData = result.Data;
                         }
@@ -522,7 +522,7 @@ namespace ZenreVo.ViewModels
                         if (isOnline)
                         {
                             var result = await APIManager.Instance.VisitCheckIn(user[0].Token, startTripData);
-                            isStarted = result != null && result.StatusCode == 200;
+                            isStarted = result != null && result.StatusCode == (int)StatusCode.Success;
                         }
                         else
                         {
@@ -610,7 +610,7 @@ namespace ZenreVo.ViewModels
                         if (isOnline)
                         {
                             var result = await APIManager.Instance.CheckOutForTheDay(user[0].Token, checkOutData);
-                            isCheckedOut = result != null && result.StatusCode == 200;
+                            isCheckedOut = result != null && result.StatusCode == (int)StatusCode.Success;
                         }
                         else
                         {
@@ -909,7 +909,7 @@ namespace ZenreVo.ViewModels
                         if (Settings.Instance.IsInternetAvailable())
                         {
                             var result = await APIManager.Instance.AddOrUpdateMyVisit(user[0].Token, addVisitData);
-                            isAdded = result != null && result.StatusCode == 200;
+                            isAdded = result != null && result.StatusCode == (int)StatusCode.Success;
                         }
                         else
                         {
@@ -1092,7 +1092,7 @@ namespace ZenreVo.ViewModels
                         if (Settings.Instance.IsInternetAvailable())
                         {
                             var result = await APIManager.Instance.AddOrUpdateMyVisit(user[0].Token, cancelVisitData);
-                            isCancelled = result != null && result.StatusCode == 200;
+                            isCancelled = result != null && result.StatusCode == (int)StatusCode.Success;
                         }
                         else
                         {
