@@ -758,7 +758,7 @@ namespace ZenreVo.ViewModels
                                         // pushed detail page gets it. The offline branch does the
                                         // same.
                                         _visitScheduleListModel.CheckInData = checkInData;
-                                        await navigationPage.PushAsync(new VisitDetailPage(_visitScheduleListModel, 101));
+                                        await navigationPage.PushAsync(new VisitDetailPage(_visitScheduleListModel, MyVisitStatus.CheckIn));
                                     }
                                     else
                                     {
@@ -796,8 +796,8 @@ namespace ZenreVo.ViewModels
                                         // and queued under "CheckInDataSync". All other visits are
                                         // looked up among unassigned visits and queued under
                                         // CHECK_IN_ADDVISIT_DATA_SYC.
-                                        if (_visitScheduleListModel.VisiteTypeId == 1 ||
-                                            _visitScheduleListModel.VisiteTypeId == 4 ||
+                                        if (_visitScheduleListModel.VisiteTypeId == VisitTypeStatus.Assigned ||
+                                            _visitScheduleListModel.VisiteTypeId == VisitTypeStatus.FollowUp ||
                                             _visitScheduleListModel.IsAddedVisit == false)
                                         {
                                             var assigned = visit.VisitsList.AssignedVisits.Where(a =>
@@ -810,13 +810,13 @@ namespace ZenreVo.ViewModels
                                                 // precedence. Only that one gets status 7, becomes
                                                 // non-cancelable and is marked as route not
                                                 // completed.
-                                                assigned.StatusId = 7;
+                                                assigned.StatusId = MyVisitStatus.PendingForCheckOut;
                                                 assigned.IsCancelable = false;
                                                 assigned.IsRouteCompleted = false;
                                             }
                                             else if (followup != null)
                                             {
-                                                followup.StatusId = 7;
+                                                followup.StatusId = MyVisitStatus.PendingForCheckOut;
                                                 followup.IsCancelable = false;
                                                 followup.IsRouteCompleted = false;
                                             }
@@ -849,7 +849,7 @@ namespace ZenreVo.ViewModels
                                                 a.VisitId == _visitScheduleListModel.VisitId).FirstOrDefault();
                                             if (unAssigned != null)
                                             {
-                                                unAssigned.StatusId = 7;
+                                                unAssigned.StatusId = MyVisitStatus.PendingForCheckOut;
                                                 unAssigned.IsCancelable = false;
                                                 unAssigned.IsRouteCompleted = false;
                                             }
@@ -884,7 +884,7 @@ namespace ZenreVo.ViewModels
                                     mainPage.IsPresented = false;
                                     mainPage.IsGestureEnabled = false;
                                     _visitScheduleListModel.CheckInData = checkInData;
-                                    await navigationPage.PushAsync(new VisitDetailPage(_visitScheduleListModel, 101));
+                                    await navigationPage.PushAsync(new VisitDetailPage(_visitScheduleListModel, MyVisitStatus.CheckIn));
                                 }
                             }
                         }

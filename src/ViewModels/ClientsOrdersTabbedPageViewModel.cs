@@ -150,7 +150,7 @@ namespace ZenreVo.ViewModels
                     {
                         // The value 10 selects history from the same endpoint that gives active
                         // orders.
-                        ApiResponseModel<ClientActiveOrdersModel> response = await APIManager.Instance.GetActiveOrdersByClientIdApi(users[0].Token, _clientsListModel.Id, users[0].UserId, 10);
+                        ApiResponseModel<ClientActiveOrdersModel> response = await APIManager.Instance.GetActiveOrdersByClientIdApi(users[0].Token, _clientsListModel.Id, users[0].UserId, MyVisitStatus.DispatchedAndDelivered);
                         if (response != null && response.StatusCode == (int)StatusCode.Success)
                         {
                             if (response.Data != null && response.Data.ClientOrderList?.Count > 0)

@@ -168,7 +168,7 @@ namespace ZenreVo.ViewModels
 							// Status 1 or 2 makes the expense read-only. The mode picker is hidden
 							// and details are disabled. SubmitExpensesCommand then refuses to
 							// resubmit because IsExpensesDetailEnabled is false.
-							if( apiResponse.Data.StatusId==2 || apiResponse.Data.StatusId ==1)
+							if( apiResponse.Data.StatusId==MyVisitStatus.Pending || apiResponse.Data.StatusId ==MyVisitStatus.Approved)
                             {
 								IsModeOfTransportVisible = false;
 								IsModeOfTransportEnabled = false;

@@ -53,7 +53,7 @@ namespace ZenreVo.ViewModels
                 // check fails, ListOfReturns keeps its previous value, which starts as null.
                 if (loginDetails != null && loginDetails.Count > 0 && !string.IsNullOrEmpty(loginDetails[0].Token) && Settings.Instance.IsInternetAvailable())
                 {
-                    var res = await APIManager.Instance.GetReturnOrdersByStatusIdAndUserId(loginDetails[0].Token, 13L, loginDetails[0].UserId);
+                    var res = await APIManager.Instance.GetReturnOrdersByStatusIdAndUserId(loginDetails[0].Token, MyVisitStatus.PendingForApproval, loginDetails[0].UserId);
                     if(res!=null)
                     {
                         // Assigning a new collection, rather than filling the old one, raises

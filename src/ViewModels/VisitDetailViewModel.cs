@@ -124,7 +124,7 @@ namespace ZenreVo.ViewModels
 
             // The read-only path hides add controls, shows the saved lists and loads saved
             // details. Product catalogs are not loaded, so the pickers have no source.
-            if (CallingFrom == 6)
+            if (CallingFrom == MyVisitStatus.Completed)
             {
                 IsAddVisible = false;
                 IsAddStockDetailsSelectedListVisible = true;
@@ -2440,7 +2440,7 @@ namespace ZenreVo.ViewModels
                         DateTime checkouttime;
                         // When CallingFrom is 7 the date part comes from RouteFromDate; in every
                         // other case it comes from CheckInData.
-                        if (CallingFrom == 7)
+                        if (CallingFrom == MyVisitStatus.PendingForCheckOut)
                         {
                             checkouttime = _visitScheduleListModel.RouteFromDate.Date.Add(EndTime);
                         }
@@ -2531,7 +2531,7 @@ namespace ZenreVo.ViewModels
                                     masterdetailspage.IsPresented = false;
                                     // A StatusId of 7 or 6 pops one page; any other status pops
                                     // two.
-                                    if (_visitScheduleListModel.StatusId == 7 || _visitScheduleListModel.StatusId == 6)
+                                    if (_visitScheduleListModel.StatusId == MyVisitStatus.PendingForCheckOut || _visitScheduleListModel.StatusId == MyVisitStatus.Completed)
                                         await navPage.PopAsync();
                                     else
                                     {
@@ -2561,7 +2561,7 @@ namespace ZenreVo.ViewModels
                                     // or 4, or on the visit not being an added visit.
                                     // GetCompletedVisitDetails reads back with the same condition,
                                     // so the two must change together.
-                                    if (_visitScheduleListModel.VisiteTypeId == 1 || _visitScheduleListModel.VisiteTypeId == 4 || !_visitScheduleListModel.IsAddedVisit)
+                                    if (_visitScheduleListModel.VisiteTypeId == VisitTypeStatus.Assigned || _visitScheduleListModel.VisiteTypeId == VisitTypeStatus.FollowUp || !_visitScheduleListModel.IsAddedVisit)
                                     {
                                        
                                         // The visit can sit in any of three cached lists. Status 6
@@ -2576,17 +2576,17 @@ namespace ZenreVo.ViewModels
 
                                         if (visittoupdatestatus != null)
                                         {
-                                            visittoupdatestatus.StatusId = 6;
+                                            visittoupdatestatus.StatusId = MyVisitStatus.Completed;
                                             visittoupdatestatus.IsCancelable = false;
                                         }
                                         else if (visittoupdatestatusForUnassign != null)
                                         {
-                                            visittoupdatestatusForUnassign.StatusId = 6;
+                                            visittoupdatestatusForUnassign.StatusId = MyVisitStatus.Completed;
                                             visittoupdatestatusForUnassign.IsCancelable = false;
                                         }
                                         else if (visittoupdatestatusForFollowup != null)
                                         {
-                                            visittoupdatestatusForFollowup.StatusId = 6;
+                                            visittoupdatestatusForFollowup.StatusId = MyVisitStatus.Completed;
                                             visittoupdatestatusForFollowup.IsCancelable = false;
                                         }
 
@@ -2605,7 +2605,7 @@ namespace ZenreVo.ViewModels
                                         var visittoupdatestatus = myvisittofind.VisitsList.UnAssignedVisits.Where(a => a.VisitId == _visitScheduleListModel.VisitId).FirstOrDefault();
                                         if (visittoupdatestatus != null)
                                         {
-                                            visittoupdatestatus.StatusId = 6;
+                                            visittoupdatestatus.StatusId = MyVisitStatus.Completed;
                                             visittoupdatestatus.IsCancelable = false;
                                         }
                                         var listOfCOBeforeSync = LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutAddedVisitViewModelSync");
@@ -2624,7 +2624,7 @@ namespace ZenreVo.ViewModels
                                     NavigationPage navPage = masterdetailspage.Detail as NavigationPage;
                                     masterdetailspage.IsPresented = false;
                                     masterdetailspage.IsGestureEnabled = false;
-                                    if (_visitScheduleListModel.StatusId == 7 || _visitScheduleListModel.StatusId == 6)
+                                    if (_visitScheduleListModel.StatusId == MyVisitStatus.PendingForCheckOut || _visitScheduleListModel.StatusId == MyVisitStatus.Completed)
                                         await navPage.PopAsync();
                                     else
                                     {
@@ -2954,7 +2954,7 @@ namespace ZenreVo.ViewModels
                 {
                     // Must use the same queue choice as the offline check-out branch, or saved
                     // visits will not be found.
-                    var leadlist = _visitScheduleListModel.VisiteTypeId == 1 || _visitScheduleListModel.VisiteTypeId == 4 || !_visitScheduleListModel.IsAddedVisit ? LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutVisitViewModelSync") : LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutAddedVisitViewModelSync");
+                    var leadlist = _visitScheduleListModel.VisiteTypeId == VisitTypeStatus.Assigned || _visitScheduleListModel.VisiteTypeId == VisitTypeStatus.FollowUp || !_visitScheduleListModel.IsAddedVisit ? LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutVisitViewModelSync") : LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutAddedVisitViewModelSync");
                     // A queued entry is matched by the VisitId of its single detail.
                     var data = leadlist.Where(s => s.checkOutVisitDetail[0].VisitId == _visitScheduleListModel.VisitId).FirstOrDefault();
                     if(data!=null)
