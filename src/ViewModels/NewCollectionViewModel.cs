@@ -265,10 +265,10 @@ namespace ZenreVo.ViewModels
                 var userModel = LocalManager<UserModel>.Instance.ReadListOfData("userprofile");
                 if (userModel != null && userModel.Count != 0 && Settings.Instance.IsInternetAvailable())
                 {
-                    var _modeOfPayment = await APIManager.Instance.GetInvoicesListByClientIdAPI(userModel[0].Token, _clientListModel.Value);
-                    if (_modeOfPayment != null && _modeOfPayment.Data != null)
+                    var invoicesResponse = await APIManager.Instance.GetInvoicesListByClientIdAPI(userModel[0].Token, _clientListModel.Value);
+                    if (invoicesResponse != null && invoicesResponse.Data != null)
                     {
-                        InvoiceNumberList = new ObservableCollection<DropDownListModel>(_modeOfPayment.Data);
+                        InvoiceNumberList = new ObservableCollection<DropDownListModel>(invoicesResponse.Data);
                     }
                 }
             }
@@ -458,10 +458,10 @@ namespace ZenreVo.ViewModels
                                 };
                                 if (Settings.Instance.IsInternetAvailable())
                                 {
-                                    var uM = await APIManager.Instance.AddCollectionAPI(userModel[0].Token, addCollectionModel, userModel[0].UserId);
+                                    var response = await APIManager.Instance.AddCollectionAPI(userModel[0].Token, addCollectionModel, userModel[0].UserId);
                                     // Only status 200 counts as success. Any other code shows an
                                     // error and keeps the user on this screen.
-                                    if (uM.StatusCode == (int)StatusCode.Success)
+                                    if (response.StatusCode == (int)StatusCode.Success)
                                     {
                                         await Application.Current.MainPage.DisplayAlert("Alert", "Collection added Successfully", "OK");
                                         // Requires MainPage to be a MasterDetailPage whose Detail

@@ -270,13 +270,13 @@ namespace ZenreVo.ViewModels
                             leadsModel.PostedDate = DateTime.Now.Date.ToString("dd MMMM yyyy");
                             // The API takes a list of leads, so the single lead is wrapped in a
                             // one-item list.
-                            var newateauth = new LeadListModel
+                            var newLead = new LeadListModel
                             {
                                 lstLeadViewApiModel = new List<LeadsModel> { leadsModel }
                             };
                             if (Settings.Instance.IsInternetAvailable())
                             {
-                                var responseStatus = await APIManager.Instance.AddLead(userdata[0].Token, newateauth);
+                                var responseStatus = await APIManager.Instance.AddLead(userdata[0].Token, newLead);
                                 if (responseStatus.StatusCode == (int)StatusCode.Success)
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Alert", "Lead added Successfully", "OK");
@@ -316,8 +316,8 @@ namespace ZenreVo.ViewModels
                                     // Offline leads are marked "Pending" before being added to the
                                     // cached LeadList, so the list can show them until they are
                                     // uploaded.
-                                    newateauth.lstLeadViewApiModel.First().CurrentStatus = "Pending";
-                                    GetList.Add(newateauth.lstLeadViewApiModel.First());
+                                    newLead.lstLeadViewApiModel.First().CurrentStatus = "Pending";
+                                    GetList.Add(newLead.lstLeadViewApiModel.First());
                                 }
                                 // Writes back every cached lead, including the one just appended.
                                 foreach (var item in GetList)
@@ -329,11 +329,11 @@ namespace ZenreVo.ViewModels
                                 // when the collection is empty. For example, records 1, 2 and 3
                                 // give 4. This relies on the last record read having the highest
                                 // id.
-                                newateauth.bsonId = records.Count() != 0 ? records.LastOrDefault().bsonId + 1 : 1;
+                                newLead.bsonId = records.Count() != 0 ? records.LastOrDefault().bsonId + 1 : 1;
                                 // The whole wrapper is stored under NEW_LEADS_Sync for later
                                 // upload. It holds the same leadsModel instance that was added to
                                 // LeadList.
-                                LocalManager<LeadListModel>.Instance.SaveData(newateauth, Constants.NEW_LEADS_Sync);
+                                LocalManager<LeadListModel>.Instance.SaveData(newLead, Constants.NEW_LEADS_Sync);
                                 await Application.Current.MainPage.DisplayAlert("Alert", "Lead added Successfully", "OK");
                                 var masterPage = Application.Current.MainPage as MasterDetailPage;
                                 var navPage = masterPage.Detail as NavigationPage;

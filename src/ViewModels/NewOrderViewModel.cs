@@ -252,17 +252,17 @@ namespace ZenreVo.ViewModels
 
                         if (AddedItemsList != null && AddedItemsList.Count > 0)
                         {
-                            ItemViewModel annoatedItemInList;
+                            ItemViewModel existingItem;
                             // For IsWellalor clients a product counts as a duplicate only when its
                             // division matches too. Otherwise one line per product is allowed. The
                             // match uses AddItemsItemSelected, which the item setter keeps in step
                             // with ItemForNewOrderSelected.
                             if (Convert.ToBoolean(SelectedClient.IsWellalor))
-                                annoatedItemInList = AddedItemsList.Where(d => d.ProductId == AddItemsItemSelected.Value && d.DivisionId == AddItemsItemSelected.DivisionId).FirstOrDefault();
+                                existingItem = AddedItemsList.Where(d => d.ProductId == AddItemsItemSelected.Value && d.DivisionId == AddItemsItemSelected.DivisionId).FirstOrDefault();
                             else
-                                annoatedItemInList = AddedItemsList.Where(d => d.ProductId == AddItemsItemSelected.Value).FirstOrDefault();
+                                existingItem = AddedItemsList.Where(d => d.ProductId == AddItemsItemSelected.Value).FirstOrDefault();
 
-                            if (annoatedItemInList == null)
+                            if (existingItem == null)
                                 AddedItemsList.Add(new ItemViewModel()
                                 {
                                     SellerId = SellerForNewOrderSelected.Value,

@@ -819,16 +819,16 @@ namespace ZenreVo.ViewModels
             {
                 return new Command((s) =>
                 {
-                    var TempOccModel = s as ProductDetails;
+                    var tappedItem = s as ProductDetails;
 
                     if (AddedItemsList != null && AddedItemsList.Count > 0)
                     {
                         // Only a line that is still in the list lowers the running batch total.
                         // This keeps a repeated tap from subtracting twice.
-                        if (AddedItemsList.Contains(TempOccModel))
+                        if (AddedItemsList.Contains(tappedItem))
                         {
-                            ReturnOrderAddedItemsQuantity -= Convert.ToDecimal(TempOccModel.Quantity);
-                            AddedItemsList.Remove(TempOccModel);
+                            ReturnOrderAddedItemsQuantity -= Convert.ToDecimal(tappedItem.Quantity);
+                            AddedItemsList.Remove(tappedItem);
                             // After a removal the height uses 50 per row plus 74. For example, 2
                             // rows left give 174.
                             AddItemListHeight = (AddedItemsList.Count) * 50 + 74;

@@ -88,10 +88,10 @@ namespace ZenreVo.ViewModels
                     {
                         if (Settings.Instance.IsInternetAvailable())
                         {
-                            var Ovsynresult = await APIManager.Instance.GetNotificationsApi(list[0].Token, list[0].UserId);
-                            if (Ovsynresult.Data != null)
+                            var notificationsResponse = await APIManager.Instance.GetNotificationsApi(list[0].Token, list[0].UserId);
+                            if (notificationsResponse.Data != null)
                             {
-                                NotificationWithDateList = new ObservableCollection<NotificationModel>(Ovsynresult.Data);
+                                NotificationWithDateList = new ObservableCollection<NotificationModel>(notificationsResponse.Data);
                                 // A fresh collection replaces the old one, so a refresh does not
                                 // add a second copy of each group.
                                 NotificationGroupingList = new ObservableCollection<Grouping<NotificationModel, NotificationInfo>>();

@@ -63,10 +63,10 @@ namespace ZenreVo.ViewModels
                             // SubOrderId is text parsed to long, and IsDivisionOrder must hold a
                             // value. A bad number or a null flag throws into the catch, which
                             // closes all popups.
-                            var Ovsynresult = await APIManager.Instance.GetOrderDetailsByOrderIdApi(list[0].Token, long.Parse(orderdetail.SubOrderId), orderdetail.IsDivisionOrder.Value);
-                            if (Ovsynresult.Data != null)
+                            var detailsResponse = await APIManager.Instance.GetOrderDetailsByOrderIdApi(list[0].Token, long.Parse(orderdetail.SubOrderId), orderdetail.IsDivisionOrder.Value);
+                            if (detailsResponse.Data != null)
                             {
-                                OrderDetails = Ovsynresult.Data;
+                                OrderDetails = detailsResponse.Data;
                             }
                         }
                         else

@@ -77,10 +77,10 @@ namespace ZenreVo.ViewModels
                                     filterorders.StatusId = 0;
                                     filterorders.pagingParameterViewModel = new PagingParameterViewModel() { pageNumber = 1 };
 
-                                    var Ovsynresult = await APIManager.Instance.GetOrderList(list[0].Token, filterorders);
-                                    if (Ovsynresult.Data != null)
+                                    var ordersResponse = await APIManager.Instance.GetOrderList(list[0].Token, filterorders);
+                                    if (ordersResponse.Data != null)
                                     {
-                                        OrdersList = Ovsynresult.Data;
+                                        OrdersList = ordersResponse.Data;
                                         // Expects the main page to be a MasterDetailPage whose
                                         // Detail is a NavigationPage. If not, a cast yields null,
                                         // the next access throws, and the catch closes the popups.

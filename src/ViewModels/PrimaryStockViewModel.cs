@@ -72,12 +72,12 @@ namespace ZenreVo.ViewModels
                     {
                         if (list.Count != 0)
                         {
-                            var Ovsynresult = await APIManager.Instance.GetDirectClientByUserId(list[0].Token, list[0].UserId);
-                            if (Ovsynresult.Data != null)
+                            var clientsResponse = await APIManager.Instance.GetDirectClientByUserId(list[0].Token, list[0].UserId);
+                            if (clientsResponse.Data != null)
                             {
                                 // Depends on an AutoMapper map from ClientListModel to
                                 // AlongWithUserList.
-                                var list1 = AutoMapper.Mapper.Map<List<ClientListModel>, List<AlongWithUserList>>(Ovsynresult.Data);
+                                var list1 = AutoMapper.Mapper.Map<List<ClientListModel>, List<AlongWithUserList>>(clientsResponse.Data);
                                 ClientList = list1;
                             }
                         }
@@ -107,10 +107,10 @@ namespace ZenreVo.ViewModels
                     {
                         if (list.Count != 0)
                         {
-                            var ovsynresult = await APIManager.Instance.GetProductListByClientId(list[0].Token, clientid);
-                            if (ovsynresult.Data != null)
+                            var productsResponse = await APIManager.Instance.GetProductListByClientId(list[0].Token, clientid);
+                            if (productsResponse.Data != null)
                             {
-                                ProductList = ovsynresult.Data;
+                                ProductList = productsResponse.Data;
                             }
                         }
                     }
@@ -141,10 +141,10 @@ namespace ZenreVo.ViewModels
                     {
                         if (list.Count != 0)
                         {
-                            var ovsynresult = await APIManager.Instance.GetClientProductStockByProductIdAndClientId(list[0].Token, productId, clientId);
-                            if (ovsynresult.Data != null)
+                            var stockResponse = await APIManager.Instance.GetClientProductStockByProductIdAndClientId(list[0].Token, productId, clientId);
+                            if (stockResponse.Data != null)
                             {
-                                StockList = new ObservableCollection<StockModel>(ovsynresult.Data);
+                                StockList = new ObservableCollection<StockModel>(stockResponse.Data);
                                 // Alternating row shading: positions 0, 2, 4… are tinted, and odd
                                 // positions are transparent.
                                 int count = 0;

@@ -57,10 +57,10 @@ namespace ZenreVo.ViewModels
                             {
                                 // IsDivisionRequest must hold a value; a null flag throws into the
                                 // catch.
-                                var Ovsynresult = await APIManager.Instance.GetReturnOrderDetailsByReturnOrderId(list[0].Token, returnPendingViewModel.Id, returnPendingViewModel.IsDivisionRequest.Value);
+                                var detailsResponse = await APIManager.Instance.GetReturnOrderDetailsByReturnOrderId(list[0].Token, returnPendingViewModel.Id, returnPendingViewModel.IsDivisionRequest.Value);
                                 // This checks the response, not its Data, so ListOfReturns can end
                                 // up null. Header fields are copied only after a response arrives.
-                                if (Ovsynresult != null)
+                                if (detailsResponse != null)
                                 {
                                     ClientName = returnPendingViewModel.ClientName;
                                     SellerName = returnPendingViewModel.SellerName;
@@ -69,7 +69,7 @@ namespace ZenreVo.ViewModels
                                     ReturneOrderDate = returnPendingViewModel.ReturnOrderDate;
                                     Status = returnPendingViewModel.StatusName;
 
-                                    ListOfReturns = Ovsynresult.Data;
+                                    ListOfReturns = detailsResponse.Data;
                                 }
                             }
                         }

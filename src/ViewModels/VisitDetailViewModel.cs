@@ -1444,8 +1444,8 @@ namespace ZenreVo.ViewModels
         /// </summary>
         private async void GetSellerStock(long productId)
         {
-            var gettockResponse = await APIManager.Instance.GetSellerProductStockApi(userdata.Token, SelectedSellerNameForAddItem.Value, productId);
-            var getjsonresult = gettockResponse.Data;
+            var stockResponse = await APIManager.Instance.GetSellerProductStockApi(userdata.Token, SelectedSellerNameForAddItem.Value, productId);
+            var getjsonresult = stockResponse.Data;
             SellerStockForAddItem = getjsonresult.ToString();
         }
 
@@ -1454,8 +1454,8 @@ namespace ZenreVo.ViewModels
         {
             // Reads SelectedItemForAddItem when called. The depot is always chosen after the item,
             // so the item is set at this point.
-            var gettockResponse = await APIManager.Instance.GetDepoStockApi(userdata.Token, depotId, SelectedItemForAddItem.Value);
-            var getjsonresult = gettockResponse.Data;
+            var stockResponse = await APIManager.Instance.GetDepoStockApi(userdata.Token, depotId, SelectedItemForAddItem.Value);
+            var getjsonresult = stockResponse.Data;
             DepotStockForAddItem = getjsonresult.ToString();
         }
         #endregion
