@@ -93,7 +93,7 @@ namespace ZenreVo.PopUpViews
         public SuggetionListPopup(NewOrderViewModel viewModel, bool isClient, bool isSeller, bool isItem, bool isDepot) : this()
         {
             if (isClient)
-                Load(viewModel.ListOfClientDemo, "Text", s => viewModel.ClientForNewOrderSelected = s);
+                Load(viewModel.ListOfClients, "Text", s => viewModel.ClientForNewOrderSelected = s);
             else if (isSeller)
                 Load(viewModel.ListOfSellerSelection, "Text", s => viewModel.SellerForNewOrderSelected = s);
             else if (isItem)
@@ -108,7 +108,7 @@ namespace ZenreVo.PopUpViews
         public SuggetionListPopup(NewReturnOrderViewModel viewModel, bool isClient, bool isSeller, bool isItem, bool isBatch) : this()
         {
             if (isClient)
-                Load(viewModel.ListOfClientDemo, "Text", s => viewModel.ClientDemoSelected = s);
+                Load(viewModel.ListOfClients, "Text", s => viewModel.ClientSelected = s);
             else if (isSeller)
                 Load(viewModel.ListOfSellerName, "Text", s => viewModel.SellerSelected = s);
             else if (isItem)
@@ -140,7 +140,7 @@ namespace ZenreVo.PopUpViews
 
         public SuggetionListPopup(NewCollectionViewModel viewModel) : this()
         {
-            Load(viewModel.ClientsList, "Text", s => viewModel.ClientDemoSelected = s);
+            Load(viewModel.ClientsList, "Text", s => viewModel.ClientSelected = s);
         }
 
         /// <summary>

@@ -132,13 +132,13 @@ namespace ZenreVo.ViewModels
         }
 
         #region Properties
-        public List<ClientListModel> listOfClientDemo;
+        public List<ClientListModel> clientsList;
         public List<ClientListModel> ClientsList
         {
-            get { return listOfClientDemo; }
+            get { return clientsList; }
             set
             {
-                listOfClientDemo = value;
+                clientsList = value;
                 OnPropertyChanged("ClientsList");
             }
         }
@@ -165,7 +165,7 @@ namespace ZenreVo.ViewModels
         }
 
         public ClientListModel clientSelected;
-        public ClientListModel ClientDemoSelected
+        public ClientListModel ClientSelected
         {
             get => clientSelected;
             set
@@ -182,7 +182,7 @@ namespace ZenreVo.ViewModels
                     ClientSelectedModel = value;
                     GetInvoiceNumber(value);
                 }
-                OnPropertyChanged("ClientDemoSelected");
+                OnPropertyChanged("ClientSelected");
             }
         }
 

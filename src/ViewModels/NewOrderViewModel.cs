@@ -29,7 +29,7 @@ namespace ZenreVo.ViewModels
 
         public ClientListModel selectedClient;
 
-        public List<ClientListModel> listOfClientDemo;
+        public List<ClientListModel> listOfClients;
 
         public ClientListModel clientForNewOrderSelected;
         public string clientNameForNewOrder = "Select client..";
@@ -131,12 +131,12 @@ namespace ZenreVo.ViewModels
 
                         if (apiResponse.Data != null) 
                         {
-                            ListOfClientDemo = apiResponse.Data;
+                            ListOfClients = apiResponse.Data;
                             // The cached client list is cleared before saving, so it mirrors only
                             // the latest server response; the offline branch below reads this
                             // cache.
                             LocalManager<ClientListModel>.Instance.DeleteCollection("ClientList");
-                            foreach (var item in ListOfClientDemo) 
+                            foreach (var item in ListOfClients) 
                             {
                                 LocalManager<ClientListModel>.Instance.SaveData(item, "ClientList");
                             }
@@ -144,7 +144,7 @@ namespace ZenreVo.ViewModels
                     }
                     else //set daat from local db
                     {
-                        ListOfClientDemo = LocalManager<ClientListModel>.Instance.ReadListOfData("ClientList");
+                        ListOfClients = LocalManager<ClientListModel>.Instance.ReadListOfData("ClientList");
                     }
 
                     GetSellerByUserId();
@@ -534,13 +534,13 @@ namespace ZenreVo.ViewModels
                 });
             }
         }
-        public List<ClientListModel> ListOfClientDemo
+        public List<ClientListModel> ListOfClients
         {
-            get { return listOfClientDemo; }
+            get { return listOfClients; }
             set
             {
-                listOfClientDemo = value;
-                OnPropertyChanged(nameof(ListOfClientDemo));
+                listOfClients = value;
+                OnPropertyChanged(nameof(ListOfClients));
             }
         }
         public string ClientNameForNewOrder
@@ -572,7 +572,7 @@ namespace ZenreVo.ViewModels
                         IsDepotVisible = true;
                         IsOnlyQuantityVisible = false;
                         ClientListModel clientData = new ClientListModel();
-                        clientData = ListOfClientDemo.Where(z => z.Value == value.Value).FirstOrDefault();
+                        clientData = ListOfClients.Where(z => z.Value == value.Value).FirstOrDefault();
                         //seller that select when evtera
                         var evteraSeller = ListOfSellerSelection.Where(s => s.IsWellalor == true).FirstOrDefault();
 

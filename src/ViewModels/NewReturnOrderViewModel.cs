@@ -31,7 +31,7 @@ namespace ZenreVo.ViewModels
         }
 
 
-        public List<ClientListModel> listOfClientDemo;
+        public List<ClientListModel> listOfClients;
         async void GetClientByUserId()
         {
             try
@@ -50,7 +50,7 @@ namespace ZenreVo.ViewModels
 
                         if (response.Data != null)
                         {
-                            ListOfClientDemo = response.Data;
+                            ListOfClients = response.Data;
 
                             // The cached client list is replaced only when the server returns
                             // data. On a null response the previous cache is kept for offline use.
@@ -66,7 +66,7 @@ namespace ZenreVo.ViewModels
                     {
                         // Offline, the clients come from the copy saved on the last successful
                         // online load. If none was ever saved, this may be empty.
-                        ListOfClientDemo = LocalManager<ClientListModel>.Instance.ReadListOfData("ReturnOrdersClientList");
+                        ListOfClients = LocalManager<ClientListModel>.Instance.ReadListOfData("ReturnOrdersClientList");
                     }
 
                     GetSellerByUserId();
@@ -86,25 +86,25 @@ namespace ZenreVo.ViewModels
             }
         }
 
-        public List<ClientListModel> ListOfClientDemo
+        public List<ClientListModel> ListOfClients
         {
             get
             {
-                return listOfClientDemo;
+                return listOfClients;
             }
-            set { listOfClientDemo = value; OnPropertyChanged("ListOfClientDemo"); }
+            set { listOfClients = value; OnPropertyChanged("ListOfClients"); }
         }
 
 
-        public string clientNameDemo = "Select client";
-        public string ClientNameDemo
+        public string clientName = "Select client";
+        public string ClientName
         {
-            get { return clientNameDemo; }
-            set { clientNameDemo = value; OnPropertyChanged("ClientNameDemo"); }
+            get { return clientName; }
+            set { clientName = value; OnPropertyChanged("ClientName"); }
         }
 
         public ClientListModel clientSelected;
-        public ClientListModel ClientDemoSelected
+        public ClientListModel ClientSelected
         {
             get { return clientSelected; }
             set
@@ -113,7 +113,7 @@ namespace ZenreVo.ViewModels
                 clientSelected = value;
                 if (value != null)
                 {
-                    ClientNameDemo = value.Text;
+                    ClientName = value.Text;
 
                     // Convert.ToBoolean on a null IsDirectClient gives false, so such a client is
                     // handled as not direct.
@@ -137,7 +137,7 @@ namespace ZenreVo.ViewModels
                         SelectedInvoice = null;
                     }
                 }
-                OnPropertyChanged("ClientDemoSelected");
+                OnPropertyChanged("ClientSelected");
             }
         }
 
@@ -202,15 +202,15 @@ namespace ZenreVo.ViewModels
                     // The seller picker opens only for non-direct clients. A direct client gets
                     // neither the picker nor an alert, because its seller is chosen when the
                     // client is set.
-                    if (ClientDemoSelected != null && !Convert.ToBoolean(ClientDemoSelected.IsDirectClient))
+                    if (ClientSelected != null && !Convert.ToBoolean(ClientSelected.IsDirectClient))
                     {
                         await Application.Current.MainPage.Navigation.PushPopupAsync(new SuggetionListPopup(this, false, true, false, false), true);
                     }
                     else
                     {
-                        if (ClientDemoSelected != null)
+                        if (ClientSelected != null)
                         {
-                            if (!Convert.ToBoolean(ClientDemoSelected.IsDirectClient))
+                            if (!Convert.ToBoolean(ClientSelected.IsDirectClient))
                             {
                                 await Application.Current.MainPage.DisplayAlert("Alert", "Please select client first", "ok");
                             }
@@ -252,7 +252,7 @@ namespace ZenreVo.ViewModels
                     SellerName = value.Text;
                     // Invoices depend on both client and seller, so they are fetched only when
                     // both are set. Setting the seller to null leaves the invoice list as it was.
-                    if (value != null && ClientDemoSelected != null)
+                    if (value != null && ClientSelected != null)
                     {
                         GetInvoiceListByClientIdAndSellerId();
                     }
@@ -521,7 +521,7 @@ namespace ZenreVo.ViewModels
             {
                 return new Command(async (s) =>
                 {
-                    if (ClientDemoSelected == null)
+                    if (ClientSelected == null)
                     {
                         await Application.Current.MainPage.DisplayAlert("Alert", "Select client", "ok");
                         return;
@@ -541,9 +541,9 @@ namespace ZenreVo.ViewModels
                     // from the client's IsDirectClient; a null one counts as not direct.
                     AddReturnOrderViewModel viewModel = new AddReturnOrderViewModel
                     {
-                        ClientId = ClientDemoSelected.Value,
+                        ClientId = ClientSelected.Value,
                         SellerId = SellerSelected.Value,
-                        IsWellalor = Convert.ToBoolean(ClientDemoSelected.IsDirectClient),
+                        IsWellalor = Convert.ToBoolean(ClientSelected.IsDirectClient),
                         ProductList = AddedItemsList.ToList(),
                         DistributorId = SellerSelected.Value
                     };
@@ -640,7 +640,7 @@ namespace ZenreVo.ViewModels
         {
             try
             {
-                if (ClientDemoSelected != null && SellerSelected != null)
+                if (ClientSelected != null && SellerSelected != null)
                 {
                     await Application.Current.MainPage.Navigation.PushPopupAsync(new LoadingPopup(), true);
 
@@ -651,7 +651,7 @@ namespace ZenreVo.ViewModels
                         {
                             // A null IsWellalor on the seller throws on this cast, and the catch
                             // closes the popups without changing InvoiceList.
-                            ApiResponseModel<List<ClientListModel>> response = await APIManager.Instance.GetInvoiceListByClientIdAndSellerId(UserData[0].Token, ClientDemoSelected.Value, SellerSelected.Value, (bool)SellerSelected.IsWellalor);
+                            ApiResponseModel<List<ClientListModel>> response = await APIManager.Instance.GetInvoiceListByClientIdAndSellerId(UserData[0].Token, ClientSelected.Value, SellerSelected.Value, (bool)SellerSelected.IsWellalor);
 
                             if (response.Data != null)
                             {

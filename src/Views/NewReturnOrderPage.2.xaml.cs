@@ -27,7 +27,7 @@ namespace ZenreVo.Views
             var formLayout = new StackLayout { Margin = 0, Spacing = 5, Padding = new Thickness(8, 6) };
             var scrollView = new ScrollView { Margin = 0, Padding = 0 };
 
-            formLayout.Children.Add(CreateSelectionCard("Client", "ClientNameDemo", "OpenClientPopUpCommand"));
+            formLayout.Children.Add(CreateSelectionCard("Client", "ClientName", "OpenClientPopUpCommand"));
             formLayout.Children.Add(CreateSelectionCard("Seller", "SellerName", "OpenPopUpForSellerNameCommand"));
             formLayout.Children.Add(CreateCard("Invoice",
                 CreateFieldFrame(new Thickness(0, 0, 0, 5), 10,

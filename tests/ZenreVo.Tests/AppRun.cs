@@ -257,7 +257,7 @@ namespace ZenreVo.Tests
             returns.OpenNewReturnsPageCommand.Execute(null);
             await WaitFor(() => CurrentPage is NewReturnOrderPage);
             var vm = (NewReturnOrderViewModel)CurrentPage.BindingContext;
-            await WaitFor(() => vm.ListOfClientDemo != null && vm.ListOfSellerName != null && vm.ReturnReasonList != null
+            await WaitFor(() => vm.ListOfClients != null && vm.ListOfSellerName != null && vm.ReturnReasonList != null
                 && PopupNavigation.Instance.PopupStack.Count == 0);
             return vm;
         }
