@@ -23,7 +23,7 @@ namespace ZenreVo.ViewModels
 
         long _clientSubTypeId;
         bool _isNoDataFound;
-        int _pageSize = 1;
+        int _pageNumber = 1;
         bool _isClientvisible = true;
 
 
@@ -254,15 +254,12 @@ namespace ZenreVo.ViewModels
             }
         }
 
-        /// <summary>
-        /// Backed by _pageSize, which holds the page number, not a page size.
-        /// </summary>
         public int PageNumber
         {
-            get { return _pageSize; }
+            get { return _pageNumber; }
             set
             {
-                _pageSize = value;
+                _pageNumber = value;
                 OnPropertyChanged("PageNumber");
             }
         }

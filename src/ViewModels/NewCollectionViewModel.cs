@@ -440,7 +440,7 @@ namespace ZenreVo.ViewModels
                             {
                                 // decimal.Parse uses the same culture as the TryParse above, so
                                 // the value it reads here already passed that check.
-                                var category = new AddCollectionModel
+                                var newCollection = new AddCollectionModel
                                 {
                                     ClientId = ClientSelectedModel.Value,
                                     InvoiceNo = InvoiceNumber.Value,
@@ -454,7 +454,7 @@ namespace ZenreVo.ViewModels
                                 // wrapped in that list.
                                 var addCollectionModel = new CollectionListModel()
                                 {
-                                    CollectionList = new List<AddCollectionModel>() { category }
+                                    CollectionList = new List<AddCollectionModel>() { newCollection }
                                 };
                                 if (Settings.Instance.IsInternetAvailable())
                                 {
@@ -500,7 +500,7 @@ namespace ZenreVo.ViewModels
                                     // Offline, only the record itself is stored locally, without
                                     // the list wrapper. The screen then closes the same way as on
                                     // success.
-                                    LocalManager<AddCollectionModel>.Instance.SaveData(category, "ListOfCollectionList");
+                                    LocalManager<AddCollectionModel>.Instance.SaveData(newCollection, "ListOfCollectionList");
                                     MasterDetailPage masterDetailPage = Application.Current.MainPage as MasterDetailPage;
                                     NavigationPage detailNavigationPage = masterDetailPage.Detail as NavigationPage;
                                     masterDetailPage.IsPresented = false;

@@ -65,33 +65,33 @@ namespace ZenreVo.ViewModels
                     // cached under the keys below.
                     if (Settings.Instance.IsInternetAvailable())
                     {
-                        var GetLeadType = await APIManager.Instance.GetClientTypeList(userdata[0].Token);
-                        if (GetLeadType.Data != null)
-                            ListOfType = GetLeadType.Data;
-                        var GetSubType = await APIManager.Instance.GetClientSubTypeList(userdata[0].Token);
-                        if (GetSubType.Data != null)
-                            ListOfSubType = GetSubType.Data;
-                        var GetSpecializationList = await APIManager.Instance.GetSpecializationList(userdata[0].Token);
-                        if (GetSpecializationList.Data != null)
+                        var leadTypes = await APIManager.Instance.GetClientTypeList(userdata[0].Token);
+                        if (leadTypes.Data != null)
+                            ListOfType = leadTypes.Data;
+                        var subTypes = await APIManager.Instance.GetClientSubTypeList(userdata[0].Token);
+                        if (subTypes.Data != null)
+                            ListOfSubType = subTypes.Data;
+                        var specializations = await APIManager.Instance.GetSpecializationList(userdata[0].Token);
+                        if (specializations.Data != null)
                         {
                             // Both properties get the same list instance.
-                            DoctorSpecializationList = GetSpecializationList.Data;
-                            ListOfDoctorSpecialization = GetSpecializationList.Data;
+                            DoctorSpecializationList = specializations.Data;
+                            ListOfDoctorSpecialization = specializations.Data;
                         }
                     }
                     else
                     {
-                        var GetLeadType = LocalManager<ClientListModel>.Instance.ReadListOfData("LeadTypeList");
-                        if (GetLeadType != null)
-                            ListOfType = GetLeadType;
-                        var GetSubType = LocalManager<AlongWithUserList>.Instance.ReadListOfData("LeadSubTypeList");
-                        if (GetSubType != null)
-                            ListOfSubType = GetSubType;
-                        var GetSpecializationList = LocalManager<ClientListModel>.Instance.ReadListOfData("SpecializationList");
-                        if (GetSpecializationList != null)
+                        var leadTypes = LocalManager<ClientListModel>.Instance.ReadListOfData("LeadTypeList");
+                        if (leadTypes != null)
+                            ListOfType = leadTypes;
+                        var subTypes = LocalManager<AlongWithUserList>.Instance.ReadListOfData("LeadSubTypeList");
+                        if (subTypes != null)
+                            ListOfSubType = subTypes;
+                        var specializations = LocalManager<ClientListModel>.Instance.ReadListOfData("SpecializationList");
+                        if (specializations != null)
                         {
-                            DoctorSpecializationList = GetSpecializationList;
-                            ListOfDoctorSpecialization = GetSpecializationList;
+                            DoctorSpecializationList = specializations;
+                            ListOfDoctorSpecialization = specializations;
                         }
                     }
                 }
@@ -310,17 +310,17 @@ namespace ZenreVo.ViewModels
                             else
                             {
                                 // Offline, the lead is appended to the locally cached lead list.
-                                var GetList = LocalManager<LeadsModel>.Instance.ReadListOfData("LeadList");
-                                if (GetList != null)
+                                var cachedLeads = LocalManager<LeadsModel>.Instance.ReadListOfData("LeadList");
+                                if (cachedLeads != null)
                                 {
                                     // Offline leads are marked "Pending" before being added to the
                                     // cached LeadList, so the list can show them until they are
                                     // uploaded.
                                     newLead.lstLeadViewApiModel.First().CurrentStatus = "Pending";
-                                    GetList.Add(newLead.lstLeadViewApiModel.First());
+                                    cachedLeads.Add(newLead.lstLeadViewApiModel.First());
                                 }
                                 // Writes back every cached lead, including the one just appended.
-                                foreach (var item in GetList)
+                                foreach (var item in cachedLeads)
                                 {
                                     LocalManager<LeadsModel>.Instance.SaveData(item, "LeadList");
                                 }

@@ -448,21 +448,21 @@ namespace ZenreVo.ViewModels
                             var FoundItem = AddedItemsList.Where(d => d.SellerId == SellerSelected.Value && d.ProductId == ItemSelected.Value).FirstOrDefault();
                             if (FoundItem == null)
                             {
-                                ProductDetails Vm = new ProductDetails();
-                                Vm.SellerId = SellerSelected.Value;
-                                Vm.ProductId = ItemSelected.Value;
-                                Vm.ProductName = ItemSelected.Text;
-                                Vm.ReasonOfReturn = SelectedReturnReason.Text;
-                                Vm.ReasonOfReturnId = SelectedReturnReason.Value;
-                                Vm.Quantity = decimal.Parse(QuantityForAddItem);
-                                Vm.BatchNo = SelectedBatch.Value;
+                                ProductDetails newItem = new ProductDetails();
+                                newItem.SellerId = SellerSelected.Value;
+                                newItem.ProductId = ItemSelected.Value;
+                                newItem.ProductName = ItemSelected.Text;
+                                newItem.ReasonOfReturn = SelectedReturnReason.Text;
+                                newItem.ReasonOfReturnId = SelectedReturnReason.Value;
+                                newItem.Quantity = decimal.Parse(QuantityForAddItem);
+                                newItem.BatchNo = SelectedBatch.Value;
 
                                 if (SelectedBatch != null)
                                 {
-                                    Vm.BatchNo = SelectedBatch.Value;
+                                    newItem.BatchNo = SelectedBatch.Value;
                                 }
-                                AddedItemsList.Add(Vm);
-                                ReturnOrderAddedItemsQuantity += Convert.ToDecimal(Vm.Quantity);
+                                AddedItemsList.Add(newItem);
+                                ReturnOrderAddedItemsQuantity += Convert.ToDecimal(newItem.Quantity);
 
                             }
                             else
@@ -473,7 +473,7 @@ namespace ZenreVo.ViewModels
                         else
                         {
                             AddedItemsList = new ObservableCollection<ProductDetails>();
-                            ProductDetails Vm = new ProductDetails
+                            ProductDetails newItem = new ProductDetails
                             {
                                 SellerId = SellerSelected.Value,
                                 ProductId = ItemSelected.Value,
@@ -487,10 +487,10 @@ namespace ZenreVo.ViewModels
 
                             if (SelectedBatch != null)
                             {
-                                Vm.BatchNo = SelectedBatch.Value;
+                                newItem.BatchNo = SelectedBatch.Value;
                             }
-                            AddedItemsList.Add(Vm);
-                            ReturnOrderAddedItemsQuantity += Convert.ToDecimal(Vm.Quantity);
+                            AddedItemsList.Add(newItem);
+                            ReturnOrderAddedItemsQuantity += Convert.ToDecimal(newItem.Quantity);
                         }
                         // Each row counts as 51 * 2 + 10 = 112 units. For example, 3 rows give
                         // 336.
@@ -715,9 +715,9 @@ namespace ZenreVo.ViewModels
                         // Offline, products are read from the local "VisitDetailListModel"
                         // collection; online they come with the chosen invoice. If that collection
                         // is empty, the null result throws and the catch closes the popups.
-                        var response = LocalManager<ProductsModel>.Instance.ReadListOfData("VisitDetailListModel").FirstOrDefault();
+                        var storedProducts = LocalManager<ProductsModel>.Instance.ReadListOfData("VisitDetailListModel").FirstOrDefault();
 
-                        ListOfItemName = (response.ProductList != null) ? new ObservableCollection<ProductListModel>(response.ProductList) : new ObservableCollection<ProductListModel>();
+                        ListOfItemName = (storedProducts.ProductList != null) ? new ObservableCollection<ProductListModel>(storedProducts.ProductList) : new ObservableCollection<ProductListModel>();
                     }
                     if (Settings.Instance.IsPopupStackContains())
                     {

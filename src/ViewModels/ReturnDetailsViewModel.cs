@@ -16,7 +16,7 @@ namespace ZenreVo.ViewModels
     public class ReturnDetailsViewModel : BaseViewModel
 
     {
-        ReturnOrderListViewModel returnPendingViewModel;
+        ReturnOrderListViewModel returnOrder;
         public List<ReturnOrderItemsDetails> listOfReturns;
         public string clientName;
         public string sellerName;
@@ -33,7 +33,7 @@ namespace ZenreVo.ViewModels
         {
             if (Settings.Instance.IsInternetAvailable())
             {
-                returnPendingViewModel = _returnOrderListViewModel;
+                returnOrder = _returnOrderListViewModel;
                 GetReturnDetails();
             }
         }
@@ -57,17 +57,17 @@ namespace ZenreVo.ViewModels
                             {
                                 // IsDivisionRequest must hold a value; a null flag throws into the
                                 // catch.
-                                var detailsResponse = await APIManager.Instance.GetReturnOrderDetailsByReturnOrderId(list[0].Token, returnPendingViewModel.Id, returnPendingViewModel.IsDivisionRequest.Value);
+                                var detailsResponse = await APIManager.Instance.GetReturnOrderDetailsByReturnOrderId(list[0].Token, returnOrder.Id, returnOrder.IsDivisionRequest.Value);
                                 // This checks the response, not its Data, so ListOfReturns can end
                                 // up null. Header fields are copied only after a response arrives.
                                 if (detailsResponse != null)
                                 {
-                                    ClientName = returnPendingViewModel.ClientName;
-                                    SellerName = returnPendingViewModel.SellerName;
-                                    SalesExecutiveName = returnPendingViewModel.SalesExecutiveName;
-                                    CreatedBy = returnPendingViewModel.CreatedBy;
-                                    ReturneOrderDate = returnPendingViewModel.ReturnOrderDate;
-                                    Status = returnPendingViewModel.StatusName;
+                                    ClientName = returnOrder.ClientName;
+                                    SellerName = returnOrder.SellerName;
+                                    SalesExecutiveName = returnOrder.SalesExecutiveName;
+                                    CreatedBy = returnOrder.CreatedBy;
+                                    ReturneOrderDate = returnOrder.ReturnOrderDate;
+                                    Status = returnOrder.StatusName;
 
                                     ListOfReturns = detailsResponse.Data;
                                 }

@@ -2954,9 +2954,9 @@ namespace ZenreVo.ViewModels
                 {
                     // Must use the same queue choice as the offline check-out branch, or saved
                     // visits will not be found.
-                    var leadlist = _visitScheduleListModel.VisiteTypeId == VisitTypeStatus.Assigned || _visitScheduleListModel.VisiteTypeId == VisitTypeStatus.FollowUp || !_visitScheduleListModel.IsAddedVisit ? LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutVisitViewModelSync") : LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutAddedVisitViewModelSync");
+                    var queuedCheckOuts = _visitScheduleListModel.VisiteTypeId == VisitTypeStatus.Assigned || _visitScheduleListModel.VisiteTypeId == VisitTypeStatus.FollowUp || !_visitScheduleListModel.IsAddedVisit ? LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutVisitViewModelSync") : LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutAddedVisitViewModelSync");
                     // A queued entry is matched by the VisitId of its single detail.
-                    var data = leadlist.Where(s => s.checkOutVisitDetail[0].VisitId == _visitScheduleListModel.VisitId).FirstOrDefault();
+                    var data = queuedCheckOuts.Where(s => s.checkOutVisitDetail[0].VisitId == _visitScheduleListModel.VisitId).FirstOrDefault();
                     if(data!=null)
                     {
                         detailsViewModel.MOM = MinutesOfMeetingsText = data.checkOutVisitDetail[0].MOM;
