@@ -832,8 +832,7 @@ namespace ZenreVo.ViewModels
                                             // highest id.
                                             if (listCheckInData.Count != 0)
                                             {
-                                                var count = listCheckInData.LastOrDefault();
-                                                listCheckInModel.bsonId = count.bsonId + 1;
+                                                listCheckInModel.bsonId = listCheckInData.LastOrDefault().bsonId + 1;
                                             }
                                             else
                                             {
@@ -860,8 +859,7 @@ namespace ZenreVo.ViewModels
 
                                             if (listCheckInDataForAddVisits.Count != 0)
                                             {
-                                                var count = listCheckInDataForAddVisits.LastOrDefault();
-                                                listCheckInModel.bsonId = count.bsonId + 1;
+                                                listCheckInModel.bsonId = listCheckInDataForAddVisits.LastOrDefault().bsonId + 1;
                                             }
                                             else
                                             {

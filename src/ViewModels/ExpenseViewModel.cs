@@ -555,8 +555,7 @@ namespace ZenreVo.ViewModels
 						totalAmount = totalAmount + (visitExpensesmodel.HeadQuarterFare??decimal.Zero) + (visitExpensesmodel.Ex_HeadQuarterFare??decimal.Zero)+ (visitExpensesmodel.OutStanding??decimal.Zero)+ (visitExpensesmodel.Misc??decimal.Zero)+ (visitExpensesmodel.Phone??decimal.Zero)+ (visitExpensesmodel.Other??decimal.Zero);
 
 
-						List<ExpensesPageModel> pageModelList = new List<ExpensesPageModel>();
-						pageModelList = LocalManager<ExpensesPageModel>.Instance.ReadListOfData("ExpensesDetailList");
+						List<ExpensesPageModel> pageModelList = LocalManager<ExpensesPageModel>.Instance.ReadListOfData("ExpensesDetailList");
 						if (pageModelList != null)
 						{
 							// The local entry is marked "Pending" so it shows in the expense list

@@ -60,7 +60,6 @@ namespace ZenreVo.ViewModels
                             {
                                 LocalManager<ModeOfPaymentModel>.Instance.SaveData(item, "ModeOfPaymentList");
                             }
-                            var modePayments = LocalManager<ModeOfPaymentModel>.Instance.ReadListOfData("ModeOfPaymentList");
                         }
                     }
                     else
@@ -106,7 +105,6 @@ namespace ZenreVo.ViewModels
                             {
                                 LocalManager<ClientListModel>.Instance.SaveData(item, "ClientList");
                             }
-                            var mClientLists = LocalManager<ClientListModel>.Instance.ReadListOfData("ClientList");
                         }
                     }
                     else

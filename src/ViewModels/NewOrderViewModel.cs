@@ -109,8 +109,7 @@ namespace ZenreVo.ViewModels
             GetClientByUserId();
             addOrderViewModel = new AddOrderViewModel();
 
-            var list = Manager.LocalManager<AreaDepoModel>.Instance.ReadListOfData("UserAreaDepoList");
-            UserAreaDepoList = new List<AreaDepoModel>(list);
+            UserAreaDepoList = new List<AreaDepoModel>(Manager.LocalManager<AreaDepoModel>.Instance.ReadListOfData("UserAreaDepoList"));
 
             AddedItemsList = new ObservableCollection<ItemViewModel>();
         }
@@ -463,7 +462,7 @@ namespace ZenreVo.ViewModels
                                 // or 1 when the queue is empty; with queued ids 1, 2 and 3 this
                                 // order gets 4. This relies on the last entry read having the
                                 // highest id.
-                                this.addOrderViewModel.bsonId = addOrderViewModel.bsonId = newOrdersSyncList.Count != 0 ? newOrdersSyncList.LastOrDefault().bsonId + 1 : 1;
+                                this.addOrderViewModel.bsonId = newOrdersSyncList.Count != 0 ? newOrdersSyncList.LastOrDefault().bsonId + 1 : 1;
                                 LocalManager<AddOrderViewModel>.Instance.SaveData(addOrderViewModel, "NewOrdersSync");
 
 
@@ -571,8 +570,7 @@ namespace ZenreVo.ViewModels
                     {
                         IsDepotVisible = true;
                         IsOnlyQuantityVisible = false;
-                        ClientListModel clientData = new ClientListModel();
-                        clientData = ListOfClients.Where(z => z.Value == value.Value).FirstOrDefault();
+                        ClientListModel clientData = ListOfClients.Where(z => z.Value == value.Value).FirstOrDefault();
                         //seller that select when evtera
                         var evteraSeller = ListOfSellerSelection.Where(s => s.IsWellalor == true).FirstOrDefault();
 
@@ -875,7 +873,6 @@ namespace ZenreVo.ViewModels
             if (apiResponse == null)
                 return;
 
-            var stock = apiResponse.Data;
             SellerStockForAddItem = apiResponse.Data.ToString();
         }
         /// <summary>
@@ -887,7 +884,6 @@ namespace ZenreVo.ViewModels
             var apiResponse = await APIManager.Instance.GetDepoStockApi(userdata.Token, depotId, this.ItemForNewOrderSelected.Value);
             if (apiResponse == null)
                 return;
-            var stock = apiResponse.Data;
 
             DepotStockForAddItem = apiResponse.Data.ToString();
         }

@@ -372,7 +372,6 @@ namespace ZenreVo.ViewModels
                             {
                                 LocalManager<ClientListModel>.Instance.SaveData(item, "ReturnReasonList");
                             }
-                            var responseList = LocalManager<ClientListModel>.Instance.ReadListOfData("ReturnReasonList");
                         }
                     }
                     else

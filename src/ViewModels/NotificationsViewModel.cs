@@ -65,12 +65,9 @@ namespace ZenreVo.ViewModels
         /// </summary>
         async void AlongWithConf(NotificationInfo _visitAlongWithIdAndMsg)
         {
-            NotificationInfo _visitAlongWithIdAndMsgModel = new NotificationInfo();
-            _visitAlongWithIdAndMsgModel = _visitAlongWithIdAndMsg;
-
             // Pushed through the popup stack itself: on a notification tap the page is built
             // before App sets MainPage, so MainPage.Navigation would throw here.
-            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlongWithConfirmationPopup(_visitAlongWithIdAndMsgModel));
+            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlongWithConfirmationPopup(_visitAlongWithIdAndMsg));
         }
 
 

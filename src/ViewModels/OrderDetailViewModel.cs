@@ -76,8 +76,7 @@ namespace ZenreVo.ViewModels
 
                                 // This depends on an AutoMapper map from ProductOrder to
                                 // ClientOrderDetailsItemListModel being configured at startup.
-                                var list1 = AutoMapper.Mapper.Map<List<ProductOrder>, List<ClientOrderDetailsItemListModel>>(orderdetail.ProductOrders);
-                                OrderDetails = list1;
+                                OrderDetails = AutoMapper.Mapper.Map<List<ProductOrder>, List<ClientOrderDetailsItemListModel>>(orderdetail.ProductOrders);
                             }
                         }
                     }

@@ -77,8 +77,7 @@ namespace ZenreVo.ViewModels
                             {
                                 // Depends on an AutoMapper map from ClientListModel to
                                 // AlongWithUserList.
-                                var list1 = AutoMapper.Mapper.Map<List<ClientListModel>, List<AlongWithUserList>>(clientsResponse.Data);
-                                ClientList = list1;
+                                ClientList = AutoMapper.Mapper.Map<List<ClientListModel>, List<AlongWithUserList>>(clientsResponse.Data);
                             }
                         }
                     }

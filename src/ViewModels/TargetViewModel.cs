@@ -123,8 +123,7 @@ namespace ZenreVo.ViewModels
                         var targetData = await APIManager.Instance.GetTargetList(cachedModelData[0].Token, cachedModelData[0].UserId,TargetTitleSelected.Value);
                         if (targetData.Data != null)
                         {
-                            var list = targetData.Data;
-                            ListOfTarget = new ObservableCollection<TargetListModel>(list);
+                            ListOfTarget = new ObservableCollection<TargetListModel>(targetData.Data);
                             int index = 0;
                             foreach (var item in ListOfTarget)
                             {

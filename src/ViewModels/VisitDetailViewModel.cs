@@ -172,10 +172,9 @@ namespace ZenreVo.ViewModels
             // Technical visits hide the follow-up date, and their check-out is sent with none
             // unless one was set.
             IsFollowupDateVisible = visitScheduleListModel.IsTechnicalVisit ? false : true;
-            var lstData = LocalManager<AreaDepoModel>.Instance.ReadListOfData("UserAreaDepoList");
             // A copy of the user's depots from local storage, used to build the depot choices for
             // direct clients.
-            UserAreaDepoList = new List<AreaDepoModel>(lstData);
+            UserAreaDepoList = new List<AreaDepoModel>(LocalManager<AreaDepoModel>.Instance.ReadListOfData("UserAreaDepoList"));
             // The screen starts with no follow-up date, so none is sent unless the user picks one.
             FollowUpDate = null;
         }
@@ -1445,8 +1444,7 @@ namespace ZenreVo.ViewModels
         private async void GetSellerStock(long productId)
         {
             var stockResponse = await APIManager.Instance.GetSellerProductStockApi(userdata.Token, SelectedSellerNameForAddItem.Value, productId);
-            var getjsonresult = stockResponse.Data;
-            SellerStockForAddItem = getjsonresult.ToString();
+            SellerStockForAddItem = stockResponse.Data.ToString();
         }
 
 
@@ -1455,8 +1453,7 @@ namespace ZenreVo.ViewModels
             // Reads SelectedItemForAddItem when called. The depot is always chosen after the item,
             // so the item is set at this point.
             var stockResponse = await APIManager.Instance.GetDepoStockApi(userdata.Token, depotId, SelectedItemForAddItem.Value);
-            var getjsonresult = stockResponse.Data;
-            DepotStockForAddItem = getjsonresult.ToString();
+            DepotStockForAddItem = stockResponse.Data.ToString();
         }
         #endregion
 
