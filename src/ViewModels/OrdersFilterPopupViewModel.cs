@@ -53,7 +53,7 @@ namespace ZenreVo.ViewModels
                 });
             }
         }
-        public ICommand SubmitClientFilter
+        public ICommand SubmitOrderFilter
         {
             get
             {

@@ -279,7 +279,7 @@ namespace ZenreVo.Tests
                     ((AllOrdersViewModel)tabs.BindingContext).FilterCommand.Execute(null);
                     var filter = (OrdersFilterPopupViewModel)Assert.IsType<OrdersFilterPopup>(PopupNavigation.Instance.PopupStack.Last()).BindingContext;
                     set(filter);
-                    filter.SubmitClientFilter.Execute(null);
+                    filter.SubmitOrderFilter.Execute(null);
                     await AppRun.WaitFor(() => run.CurrentPage is AllOrdersPage);
                     var numbers = (await ShownOrders(run)).OrdersList.Select(o => o.OrderNumber).ToList();
                     await run.CurrentPage.Navigation.PopAsync();
