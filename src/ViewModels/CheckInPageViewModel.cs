@@ -741,7 +741,7 @@ namespace ZenreVo.ViewModels
                                     // Only a non-null result with status code 200 counts as
                                     // success. Anything else shows the failure alert and leaves
                                     // the user on this page.
-                                    if (result != null && result.StatusCode == 200)
+                                    if (result != null && result.StatusCode == (int)StatusCode.Success)
                                     {
                                         await Application.Current.MainPage.DisplayAlert("Alert",
                                             "Checked in successfully", "OK");
@@ -758,7 +758,7 @@ namespace ZenreVo.ViewModels
                                         // pushed detail page gets it. The offline branch does the
                                         // same.
                                         _visitScheduleListModel.CheckInData = checkInData;
-                                        await navigationPage.PushAsync(new VisitDetailPage(_visitScheduleListModel, 101));
+                                        await navigationPage.PushAsync(new VisitDetailPage(_visitScheduleListModel, MyVisitStatus.CheckIn));
                                     }
                                     else
                                     {
@@ -796,8 +796,8 @@ namespace ZenreVo.ViewModels
                                         // and queued under "CheckInDataSync". All other visits are
                                         // looked up among unassigned visits and queued under
                                         // CHECK_IN_ADDVISIT_DATA_SYC.
-                                        if (_visitScheduleListModel.VisiteTypeId == 1 ||
-                                            _visitScheduleListModel.VisiteTypeId == 4 ||
+                                        if (_visitScheduleListModel.VisiteTypeId == VisitTypeStatus.Assigned ||
+                                            _visitScheduleListModel.VisiteTypeId == VisitTypeStatus.FollowUp ||
                                             _visitScheduleListModel.IsAddedVisit == false)
                                         {
                                             var assigned = visit.VisitsList.AssignedVisits.Where(a =>
@@ -810,13 +810,13 @@ namespace ZenreVo.ViewModels
                                                 // precedence. Only that one gets status 7, becomes
                                                 // non-cancelable and is marked as route not
                                                 // completed.
-                                                assigned.StatusId = 7;
+                                                assigned.StatusId = MyVisitStatus.PendingForCheckOut;
                                                 assigned.IsCancelable = false;
                                                 assigned.IsRouteCompleted = false;
                                             }
                                             else if (followup != null)
                                             {
-                                                followup.StatusId = 7;
+                                                followup.StatusId = MyVisitStatus.PendingForCheckOut;
                                                 followup.IsCancelable = false;
                                                 followup.IsRouteCompleted = false;
                                             }
@@ -832,8 +832,7 @@ namespace ZenreVo.ViewModels
                                             // highest id.
                                             if (listCheckInData.Count != 0)
                                             {
-                                                var count = listCheckInData.LastOrDefault();
-                                                listCheckInModel.bsonId = count.bsonId + 1;
+                                                listCheckInModel.bsonId = listCheckInData.LastOrDefault().bsonId + 1;
                                             }
                                             else
                                             {
@@ -849,7 +848,7 @@ namespace ZenreVo.ViewModels
                                                 a.VisitId == _visitScheduleListModel.VisitId).FirstOrDefault();
                                             if (unAssigned != null)
                                             {
-                                                unAssigned.StatusId = 7;
+                                                unAssigned.StatusId = MyVisitStatus.PendingForCheckOut;
                                                 unAssigned.IsCancelable = false;
                                                 unAssigned.IsRouteCompleted = false;
                                             }
@@ -860,8 +859,7 @@ namespace ZenreVo.ViewModels
 
                                             if (listCheckInDataForAddVisits.Count != 0)
                                             {
-                                                var count = listCheckInDataForAddVisits.LastOrDefault();
-                                                listCheckInModel.bsonId = count.bsonId + 1;
+                                                listCheckInModel.bsonId = listCheckInDataForAddVisits.LastOrDefault().bsonId + 1;
                                             }
                                             else
                                             {
@@ -884,7 +882,7 @@ namespace ZenreVo.ViewModels
                                     mainPage.IsPresented = false;
                                     mainPage.IsGestureEnabled = false;
                                     _visitScheduleListModel.CheckInData = checkInData;
-                                    await navigationPage.PushAsync(new VisitDetailPage(_visitScheduleListModel, 101));
+                                    await navigationPage.PushAsync(new VisitDetailPage(_visitScheduleListModel, MyVisitStatus.CheckIn));
                                 }
                             }
                         }

@@ -168,7 +168,7 @@ namespace ZenreVo.ViewModels
 							// Status 1 or 2 makes the expense read-only. The mode picker is hidden
 							// and details are disabled. SubmitExpensesCommand then refuses to
 							// resubmit because IsExpensesDetailEnabled is false.
-							if( apiResponse.Data.StatusId==2 || apiResponse.Data.StatusId ==1)
+							if( apiResponse.Data.StatusId==MyVisitStatus.Pending || apiResponse.Data.StatusId ==MyVisitStatus.Approved)
                             {
 								IsModeOfTransportVisible = false;
 								IsModeOfTransportEnabled = false;
@@ -508,7 +508,7 @@ namespace ZenreVo.ViewModels
 
 						// Only status 200 counts as success. Anything else clears the popups and
 						// shows an error.
-						if (ApiResponse != null && ApiResponse.StatusCode == 200)
+						if (ApiResponse != null && ApiResponse.StatusCode == (int)StatusCode.Success)
 						{
 
 							await Application.Current.MainPage.DisplayAlert("Done", "Expense added successfully", "OK");
@@ -555,8 +555,7 @@ namespace ZenreVo.ViewModels
 						totalAmount = totalAmount + (visitExpensesmodel.HeadQuarterFare??decimal.Zero) + (visitExpensesmodel.Ex_HeadQuarterFare??decimal.Zero)+ (visitExpensesmodel.OutStanding??decimal.Zero)+ (visitExpensesmodel.Misc??decimal.Zero)+ (visitExpensesmodel.Phone??decimal.Zero)+ (visitExpensesmodel.Other??decimal.Zero);
 
 
-						List<ExpensesPageModel> pageModelList = new List<ExpensesPageModel>();
-						pageModelList = LocalManager<ExpensesPageModel>.Instance.ReadListOfData("ExpensesDetailList");
+						List<ExpensesPageModel> pageModelList = LocalManager<ExpensesPageModel>.Instance.ReadListOfData("ExpensesDetailList");
 						if (pageModelList != null)
 						{
 							// The local entry is marked "Pending" so it shows in the expense list

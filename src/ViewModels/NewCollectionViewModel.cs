@@ -60,7 +60,6 @@ namespace ZenreVo.ViewModels
                             {
                                 LocalManager<ModeOfPaymentModel>.Instance.SaveData(item, "ModeOfPaymentList");
                             }
-                            var modePayments = LocalManager<ModeOfPaymentModel>.Instance.ReadListOfData("ModeOfPaymentList");
                         }
                     }
                     else
@@ -106,7 +105,6 @@ namespace ZenreVo.ViewModels
                             {
                                 LocalManager<ClientListModel>.Instance.SaveData(item, "ClientList");
                             }
-                            var mClientLists = LocalManager<ClientListModel>.Instance.ReadListOfData("ClientList");
                         }
                     }
                     else
@@ -132,13 +130,13 @@ namespace ZenreVo.ViewModels
         }
 
         #region Properties
-        public List<ClientListModel> listOfClientDemo;
+        public List<ClientListModel> clientsList;
         public List<ClientListModel> ClientsList
         {
-            get { return listOfClientDemo; }
+            get { return clientsList; }
             set
             {
-                listOfClientDemo = value;
+                clientsList = value;
                 OnPropertyChanged("ClientsList");
             }
         }
@@ -165,7 +163,7 @@ namespace ZenreVo.ViewModels
         }
 
         public ClientListModel clientSelected;
-        public ClientListModel ClientDemoSelected
+        public ClientListModel ClientSelected
         {
             get => clientSelected;
             set
@@ -182,7 +180,7 @@ namespace ZenreVo.ViewModels
                     ClientSelectedModel = value;
                     GetInvoiceNumber(value);
                 }
-                OnPropertyChanged("ClientDemoSelected");
+                OnPropertyChanged("ClientSelected");
             }
         }
 
@@ -265,10 +263,10 @@ namespace ZenreVo.ViewModels
                 var userModel = LocalManager<UserModel>.Instance.ReadListOfData("userprofile");
                 if (userModel != null && userModel.Count != 0 && Settings.Instance.IsInternetAvailable())
                 {
-                    var _modeOfPayment = await APIManager.Instance.GetInvoicesListByClientIdAPI(userModel[0].Token, _clientListModel.Value);
-                    if (_modeOfPayment != null && _modeOfPayment.Data != null)
+                    var invoicesResponse = await APIManager.Instance.GetInvoicesListByClientIdAPI(userModel[0].Token, _clientListModel.Value);
+                    if (invoicesResponse != null && invoicesResponse.Data != null)
                     {
-                        InvoiceNumberList = new ObservableCollection<DropDownListModel>(_modeOfPayment.Data);
+                        InvoiceNumberList = new ObservableCollection<DropDownListModel>(invoicesResponse.Data);
                     }
                 }
             }
@@ -440,7 +438,7 @@ namespace ZenreVo.ViewModels
                             {
                                 // decimal.Parse uses the same culture as the TryParse above, so
                                 // the value it reads here already passed that check.
-                                var category = new AddCollectionModel
+                                var newCollection = new AddCollectionModel
                                 {
                                     ClientId = ClientSelectedModel.Value,
                                     InvoiceNo = InvoiceNumber.Value,
@@ -454,14 +452,14 @@ namespace ZenreVo.ViewModels
                                 // wrapped in that list.
                                 var addCollectionModel = new CollectionListModel()
                                 {
-                                    CollectionList = new List<AddCollectionModel>() { category }
+                                    CollectionList = new List<AddCollectionModel>() { newCollection }
                                 };
                                 if (Settings.Instance.IsInternetAvailable())
                                 {
-                                    var uM = await APIManager.Instance.AddCollectionAPI(userModel[0].Token, addCollectionModel, userModel[0].UserId);
+                                    var response = await APIManager.Instance.AddCollectionAPI(userModel[0].Token, addCollectionModel, userModel[0].UserId);
                                     // Only status 200 counts as success. Any other code shows an
                                     // error and keeps the user on this screen.
-                                    if (uM.StatusCode == 200)
+                                    if (response.StatusCode == (int)StatusCode.Success)
                                     {
                                         await Application.Current.MainPage.DisplayAlert("Alert", "Collection added Successfully", "OK");
                                         // Requires MainPage to be a MasterDetailPage whose Detail
@@ -500,7 +498,7 @@ namespace ZenreVo.ViewModels
                                     // Offline, only the record itself is stored locally, without
                                     // the list wrapper. The screen then closes the same way as on
                                     // success.
-                                    LocalManager<AddCollectionModel>.Instance.SaveData(category, "ListOfCollectionList");
+                                    LocalManager<AddCollectionModel>.Instance.SaveData(newCollection, "ListOfCollectionList");
                                     MasterDetailPage masterDetailPage = Application.Current.MainPage as MasterDetailPage;
                                     NavigationPage detailNavigationPage = masterDetailPage.Detail as NavigationPage;
                                     masterDetailPage.IsPresented = false;

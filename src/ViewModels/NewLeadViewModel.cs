@@ -65,33 +65,33 @@ namespace ZenreVo.ViewModels
                     // cached under the keys below.
                     if (Settings.Instance.IsInternetAvailable())
                     {
-                        var GetLeadType = await APIManager.Instance.GetClientTypeList(userdata[0].Token);
-                        if (GetLeadType.Data != null)
-                            ListOfType = GetLeadType.Data;
-                        var GetSubType = await APIManager.Instance.GetClientSubTypeList(userdata[0].Token);
-                        if (GetSubType.Data != null)
-                            ListOfSubType = GetSubType.Data;
-                        var GetSpecializationList = await APIManager.Instance.GetSpecializationList(userdata[0].Token);
-                        if (GetSpecializationList.Data != null)
+                        var leadTypes = await APIManager.Instance.GetClientTypeList(userdata[0].Token);
+                        if (leadTypes.Data != null)
+                            ListOfType = leadTypes.Data;
+                        var subTypes = await APIManager.Instance.GetClientSubTypeList(userdata[0].Token);
+                        if (subTypes.Data != null)
+                            ListOfSubType = subTypes.Data;
+                        var specializations = await APIManager.Instance.GetSpecializationList(userdata[0].Token);
+                        if (specializations.Data != null)
                         {
                             // Both properties get the same list instance.
-                            DoctorSpecializationList = GetSpecializationList.Data;
-                            ListOfDoctorSpecialization = GetSpecializationList.Data;
+                            DoctorSpecializationList = specializations.Data;
+                            ListOfDoctorSpecialization = specializations.Data;
                         }
                     }
                     else
                     {
-                        var GetLeadType = LocalManager<ClientListModel>.Instance.ReadListOfData("LeadTypeList");
-                        if (GetLeadType != null)
-                            ListOfType = GetLeadType;
-                        var GetSubType = LocalManager<AlongWithUserList>.Instance.ReadListOfData("LeadSubTypeList");
-                        if (GetSubType != null)
-                            ListOfSubType = GetSubType;
-                        var GetSpecializationList = LocalManager<ClientListModel>.Instance.ReadListOfData("SpecializationList");
-                        if (GetSpecializationList != null)
+                        var leadTypes = LocalManager<ClientListModel>.Instance.ReadListOfData("LeadTypeList");
+                        if (leadTypes != null)
+                            ListOfType = leadTypes;
+                        var subTypes = LocalManager<AlongWithUserList>.Instance.ReadListOfData("LeadSubTypeList");
+                        if (subTypes != null)
+                            ListOfSubType = subTypes;
+                        var specializations = LocalManager<ClientListModel>.Instance.ReadListOfData("SpecializationList");
+                        if (specializations != null)
                         {
-                            DoctorSpecializationList = GetSpecializationList;
-                            ListOfDoctorSpecialization = GetSpecializationList;
+                            DoctorSpecializationList = specializations;
+                            ListOfDoctorSpecialization = specializations;
                         }
                     }
                 }
@@ -270,14 +270,14 @@ namespace ZenreVo.ViewModels
                             leadsModel.PostedDate = DateTime.Now.Date.ToString("dd MMMM yyyy");
                             // The API takes a list of leads, so the single lead is wrapped in a
                             // one-item list.
-                            var newateauth = new LeadListModel
+                            var newLead = new LeadListModel
                             {
                                 lstLeadViewApiModel = new List<LeadsModel> { leadsModel }
                             };
                             if (Settings.Instance.IsInternetAvailable())
                             {
-                                var responseStatus = await APIManager.Instance.AddLead(userdata[0].Token, newateauth);
-                                if (responseStatus.StatusCode == 200)
+                                var responseStatus = await APIManager.Instance.AddLead(userdata[0].Token, newLead);
+                                if (responseStatus.StatusCode == (int)StatusCode.Success)
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Alert", "Lead added Successfully", "OK");
                                     // This expects MainPage to be a MasterDetailPage whose Detail
@@ -310,17 +310,17 @@ namespace ZenreVo.ViewModels
                             else
                             {
                                 // Offline, the lead is appended to the locally cached lead list.
-                                var GetList = LocalManager<LeadsModel>.Instance.ReadListOfData("LeadList");
-                                if (GetList != null)
+                                var cachedLeads = LocalManager<LeadsModel>.Instance.ReadListOfData("LeadList");
+                                if (cachedLeads != null)
                                 {
                                     // Offline leads are marked "Pending" before being added to the
                                     // cached LeadList, so the list can show them until they are
                                     // uploaded.
-                                    newateauth.lstLeadViewApiModel.First().CurrentStatus = "Pending";
-                                    GetList.Add(newateauth.lstLeadViewApiModel.First());
+                                    newLead.lstLeadViewApiModel.First().CurrentStatus = "Pending";
+                                    cachedLeads.Add(newLead.lstLeadViewApiModel.First());
                                 }
                                 // Writes back every cached lead, including the one just appended.
-                                foreach (var item in GetList)
+                                foreach (var item in cachedLeads)
                                 {
                                     LocalManager<LeadsModel>.Instance.SaveData(item, "LeadList");
                                 }
@@ -329,11 +329,11 @@ namespace ZenreVo.ViewModels
                                 // when the collection is empty. For example, records 1, 2 and 3
                                 // give 4. This relies on the last record read having the highest
                                 // id.
-                                newateauth.bsonId = records.Count() != 0 ? records.LastOrDefault().bsonId + 1 : 1;
+                                newLead.bsonId = records.Count() != 0 ? records.LastOrDefault().bsonId + 1 : 1;
                                 // The whole wrapper is stored under NEW_LEADS_Sync for later
                                 // upload. It holds the same leadsModel instance that was added to
                                 // LeadList.
-                                LocalManager<LeadListModel>.Instance.SaveData(newateauth, Constants.NEW_LEADS_Sync);
+                                LocalManager<LeadListModel>.Instance.SaveData(newLead, Constants.NEW_LEADS_Sync);
                                 await Application.Current.MainPage.DisplayAlert("Alert", "Lead added Successfully", "OK");
                                 var masterPage = Application.Current.MainPage as MasterDetailPage;
                                 var navPage = masterPage.Detail as NavigationPage;

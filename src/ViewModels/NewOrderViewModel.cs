@@ -29,7 +29,7 @@ namespace ZenreVo.ViewModels
 
         public ClientListModel selectedClient;
 
-        public List<ClientListModel> listOfClientDemo;
+        public List<ClientListModel> listOfClients;
 
         public ClientListModel clientForNewOrderSelected;
         public string clientNameForNewOrder = "Select client..";
@@ -109,8 +109,7 @@ namespace ZenreVo.ViewModels
             GetClientByUserId();
             addOrderViewModel = new AddOrderViewModel();
 
-            var list = Manager.LocalManager<AreaDepoModel>.Instance.ReadListOfData("UserAreaDepoList");
-            UserAreaDepoList = new List<AreaDepoModel>(list);
+            UserAreaDepoList = new List<AreaDepoModel>(Manager.LocalManager<AreaDepoModel>.Instance.ReadListOfData("UserAreaDepoList"));
 
             AddedItemsList = new ObservableCollection<ItemViewModel>();
         }
@@ -131,12 +130,12 @@ namespace ZenreVo.ViewModels
 
                         if (apiResponse.Data != null) 
                         {
-                            ListOfClientDemo = apiResponse.Data;
+                            ListOfClients = apiResponse.Data;
                             // The cached client list is cleared before saving, so it mirrors only
                             // the latest server response; the offline branch below reads this
                             // cache.
                             LocalManager<ClientListModel>.Instance.DeleteCollection("ClientList");
-                            foreach (var item in ListOfClientDemo) 
+                            foreach (var item in ListOfClients) 
                             {
                                 LocalManager<ClientListModel>.Instance.SaveData(item, "ClientList");
                             }
@@ -144,7 +143,7 @@ namespace ZenreVo.ViewModels
                     }
                     else //set daat from local db
                     {
-                        ListOfClientDemo = LocalManager<ClientListModel>.Instance.ReadListOfData("ClientList");
+                        ListOfClients = LocalManager<ClientListModel>.Instance.ReadListOfData("ClientList");
                     }
 
                     GetSellerByUserId();
@@ -252,17 +251,17 @@ namespace ZenreVo.ViewModels
 
                         if (AddedItemsList != null && AddedItemsList.Count > 0)
                         {
-                            ItemViewModel annoatedItemInList;
+                            ItemViewModel existingItem;
                             // For IsWellalor clients a product counts as a duplicate only when its
                             // division matches too. Otherwise one line per product is allowed. The
                             // match uses AddItemsItemSelected, which the item setter keeps in step
                             // with ItemForNewOrderSelected.
                             if (Convert.ToBoolean(SelectedClient.IsWellalor))
-                                annoatedItemInList = AddedItemsList.Where(d => d.ProductId == AddItemsItemSelected.Value && d.DivisionId == AddItemsItemSelected.DivisionId).FirstOrDefault();
+                                existingItem = AddedItemsList.Where(d => d.ProductId == AddItemsItemSelected.Value && d.DivisionId == AddItemsItemSelected.DivisionId).FirstOrDefault();
                             else
-                                annoatedItemInList = AddedItemsList.Where(d => d.ProductId == AddItemsItemSelected.Value).FirstOrDefault();
+                                existingItem = AddedItemsList.Where(d => d.ProductId == AddItemsItemSelected.Value).FirstOrDefault();
 
-                            if (annoatedItemInList == null)
+                            if (existingItem == null)
                                 AddedItemsList.Add(new ItemViewModel()
                                 {
                                     SellerId = SellerForNewOrderSelected.Value,
@@ -404,7 +403,7 @@ namespace ZenreVo.ViewModels
                                 // Only status 200 leaves the page. Any other status falls through
                                 // to the popup cleanup below and keeps the entered order on
                                 // screen.
-                                if (response.StatusCode == 200)
+                                if (response.StatusCode == (int)StatusCode.Success)
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Alert", "Order added successfully", "ok");
                                     var mdp = Application.Current.MainPage as MasterDetailPage;
@@ -463,7 +462,7 @@ namespace ZenreVo.ViewModels
                                 // or 1 when the queue is empty; with queued ids 1, 2 and 3 this
                                 // order gets 4. This relies on the last entry read having the
                                 // highest id.
-                                this.addOrderViewModel.bsonId = addOrderViewModel.bsonId = newOrdersSyncList.Count != 0 ? newOrdersSyncList.LastOrDefault().bsonId + 1 : 1;
+                                this.addOrderViewModel.bsonId = newOrdersSyncList.Count != 0 ? newOrdersSyncList.LastOrDefault().bsonId + 1 : 1;
                                 LocalManager<AddOrderViewModel>.Instance.SaveData(addOrderViewModel, "NewOrdersSync");
 
 
@@ -534,13 +533,13 @@ namespace ZenreVo.ViewModels
                 });
             }
         }
-        public List<ClientListModel> ListOfClientDemo
+        public List<ClientListModel> ListOfClients
         {
-            get { return listOfClientDemo; }
+            get { return listOfClients; }
             set
             {
-                listOfClientDemo = value;
-                OnPropertyChanged(nameof(ListOfClientDemo));
+                listOfClients = value;
+                OnPropertyChanged(nameof(ListOfClients));
             }
         }
         public string ClientNameForNewOrder
@@ -571,8 +570,7 @@ namespace ZenreVo.ViewModels
                     {
                         IsDepotVisible = true;
                         IsOnlyQuantityVisible = false;
-                        ClientListModel clientData = new ClientListModel();
-                        clientData = ListOfClientDemo.Where(z => z.Value == value.Value).FirstOrDefault();
+                        ClientListModel clientData = ListOfClients.Where(z => z.Value == value.Value).FirstOrDefault();
                         //seller that select when evtera
                         var evteraSeller = ListOfSellerSelection.Where(s => s.IsWellalor == true).FirstOrDefault();
 
@@ -875,7 +873,6 @@ namespace ZenreVo.ViewModels
             if (apiResponse == null)
                 return;
 
-            var stock = apiResponse.Data;
             SellerStockForAddItem = apiResponse.Data.ToString();
         }
         /// <summary>
@@ -887,7 +884,6 @@ namespace ZenreVo.ViewModels
             var apiResponse = await APIManager.Instance.GetDepoStockApi(userdata.Token, depotId, this.ItemForNewOrderSelected.Value);
             if (apiResponse == null)
                 return;
-            var stock = apiResponse.Data;
 
             DepotStockForAddItem = apiResponse.Data.ToString();
         }

@@ -31,7 +31,7 @@ namespace ZenreVo.ViewModels
         }
 
 
-        public List<ClientListModel> listOfClientDemo;
+        public List<ClientListModel> listOfClients;
         async void GetClientByUserId()
         {
             try
@@ -50,7 +50,7 @@ namespace ZenreVo.ViewModels
 
                         if (response.Data != null)
                         {
-                            ListOfClientDemo = response.Data;
+                            ListOfClients = response.Data;
 
                             // The cached client list is replaced only when the server returns
                             // data. On a null response the previous cache is kept for offline use.
@@ -66,7 +66,7 @@ namespace ZenreVo.ViewModels
                     {
                         // Offline, the clients come from the copy saved on the last successful
                         // online load. If none was ever saved, this may be empty.
-                        ListOfClientDemo = LocalManager<ClientListModel>.Instance.ReadListOfData("ReturnOrdersClientList");
+                        ListOfClients = LocalManager<ClientListModel>.Instance.ReadListOfData("ReturnOrdersClientList");
                     }
 
                     GetSellerByUserId();
@@ -86,25 +86,25 @@ namespace ZenreVo.ViewModels
             }
         }
 
-        public List<ClientListModel> ListOfClientDemo
+        public List<ClientListModel> ListOfClients
         {
             get
             {
-                return listOfClientDemo;
+                return listOfClients;
             }
-            set { listOfClientDemo = value; OnPropertyChanged("ListOfClientDemo"); }
+            set { listOfClients = value; OnPropertyChanged("ListOfClients"); }
         }
 
 
-        public string clientNameDemo = "Select client";
-        public string ClientNameDemo
+        public string clientName = "Select client";
+        public string ClientName
         {
-            get { return clientNameDemo; }
-            set { clientNameDemo = value; OnPropertyChanged("ClientNameDemo"); }
+            get { return clientName; }
+            set { clientName = value; OnPropertyChanged("ClientName"); }
         }
 
         public ClientListModel clientSelected;
-        public ClientListModel ClientDemoSelected
+        public ClientListModel ClientSelected
         {
             get { return clientSelected; }
             set
@@ -113,7 +113,7 @@ namespace ZenreVo.ViewModels
                 clientSelected = value;
                 if (value != null)
                 {
-                    ClientNameDemo = value.Text;
+                    ClientName = value.Text;
 
                     // Convert.ToBoolean on a null IsDirectClient gives false, so such a client is
                     // handled as not direct.
@@ -137,7 +137,7 @@ namespace ZenreVo.ViewModels
                         SelectedInvoice = null;
                     }
                 }
-                OnPropertyChanged("ClientDemoSelected");
+                OnPropertyChanged("ClientSelected");
             }
         }
 
@@ -202,15 +202,15 @@ namespace ZenreVo.ViewModels
                     // The seller picker opens only for non-direct clients. A direct client gets
                     // neither the picker nor an alert, because its seller is chosen when the
                     // client is set.
-                    if (ClientDemoSelected != null && !Convert.ToBoolean(ClientDemoSelected.IsDirectClient))
+                    if (ClientSelected != null && !Convert.ToBoolean(ClientSelected.IsDirectClient))
                     {
                         await Application.Current.MainPage.Navigation.PushPopupAsync(new SuggetionListPopup(this, false, true, false, false), true);
                     }
                     else
                     {
-                        if (ClientDemoSelected != null)
+                        if (ClientSelected != null)
                         {
-                            if (!Convert.ToBoolean(ClientDemoSelected.IsDirectClient))
+                            if (!Convert.ToBoolean(ClientSelected.IsDirectClient))
                             {
                                 await Application.Current.MainPage.DisplayAlert("Alert", "Please select client first", "ok");
                             }
@@ -252,7 +252,7 @@ namespace ZenreVo.ViewModels
                     SellerName = value.Text;
                     // Invoices depend on both client and seller, so they are fetched only when
                     // both are set. Setting the seller to null leaves the invoice list as it was.
-                    if (value != null && ClientDemoSelected != null)
+                    if (value != null && ClientSelected != null)
                     {
                         GetInvoiceListByClientIdAndSellerId();
                     }
@@ -372,7 +372,6 @@ namespace ZenreVo.ViewModels
                             {
                                 LocalManager<ClientListModel>.Instance.SaveData(item, "ReturnReasonList");
                             }
-                            var responseList = LocalManager<ClientListModel>.Instance.ReadListOfData("ReturnReasonList");
                         }
                     }
                     else
@@ -448,21 +447,21 @@ namespace ZenreVo.ViewModels
                             var FoundItem = AddedItemsList.Where(d => d.SellerId == SellerSelected.Value && d.ProductId == ItemSelected.Value).FirstOrDefault();
                             if (FoundItem == null)
                             {
-                                ProductDetails Vm = new ProductDetails();
-                                Vm.SellerId = SellerSelected.Value;
-                                Vm.ProductId = ItemSelected.Value;
-                                Vm.ProductName = ItemSelected.Text;
-                                Vm.ReasonOfReturn = SelectedReturnReason.Text;
-                                Vm.ReasonOfReturnId = SelectedReturnReason.Value;
-                                Vm.Quantity = decimal.Parse(QuantityForAddItem);
-                                Vm.BatchNo = SelectedBatch.Value;
+                                ProductDetails newItem = new ProductDetails();
+                                newItem.SellerId = SellerSelected.Value;
+                                newItem.ProductId = ItemSelected.Value;
+                                newItem.ProductName = ItemSelected.Text;
+                                newItem.ReasonOfReturn = SelectedReturnReason.Text;
+                                newItem.ReasonOfReturnId = SelectedReturnReason.Value;
+                                newItem.Quantity = decimal.Parse(QuantityForAddItem);
+                                newItem.BatchNo = SelectedBatch.Value;
 
                                 if (SelectedBatch != null)
                                 {
-                                    Vm.BatchNo = SelectedBatch.Value;
+                                    newItem.BatchNo = SelectedBatch.Value;
                                 }
-                                AddedItemsList.Add(Vm);
-                                ReturnOrderAddedItemsQuantity += Convert.ToDecimal(Vm.Quantity);
+                                AddedItemsList.Add(newItem);
+                                ReturnOrderAddedItemsQuantity += Convert.ToDecimal(newItem.Quantity);
 
                             }
                             else
@@ -473,7 +472,7 @@ namespace ZenreVo.ViewModels
                         else
                         {
                             AddedItemsList = new ObservableCollection<ProductDetails>();
-                            ProductDetails Vm = new ProductDetails
+                            ProductDetails newItem = new ProductDetails
                             {
                                 SellerId = SellerSelected.Value,
                                 ProductId = ItemSelected.Value,
@@ -487,10 +486,10 @@ namespace ZenreVo.ViewModels
 
                             if (SelectedBatch != null)
                             {
-                                Vm.BatchNo = SelectedBatch.Value;
+                                newItem.BatchNo = SelectedBatch.Value;
                             }
-                            AddedItemsList.Add(Vm);
-                            ReturnOrderAddedItemsQuantity += Convert.ToDecimal(Vm.Quantity);
+                            AddedItemsList.Add(newItem);
+                            ReturnOrderAddedItemsQuantity += Convert.ToDecimal(newItem.Quantity);
                         }
                         // Each row counts as 51 * 2 + 10 = 112 units. For example, 3 rows give
                         // 336.
@@ -521,7 +520,7 @@ namespace ZenreVo.ViewModels
             {
                 return new Command(async (s) =>
                 {
-                    if (ClientDemoSelected == null)
+                    if (ClientSelected == null)
                     {
                         await Application.Current.MainPage.DisplayAlert("Alert", "Select client", "ok");
                         return;
@@ -541,9 +540,9 @@ namespace ZenreVo.ViewModels
                     // from the client's IsDirectClient; a null one counts as not direct.
                     AddReturnOrderViewModel viewModel = new AddReturnOrderViewModel
                     {
-                        ClientId = ClientDemoSelected.Value,
+                        ClientId = ClientSelected.Value,
                         SellerId = SellerSelected.Value,
-                        IsWellalor = Convert.ToBoolean(ClientDemoSelected.IsDirectClient),
+                        IsWellalor = Convert.ToBoolean(ClientSelected.IsDirectClient),
                         ProductList = AddedItemsList.ToList(),
                         DistributorId = SellerSelected.Value
                     };
@@ -573,7 +572,7 @@ namespace ZenreVo.ViewModels
 
                                 // Only status 200 counts as success. Any other code shows an alert
                                 // and keeps the entered lines so the user can retry.
-                                if (response.StatusCode == 200)
+                                if (response.StatusCode == (int)StatusCode.Success)
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Alert", "Return order added successfully", "ok");
 
@@ -640,7 +639,7 @@ namespace ZenreVo.ViewModels
         {
             try
             {
-                if (ClientDemoSelected != null && SellerSelected != null)
+                if (ClientSelected != null && SellerSelected != null)
                 {
                     await Application.Current.MainPage.Navigation.PushPopupAsync(new LoadingPopup(), true);
 
@@ -651,7 +650,7 @@ namespace ZenreVo.ViewModels
                         {
                             // A null IsWellalor on the seller throws on this cast, and the catch
                             // closes the popups without changing InvoiceList.
-                            ApiResponseModel<List<ClientListModel>> response = await APIManager.Instance.GetInvoiceListByClientIdAndSellerId(UserData[0].Token, ClientDemoSelected.Value, SellerSelected.Value, (bool)SellerSelected.IsWellalor);
+                            ApiResponseModel<List<ClientListModel>> response = await APIManager.Instance.GetInvoiceListByClientIdAndSellerId(UserData[0].Token, ClientSelected.Value, SellerSelected.Value, (bool)SellerSelected.IsWellalor);
 
                             if (response.Data != null)
                             {
@@ -715,9 +714,9 @@ namespace ZenreVo.ViewModels
                         // Offline, products are read from the local "VisitDetailListModel"
                         // collection; online they come with the chosen invoice. If that collection
                         // is empty, the null result throws and the catch closes the popups.
-                        var response = LocalManager<ProductsModel>.Instance.ReadListOfData("VisitDetailListModel").FirstOrDefault();
+                        var storedProducts = LocalManager<ProductsModel>.Instance.ReadListOfData("VisitDetailListModel").FirstOrDefault();
 
-                        ListOfItemName = (response.ProductList != null) ? new ObservableCollection<ProductListModel>(response.ProductList) : new ObservableCollection<ProductListModel>();
+                        ListOfItemName = (storedProducts.ProductList != null) ? new ObservableCollection<ProductListModel>(storedProducts.ProductList) : new ObservableCollection<ProductListModel>();
                     }
                     if (Settings.Instance.IsPopupStackContains())
                     {
@@ -819,16 +818,16 @@ namespace ZenreVo.ViewModels
             {
                 return new Command((s) =>
                 {
-                    var TempOccModel = s as ProductDetails;
+                    var tappedItem = s as ProductDetails;
 
                     if (AddedItemsList != null && AddedItemsList.Count > 0)
                     {
                         // Only a line that is still in the list lowers the running batch total.
                         // This keeps a repeated tap from subtracting twice.
-                        if (AddedItemsList.Contains(TempOccModel))
+                        if (AddedItemsList.Contains(tappedItem))
                         {
-                            ReturnOrderAddedItemsQuantity -= Convert.ToDecimal(TempOccModel.Quantity);
-                            AddedItemsList.Remove(TempOccModel);
+                            ReturnOrderAddedItemsQuantity -= Convert.ToDecimal(tappedItem.Quantity);
+                            AddedItemsList.Remove(tappedItem);
                             // After a removal the height uses 50 per row plus 74. For example, 2
                             // rows left give 174.
                             AddItemListHeight = (AddedItemsList.Count) * 50 + 74;

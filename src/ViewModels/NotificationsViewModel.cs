@@ -65,12 +65,9 @@ namespace ZenreVo.ViewModels
         /// </summary>
         async void AlongWithConf(NotificationInfo _visitAlongWithIdAndMsg)
         {
-            NotificationInfo _visitAlongWithIdAndMsgModel = new NotificationInfo();
-            _visitAlongWithIdAndMsgModel = _visitAlongWithIdAndMsg;
-
             // Pushed through the popup stack itself: on a notification tap the page is built
             // before App sets MainPage, so MainPage.Navigation would throw here.
-            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlongWithConfirmationPopup(_visitAlongWithIdAndMsgModel));
+            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new AlongWithConfirmationPopup(_visitAlongWithIdAndMsg));
         }
 
 
@@ -88,10 +85,10 @@ namespace ZenreVo.ViewModels
                     {
                         if (Settings.Instance.IsInternetAvailable())
                         {
-                            var Ovsynresult = await APIManager.Instance.GetNotificationsApi(list[0].Token, list[0].UserId);
-                            if (Ovsynresult.Data != null)
+                            var notificationsResponse = await APIManager.Instance.GetNotificationsApi(list[0].Token, list[0].UserId);
+                            if (notificationsResponse.Data != null)
                             {
-                                NotificationWithDateList = new ObservableCollection<NotificationModel>(Ovsynresult.Data);
+                                NotificationWithDateList = new ObservableCollection<NotificationModel>(notificationsResponse.Data);
                                 // A fresh collection replaces the old one, so a refresh does not
                                 // add a second copy of each group.
                                 NotificationGroupingList = new ObservableCollection<Grouping<NotificationModel, NotificationInfo>>();

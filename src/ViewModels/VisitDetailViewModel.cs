@@ -124,7 +124,7 @@ namespace ZenreVo.ViewModels
 
             // The read-only path hides add controls, shows the saved lists and loads saved
             // details. Product catalogs are not loaded, so the pickers have no source.
-            if (CallingFrom == 6)
+            if (CallingFrom == MyVisitStatus.Completed)
             {
                 IsAddVisible = false;
                 IsAddStockDetailsSelectedListVisible = true;
@@ -172,10 +172,9 @@ namespace ZenreVo.ViewModels
             // Technical visits hide the follow-up date, and their check-out is sent with none
             // unless one was set.
             IsFollowupDateVisible = visitScheduleListModel.IsTechnicalVisit ? false : true;
-            var lstData = LocalManager<AreaDepoModel>.Instance.ReadListOfData("UserAreaDepoList");
             // A copy of the user's depots from local storage, used to build the depot choices for
             // direct clients.
-            UserAreaDepoList = new List<AreaDepoModel>(lstData);
+            UserAreaDepoList = new List<AreaDepoModel>(LocalManager<AreaDepoModel>.Instance.ReadListOfData("UserAreaDepoList"));
             // The screen starts with no follow-up date, so none is sent unless the user picks one.
             FollowUpDate = null;
         }
@@ -1444,9 +1443,8 @@ namespace ZenreVo.ViewModels
         /// </summary>
         private async void GetSellerStock(long productId)
         {
-            var gettockResponse = await APIManager.Instance.GetSellerProductStockApi(userdata.Token, SelectedSellerNameForAddItem.Value, productId);
-            var getjsonresult = gettockResponse.Data;
-            SellerStockForAddItem = getjsonresult.ToString();
+            var stockResponse = await APIManager.Instance.GetSellerProductStockApi(userdata.Token, SelectedSellerNameForAddItem.Value, productId);
+            SellerStockForAddItem = stockResponse.Data.ToString();
         }
 
 
@@ -1454,9 +1452,8 @@ namespace ZenreVo.ViewModels
         {
             // Reads SelectedItemForAddItem when called. The depot is always chosen after the item,
             // so the item is set at this point.
-            var gettockResponse = await APIManager.Instance.GetDepoStockApi(userdata.Token, depotId, SelectedItemForAddItem.Value);
-            var getjsonresult = gettockResponse.Data;
-            DepotStockForAddItem = getjsonresult.ToString();
+            var stockResponse = await APIManager.Instance.GetDepoStockApi(userdata.Token, depotId, SelectedItemForAddItem.Value);
+            DepotStockForAddItem = stockResponse.Data.ToString();
         }
         #endregion
 
@@ -2440,7 +2437,7 @@ namespace ZenreVo.ViewModels
                         DateTime checkouttime;
                         // When CallingFrom is 7 the date part comes from RouteFromDate; in every
                         // other case it comes from CheckInData.
-                        if (CallingFrom == 7)
+                        if (CallingFrom == MyVisitStatus.PendingForCheckOut)
                         {
                             checkouttime = _visitScheduleListModel.RouteFromDate.Date.Add(EndTime);
                         }
@@ -2523,7 +2520,7 @@ namespace ZenreVo.ViewModels
                                 // Only status code 200 counts as success. Any other status shows
                                 // an error and leaves the user on this page with all entered data
                                 // intact.
-                                if (detailsResponse != null && detailsResponse.StatusCode == 200)
+                                if (detailsResponse != null && detailsResponse.StatusCode == (int)StatusCode.Success)
                                 {
                                     await Application.Current.MainPage.DisplayAlert("Good Job!", "Checked out successfully", "OK");
                                     MasterDetailPage masterdetailspage = Application.Current.MainPage as MasterDetailPage;
@@ -2531,7 +2528,7 @@ namespace ZenreVo.ViewModels
                                     masterdetailspage.IsPresented = false;
                                     // A StatusId of 7 or 6 pops one page; any other status pops
                                     // two.
-                                    if (_visitScheduleListModel.StatusId == 7 || _visitScheduleListModel.StatusId == 6)
+                                    if (_visitScheduleListModel.StatusId == MyVisitStatus.PendingForCheckOut || _visitScheduleListModel.StatusId == MyVisitStatus.Completed)
                                         await navPage.PopAsync();
                                     else
                                     {
@@ -2561,7 +2558,7 @@ namespace ZenreVo.ViewModels
                                     // or 4, or on the visit not being an added visit.
                                     // GetCompletedVisitDetails reads back with the same condition,
                                     // so the two must change together.
-                                    if (_visitScheduleListModel.VisiteTypeId == 1 || _visitScheduleListModel.VisiteTypeId == 4 || !_visitScheduleListModel.IsAddedVisit)
+                                    if (_visitScheduleListModel.VisiteTypeId == VisitTypeStatus.Assigned || _visitScheduleListModel.VisiteTypeId == VisitTypeStatus.FollowUp || !_visitScheduleListModel.IsAddedVisit)
                                     {
                                        
                                         // The visit can sit in any of three cached lists. Status 6
@@ -2576,17 +2573,17 @@ namespace ZenreVo.ViewModels
 
                                         if (visittoupdatestatus != null)
                                         {
-                                            visittoupdatestatus.StatusId = 6;
+                                            visittoupdatestatus.StatusId = MyVisitStatus.Completed;
                                             visittoupdatestatus.IsCancelable = false;
                                         }
                                         else if (visittoupdatestatusForUnassign != null)
                                         {
-                                            visittoupdatestatusForUnassign.StatusId = 6;
+                                            visittoupdatestatusForUnassign.StatusId = MyVisitStatus.Completed;
                                             visittoupdatestatusForUnassign.IsCancelable = false;
                                         }
                                         else if (visittoupdatestatusForFollowup != null)
                                         {
-                                            visittoupdatestatusForFollowup.StatusId = 6;
+                                            visittoupdatestatusForFollowup.StatusId = MyVisitStatus.Completed;
                                             visittoupdatestatusForFollowup.IsCancelable = false;
                                         }
 
@@ -2605,7 +2602,7 @@ namespace ZenreVo.ViewModels
                                         var visittoupdatestatus = myvisittofind.VisitsList.UnAssignedVisits.Where(a => a.VisitId == _visitScheduleListModel.VisitId).FirstOrDefault();
                                         if (visittoupdatestatus != null)
                                         {
-                                            visittoupdatestatus.StatusId = 6;
+                                            visittoupdatestatus.StatusId = MyVisitStatus.Completed;
                                             visittoupdatestatus.IsCancelable = false;
                                         }
                                         var listOfCOBeforeSync = LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutAddedVisitViewModelSync");
@@ -2624,7 +2621,7 @@ namespace ZenreVo.ViewModels
                                     NavigationPage navPage = masterdetailspage.Detail as NavigationPage;
                                     masterdetailspage.IsPresented = false;
                                     masterdetailspage.IsGestureEnabled = false;
-                                    if (_visitScheduleListModel.StatusId == 7 || _visitScheduleListModel.StatusId == 6)
+                                    if (_visitScheduleListModel.StatusId == MyVisitStatus.PendingForCheckOut || _visitScheduleListModel.StatusId == MyVisitStatus.Completed)
                                         await navPage.PopAsync();
                                     else
                                     {
@@ -2954,9 +2951,9 @@ namespace ZenreVo.ViewModels
                 {
                     // Must use the same queue choice as the offline check-out branch, or saved
                     // visits will not be found.
-                    var leadlist = _visitScheduleListModel.VisiteTypeId == 1 || _visitScheduleListModel.VisiteTypeId == 4 || !_visitScheduleListModel.IsAddedVisit ? LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutVisitViewModelSync") : LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutAddedVisitViewModelSync");
+                    var queuedCheckOuts = _visitScheduleListModel.VisiteTypeId == VisitTypeStatus.Assigned || _visitScheduleListModel.VisiteTypeId == VisitTypeStatus.FollowUp || !_visitScheduleListModel.IsAddedVisit ? LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutVisitViewModelSync") : LocalManager<CheckOutVisitViewModelMain>.Instance.ReadListOfData("CheckOutAddedVisitViewModelSync");
                     // A queued entry is matched by the VisitId of its single detail.
-                    var data = leadlist.Where(s => s.checkOutVisitDetail[0].VisitId == _visitScheduleListModel.VisitId).FirstOrDefault();
+                    var data = queuedCheckOuts.Where(s => s.checkOutVisitDetail[0].VisitId == _visitScheduleListModel.VisitId).FirstOrDefault();
                     if(data!=null)
                     {
                         detailsViewModel.MOM = MinutesOfMeetingsText = data.checkOutVisitDetail[0].MOM;
