@@ -1,3 +1,4 @@
+using ZenreVo.Models;
 using ZenreVo.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -24,7 +25,7 @@ namespace ZenreVo.Views
         {
             base.OnAppearing();
             // A fresh view model is bound on every appearance, so list state resets each time.
-            this.BindingContext = new AllOrdersViewModel(2);
+            this.BindingContext = new AllOrdersViewModel((int)MyVisitStatus.Pending);
         }
     }
 }
