@@ -23,12 +23,12 @@ namespace ZenreVo.Views
             nextArrow.Rotation = nextArrow1.Rotation = -90;
 
             List<ListCheckInModel> offlineChackinList =LocalManager<ListCheckInModel>.Instance.ReadListOfData("CheckInDataSync");
-            List<ListCheckInModel> OfflineCheckedOutList=LocalManager<ListCheckInModel>.Instance.ReadListOfData(Constants.CHECK_IN_ADDVISIT_DATA_SYC); 
+            List<ListCheckInModel> offlineAddVisitCheckInList=LocalManager<ListCheckInModel>.Instance.ReadListOfData(Constants.CHECK_IN_ADDVISIT_DATA_SYC); 
             // The count is taken only when both offline lists load. Otherwise it stays 0 and the
             // blinking stops.
-            if(offlineChackinList!=null&&OfflineCheckedOutList!=null)
+            if(offlineChackinList!=null&&offlineAddVisitCheckInList!=null)
             {
-                pendingVisitCout = offlineChackinList.Count+OfflineCheckedOutList.Count;
+                pendingVisitCout = offlineChackinList.Count+offlineAddVisitCheckInList.Count;
                 IsAnimationStart = pendingVisitCout > 0 ? true : false; 
             }
         }
