@@ -43,7 +43,6 @@ namespace ZenreVo.Views
         protected override bool OnBackButtonPressed()
         {
             var myMasterDetail = Application.Current.MainPage as MasterDetailPage; // get main page.
-            var title = myMasterDetail.Detail;
             myMasterDetail.IsPresented = false; // close the menu of master detail
             // Back swaps the detail for a fresh dashboard stack instead of popping this page.
             myMasterDetail.Detail = new NavigationPage(new Dashboard()); //go to dashboard. 
