@@ -69,9 +69,9 @@ namespace ZenreVo.Views
 				imgFrame.SetBinding(IsVisibleProperty, "IsAddVisible");
 				TapGestureRecognizer gestureRecognizer = new TapGestureRecognizer();
 				// The command lives on the page's view model, not on the photo item, so it is
-				// resolved through the element named List; the photo item itself is passed as the
+				// resolved through the element named pageLayout; the photo item itself is passed as the
 				// parameter.
-				gestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.RemoveImageFromUploadList", source: List));
+				gestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.RemoveImageFromUploadList", source: pageLayout));
 				gestureRecognizer.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
 				imgFrame.GestureRecognizers.Add(gestureRecognizer);
 				imgFrame.Content = new Image
